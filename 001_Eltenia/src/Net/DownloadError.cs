@@ -1,0 +1,13 @@
+namespace Eltenia.Net
+{
+    /// <summary>
+    /// Reasons a download can fail.
+    /// </summary>
+    public enum DownloadError
+    {
+        Redirecter,
+        Timeout,
+        InvalidFile,
+        Aborted
+    }
+}
