@@ -2,17 +2,17 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.IO.IsolatedStorage;
-using SharpCompress.Reader;
-using SharpCompress.Reader.GZip;
-using SharpCompress.Reader.Rar;
-using SharpCompress.Reader.Tar;
+using SharpCompress.Readers;
+using SharpCompress.Readers.GZip;
+using SharpCompress.Readers.Rar;
+using SharpCompress.Readers.Tar;
 using SharpCompress.Common;
-using SharpCompress.Archive.Rar;
-using SharpCompress.Archive.SevenZip;
-using SharpCompress.Archive.Zip;
-using SharpCompress.Archive.GZip;
-using SharpCompress.Archive;
-using SharpCompress.Archive.Tar;
+using SharpCompress.Archives.Rar;
+using SharpCompress.Archives.SevenZip;
+using SharpCompress.Archives.Zip;
+using SharpCompress.Archives.GZip;
+using SharpCompress.Archives;
+using SharpCompress.Archives.Tar;
 using ICSharpCode.SharpZipLib.Zip;
 using ICSharpCode.SharpZipLib.Core;
 
@@ -34,27 +34,32 @@ namespace Eltenia.Archive
         {
             // LookForHeader lets the check find a RAR header that is not at the very start of the
             // stream.
-            return RarArchive.IsRarFile(stream, SharpCompress.Common.Options.KeepStreamsOpen | SharpCompress.Common.Options.LookForHeader);
+            stream.Seek(0, SeekOrigin.Begin);
+            return RarArchive.IsRarFile(stream, new ReaderOptions { LeaveStreamOpen = true, LookForHeader = true });
         }
 
         private bool IsSevenZip(Stream stream)
         {
+            stream.Seek(0, SeekOrigin.Begin);
             return SevenZipArchive.IsSevenZipFile(stream);
         }
 
         private bool IsZip(Stream stream)
         {
+            stream.Seek(0, SeekOrigin.Begin);
             return ZipArchive.IsZipFile(stream, null);
 
         }
 
         private bool IsTar(Stream stream)
         {
+            stream.Seek(0, SeekOrigin.Begin);
             return TarArchive.IsTarFile(stream);
         }
 
         private bool IsGZip(Stream stream)
         {
+            stream.Seek(0, SeekOrigin.Begin);
             return GZipArchive.IsGZipFile(stream);
         }
 
@@ -120,6 +125,7 @@ namespace Eltenia.Archive
 
         private void DecompressStream(IsolatedStorageFile storage, IsolatedStorageFileStream stream, string destinationFolder, ArchiveType type)
         {
+            stream.Seek(0, SeekOrigin.Begin);
             switch (type)
             {
                 case ArchiveType.Zip:
@@ -294,9 +300,9 @@ namespace Eltenia.Archive
                 storage.CreateDirectory(folder);
                 return;
             }
-            // The pattern "folder\*" lists every file name in that folder, returned without the
+            // The pattern "folder/*" lists every file name in that folder, returned without the
             // folder prefix.
-            var files = storage.GetFileNames(folder + "\\*");
+            var files = storage.GetFileNames(folder + "/*");
             foreach (string file in files)
             {
                 storage.DeleteFile(Path.Combine(folder, file));
@@ -335,9 +341,9 @@ namespace Eltenia.Archive
 
         private void UnGZip(IsolatedStorageFile storage, IsolatedStorageFileStream stream, string destinationFolder)
         {
-            // KeepStreamsOpen leaves the source stream to ExtractArchive's using block, which
+            // LeaveStreamOpen leaves the source stream to ExtractArchive's using block, which
             // disposes it after this method returns.
-            using (var tarReader = GZipReader.Open(stream, SharpCompress.Common.Options.KeepStreamsOpen))
+            using (var tarReader = GZipReader.Open(stream, new ReaderOptions { LeaveStreamOpen = true }))
             {
                 while (tarReader.MoveToNextEntry())
                 {
@@ -345,7 +351,7 @@ namespace Eltenia.Archive
                     {
                         using (EntryStream entryStream = tarReader.OpenEntryStream())
                         {
-                            using (IsolatedStorageFileStream outStream = storage.CreateFile(GetEntryOutputPath(destinationFolder, tarReader.Entry.FilePath)))
+                            using (IsolatedStorageFileStream outStream = storage.CreateFile(GetEntryOutputPath(destinationFolder, tarReader.Entry.Key)))
                             {
                                 BufferedCopy(entryStream, outStream);
                             }
@@ -358,7 +364,7 @@ namespace Eltenia.Archive
 
         private void UnTar(IsolatedStorageFile storage, IsolatedStorageFileStream stream, string destinationFolder)
         {
-            using (var tarReader = TarReader.Open(stream, SharpCompress.Common.Options.KeepStreamsOpen))
+            using (var tarReader = TarReader.Open(stream, new ReaderOptions { LeaveStreamOpen = true }))
             {
                 while (tarReader.MoveToNextEntry())
                 {
@@ -366,7 +372,7 @@ namespace Eltenia.Archive
                     {
                         using (EntryStream entryStream = tarReader.OpenEntryStream())
                         {
-                            using (IsolatedStorageFileStream outStream = storage.CreateFile(GetEntryOutputPath(destinationFolder, tarReader.Entry.FilePath)))
+                            using (IsolatedStorageFileStream outStream = storage.CreateFile(GetEntryOutputPath(destinationFolder, tarReader.Entry.Key)))
                             {
                                 BufferedCopy(entryStream, outStream);
                             }
@@ -385,7 +391,7 @@ namespace Eltenia.Archive
                 {
                     using (Stream entryStream = entry.OpenEntryStream())
                     {
-                        using (IsolatedStorageFileStream outStream = storage.CreateFile(GetEntryOutputPath(destinationFolder, entry.FilePath)))
+                        using (IsolatedStorageFileStream outStream = storage.CreateFile(GetEntryOutputPath(destinationFolder, entry.Key)))
                         {
                             BufferedCopy(entryStream, outStream);
                         }
@@ -396,13 +402,13 @@ namespace Eltenia.Archive
 
         private void UnRar(IsolatedStorageFile storage, IsolatedStorageFileStream stream, string destinationFolder)
         {
-            using (var rarReader = RarReader.Open(stream, SharpCompress.Common.Options.KeepStreamsOpen))
+            using (var rarReader = RarReader.Open(stream, new ReaderOptions { LeaveStreamOpen = true }))
             {
                 while (rarReader.MoveToNextEntry())
                 {
                     if (!rarReader.Entry.IsDirectory)
                     {
-                        string outputPath = GetEntryOutputPath(destinationFolder, rarReader.Entry.FilePath);
+                        string outputPath = GetEntryOutputPath(destinationFolder, rarReader.Entry.Key);
                         using (IsolatedStorageFileStream outStream = storage.CreateFile(outputPath))
                         {
                             rarReader.WriteEntryTo(outStream);

@@ -1,0 +1,8 @@
+// Stand-in for the phone SDK's shell (Microsoft.Phone.Shell).
+namespace Microsoft.Phone.Shell
+{
+    public static class SystemTray
+    {
+        public static bool IsVisible { get; set; }
+    }
+}

@@ -1,0 +1,227 @@
+// Stand-in for the phone UI runtime's element classes (System.Windows): plain CLR properties in
+// the DependencyObject bag, a logical tree (Parent and LogicalChildren) that FindName, DataContext
+// inheritance and the phone host's screen dump walk. No layout or rendering is rebuilt.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace System.Windows
+{
+    public partial struct Thickness
+    {
+        public double Left, Top, Right, Bottom;
+        public Thickness(double uniform) { Left = Top = Right = Bottom = uniform; }
+        public Thickness(double left, double top, double right, double bottom) { Left = left; Top = top; Right = right; Bottom = bottom; }
+    }
+
+    public partial class UIElement : DependencyObject
+    {
+        public Visibility Visibility { get { return Get<Visibility>(); } set { Set(value); } }
+        public double Opacity { get { return Get<double>(); } set { Set(value); } }
+        public bool IsHitTestVisible { get { return Get<bool>(); } set { Set(value); } }
+
+        protected override T DefaultOf<T>(string name)
+        {
+            if (name == "Opacity") return (T)(object)1.0;
+            if (name == "IsHitTestVisible" || name == "IsEnabled") return (T)(object)true;
+            return base.DefaultOf<T>(name);
+        }
+    }
+
+    public partial class FrameworkElement : UIElement
+    {
+        public string Name { get { return Get<string>(); } set { Set(value); } }
+        public object Tag { get { return Get<object>(); } set { Set(value); } }
+        public double Width { get { return Get<double>(); } set { Set(value); } }
+        public double Height { get { return Get<double>(); } set { Set(value); } }
+        public Thickness Margin { get { return Get<Thickness>(); } set { Set(value); } }
+
+        /// <summary>The logical parent, set when the element is placed in a panel, content or list.</summary>
+        public FrameworkElement Parent { get; internal set; }
+
+        /// <summary>Its own value if set, otherwise the parent's (inherited down the tree).</summary>
+        public object DataContext
+        {
+            get { return HasValue("DataContext") ? GetValue("DataContext") : (Parent != null ? Parent.DataContext : null); }
+            set { SetValue("DataContext", value); }
+        }
+
+        public ResourceDictionary Resources
+        {
+            get { return Get<ResourceDictionary>() ?? (Resources = new ResourceDictionary()); }
+            set { Set(value); }
+        }
+
+        public event RoutedEventHandler Loaded;
+        public event RoutedEventHandler Unloaded;
+
+        /// <summary>Raises Loaded on this element and its children (the host does this on navigation).</summary>
+        public void RaiseLoaded()
+        {
+            foreach (FrameworkElement child in LogicalChildren.ToList()) child.RaiseLoaded();
+            if (Loaded != null) Loaded(this, new RoutedEventArgs { OriginalSource = this });
+        }
+
+        public void RaiseUnloaded()
+        {
+            if (Unloaded != null) Unloaded(this, new RoutedEventArgs { OriginalSource = this });
+            foreach (FrameworkElement child in LogicalChildren.ToList()) child.RaiseUnloaded();
+        }
+
+        /// <summary>The elements directly below this one in the logical tree.</summary>
+        public virtual IEnumerable<FrameworkElement> LogicalChildren
+        {
+            get { return Enumerable.Empty<FrameworkElement>(); }
+        }
+
+        /// <summary>Makes the element a child of this one (sets its Parent).</summary>
+        protected internal void AddLogicalChild(object child)
+        {
+            FrameworkElement element = child as FrameworkElement;
+            if (element != null) element.Parent = this;
+        }
+
+        protected internal void RemoveLogicalChild(object child)
+        {
+            FrameworkElement element = child as FrameworkElement;
+            if (element != null && element.Parent == this) element.Parent = null;
+        }
+
+        /// <summary>Finds a named element in this element's subtree, or null.</summary>
+        public object FindName(string name)
+        {
+            if (Name == name) return this;
+            foreach (FrameworkElement child in LogicalChildren)
+            {
+                object found = child.FindName(name);
+                if (found != null) return found;
+            }
+            if (HasValue("Resources"))
+            {
+                foreach (object value in Resources.Values)
+                {
+                    FrameworkElement element = value as FrameworkElement;
+                    if (element != null && element.Name == name) return element;
+                    DependencyObject named = value as DependencyObject;
+                    if (named != null && name.Equals(named.GetValue("x:Name"))) return named;
+                }
+            }
+            return null;
+        }
+    }
+
+    public partial class ResourceDictionary : Dictionary<object, object>
+    {
+        public ResourceDictionary() { }
+
+        public new object this[object key]
+        {
+            get { object value; return TryGetValue(key, out value) ? value : null; }
+            set { base[key] = value; }
+        }
+
+        public bool Contains(object key) { return ContainsKey(key); }
+    }
+}
+
+namespace System.Windows.Controls
+{
+    public partial class Control : FrameworkElement
+    {
+        public bool IsEnabled { get { return Get<bool>(); } set { Set(value); } }
+        public double FontSize { get { return Get<double>(); } set { Set(value); } }
+        public object Foreground { get { return Get<object>(); } set { Set(value); } }
+        public object Background { get { return Get<object>(); } set { Set(value); } }
+    }
+
+    public partial class ContentControl : Control
+    {
+        public object Content
+        {
+            get { return Get<object>(); }
+            set { RemoveLogicalChild(Content); Set(value); AddLogicalChild(value); }
+        }
+
+        public override IEnumerable<FrameworkElement> LogicalChildren
+        {
+            get
+            {
+                FrameworkElement element = Content as FrameworkElement;
+                return element == null ? Enumerable.Empty<FrameworkElement>() : new[] { element };
+            }
+        }
+    }
+
+    public partial class UserControl : Control
+    {
+        public FrameworkElement Content
+        {
+            get { return Get<FrameworkElement>(); }
+            set { RemoveLogicalChild(Content); Set(value); AddLogicalChild(value); }
+        }
+
+        public override IEnumerable<FrameworkElement> LogicalChildren
+        {
+            get { return Content == null ? Enumerable.Empty<FrameworkElement>() : new[] { Content }; }
+        }
+    }
+
+    /// <summary>Children of a panel; adding or removing sets the child's Parent.</summary>
+    public partial class UIElementCollection : System.Collections.ObjectModel.Collection<UIElement>
+    {
+        private readonly FrameworkElement _owner;
+
+        public UIElementCollection(FrameworkElement owner) { _owner = owner; }
+
+        protected override void InsertItem(int index, UIElement item)
+        {
+            base.InsertItem(index, item);
+            FrameworkElement element = item as FrameworkElement;
+            if (element != null) element.Parent = _owner;
+        }
+
+        protected override void SetItem(int index, UIElement item)
+        {
+            RemoveItemParent(this[index]);
+            base.SetItem(index, item);
+            FrameworkElement element = item as FrameworkElement;
+            if (element != null) element.Parent = _owner;
+        }
+
+        protected override void RemoveItem(int index)
+        {
+            RemoveItemParent(this[index]);
+            base.RemoveItem(index);
+        }
+
+        protected override void ClearItems()
+        {
+            foreach (UIElement item in this) RemoveItemParent(item);
+            base.ClearItems();
+        }
+
+        private void RemoveItemParent(UIElement item)
+        {
+            FrameworkElement element = item as FrameworkElement;
+            if (element != null && element.Parent == _owner) element.Parent = null;
+        }
+    }
+
+    public partial class Panel : FrameworkElement
+    {
+        private UIElementCollection _children;
+
+        public UIElementCollection Children
+        {
+            get { return _children ?? (_children = new UIElementCollection(this)); }
+        }
+
+        public object Background { get { return Get<object>(); } set { Set(value); } }
+
+        public override IEnumerable<FrameworkElement> LogicalChildren
+        {
+            get { return Children.OfType<FrameworkElement>(); }
+        }
+    }
+}
