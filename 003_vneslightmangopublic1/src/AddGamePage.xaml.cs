@@ -7,7 +7,6 @@ using System.Windows.Controls;
 using System.Windows.Media.Animation;
 using System.Windows.Navigation;
 using Microsoft.Phone.Controls;
-using Microsoft.Phone.BackgroundTransfer;
 using Microsoft.Phone.Shell;
 using Telerik.Windows.Controls;
 using vneslightmangopublic1.ViewModel;

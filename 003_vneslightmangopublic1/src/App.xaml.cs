@@ -7,7 +7,6 @@ using System.Windows.Controls;
 using System.Windows.Navigation;
 using Microsoft.Phone.Controls;
 using Microsoft.Phone.Shell;
-using vneslightmangopublic1.Resources;
 using vneslightmangopublic1.ViewModel;
 using GalaSoft.MvvmLight.Threading;
 using System.IO.IsolatedStorage;
@@ -20,7 +19,6 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Content;
 
 
-using Eltenia.HqNesEmulator;
 
 using vneslightmangopublic1.Model;
 using Microsoft.Advertising;
@@ -151,7 +149,7 @@ namespace vneslightmangopublic1 {
 
             string[] fileTypes = { string.Empty, "sav", "temp", "archivetemp" };
             foreach (var fileType in fileTypes) {
-                string schema = fileType + "\\*";
+                string schema = fileType + "/*";
                 if (string.IsNullOrEmpty(fileType)) {
                     schema = "*";
                 } else {

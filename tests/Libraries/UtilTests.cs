@@ -86,7 +86,10 @@ namespace Tests.Libraries
             DebugStopWatch.UpdateEnd();
 
             Assert.True(DebugStopWatch._averageTimeUpdating.Average() >= before + 60.0 / 120 - 1e-9);
-            DebugStopWatch.Draw(new Microsoft.Xna.Framework.Graphics.SpriteBatch(), new Microsoft.Xna.Framework.Graphics.SpriteFont());
+            var spriteBatch = new Microsoft.Xna.Framework.Graphics.SpriteBatch(new Microsoft.Xna.Framework.Graphics.GraphicsDevice());
+            spriteBatch.Begin();
+            DebugStopWatch.Draw(spriteBatch, new Microsoft.Xna.Framework.Graphics.SpriteFont());
+            spriteBatch.End();
         }
     }
 }

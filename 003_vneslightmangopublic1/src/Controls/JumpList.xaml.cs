@@ -1,12 +1,10 @@
 using System.Windows;
-using System.Windows.Ink;
 using System.Windows.Media.Animation;
 using System.Windows.Controls;
 using vneslightmangopublic1.DB;
 using Telerik.Windows.Controls;
 using Telerik.Windows.Data;
 using Telerik.Windows;
-using Telerik.Windows.Controls.Primitives;
 
 namespace vneslightmangopublic1.Controls
 {

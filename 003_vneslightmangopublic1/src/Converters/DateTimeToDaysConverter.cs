@@ -10,9 +10,9 @@ namespace vneslightmangopublic1.Converters
 
 		public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
 		{
-            var date = (DateTime)value;
+            var date = (DateTime)(value ?? DateTime.MinValue);
 
-            // DateTime.MinValue stands for a date that was never set and shows as "never".
+            // A null or DateTime.MinValue stands for a date that was never set and shows as "never".
             if (date == DateTime.MinValue)
                 return "never";
 

@@ -47,7 +47,7 @@ namespace vneslightmangopublic1.DB
                         persitedData.RemoveRange(removed);
 
 					// Check for new ROMs
-                    string[] fileNames = fileSys.GetFileNames("roms\\*");
+                    string[] fileNames = fileSys.GetFileNames("roms/*");
 					{
 						var added = new List<NesEntry>();
 

@@ -3,7 +3,6 @@ using System.Data;
 using System.Collections;
 using System.Collections.Generic;
 
-using Microsoft.Phone.Data.Linq;
 using System.Data.Linq;
 using System.IO.IsolatedStorage;
 using System.ComponentModel;

@@ -8,7 +8,6 @@ using GalaSoft.MvvmLight;
 using ICSharpCode.SharpZipLib.Core;
 using ICSharpCode.SharpZipLib.Zip;
 using Eltenia.Archive;
-using Eltenia.IO.IsolatedStorage;
 using Eltenia.Util;
 using Telerik.Windows.Controls;
 using vNESLight.Misc;
@@ -151,7 +150,7 @@ namespace vneslightmangopublic1.DB
                 var files = storage.GetFileNames();
                 if (!storage.DirectoryExists("roms"))
                     storage.CreateDirectory("roms");
-                var rompath = storage.GetFileNames("roms\\*");
+                var rompath = storage.GetFileNames("roms/*");
                 var romNames = DBHelper.NesDB.NesEntries.Select(n => n.FileName).ToList();
                 foreach (var path in files)
                 {
@@ -186,7 +185,7 @@ namespace vneslightmangopublic1.DB
                 var files = new List<ROMState>();
                 using (var storage = IsolatedStorageFile.GetUserStoreForApplication())
                 {
-                    var fileName = filePath.Substring(filePath.LastIndexOf("\\") + 1);
+                    var fileName = System.IO.Path.GetFileName(filePath);
                     var tempPath = System.IO.Path.Combine("temp", fileName);
                     // AddSingleNesFile expects its input under "temp", so the file is moved there
                     // first.
@@ -200,7 +199,7 @@ namespace vneslightmangopublic1.DB
                 return;
             }
 
-            var name = filePath.Substring(filePath.LastIndexOf("\\") + 1);
+            var name = System.IO.Path.GetFileName(filePath);
             var archive = new ArchiveManager();
             archive.DeCompressCompleted += DecompressCompleted;
             archive.ExtractArchive(filePath, "temp",true);
@@ -217,7 +216,7 @@ namespace vneslightmangopublic1.DB
                         storage.CreateDirectory("roms");
                     // Every file in "temp" is processed, including any left from an earlier
                     // import.
-                    var paths = storage.GetFileNames("temp\\*");
+                    var paths = storage.GetFileNames("temp/*");
                     foreach (var path in paths)
                     {
                         var state = AddSingleNesFile(storage, path);
@@ -256,7 +255,7 @@ namespace vneslightmangopublic1.DB
                     return ROMStateStatus.Duplicate;
                 }
                 var count = 0;
-                // Otherwise a numeric suffix is tried until free, e.g. "roms\\x.nes-0", then "-1".
+                // Otherwise a numeric suffix is tried until free, e.g. "roms/x.nes-0", then "-1".
                 var newName = string.Format("{0}-{1}", copyPath, count);
                 while (storage.FileExists(newName))
                 {

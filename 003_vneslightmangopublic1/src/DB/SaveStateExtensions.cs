@@ -1,6 +1,5 @@
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Ink;
 using System.Windows.Media.Animation;
 using System.Windows.Threading;
 using System.IO;
@@ -8,14 +7,11 @@ using System.IO.IsolatedStorage;
 using Microsoft.Phone.Controls;
 using Microsoft.Phone.Shell;
 using Microsoft.Phone.Tasks;
-using ImageTools.Utils;
 using ImageTools;
 using ImageTools.IO.Png;
-using System.Windows.Resources;
 using System.Data.Linq;
 using System.Data.Linq.Mapping;
 using Telerik.Windows.Controls;
-using Eltenia.Model;
 
 namespace vneslightmangopublic1.DB
 {

@@ -159,7 +159,7 @@ namespace vneslightmangopublic1.Model
 
         private bool BackupFolder(IsolatedStorageFile storage, ZipOutputStream zipFile, string folder)
         {
-            var files = storage.GetFileNames(folder + "\\*");
+            var files = storage.GetFileNames(folder + "/*");
             if (files.Length == 0)
             {
                 return false;

@@ -51,7 +51,7 @@ namespace vneslightmangopublic1.Model
         /// apply.
         /// </summary>
         public DatabaseCache(T data, NesEntriesContext dataContext) :
-            this(null, dataContext)
+            this((IEnumerable<T>)null, dataContext)
         {
             Data = data;
         }

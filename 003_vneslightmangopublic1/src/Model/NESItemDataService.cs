@@ -5,16 +5,13 @@ using System.Windows;
 using System.Windows.Media.Imaging;
 using Telerik.Windows.Data;
 using vneslightmangopublic1.DB;
-using vneslightmangopublic1.Resources;
 
 
 using Telerik.Windows.Controls;
 using vneslightmangopublic1.ViewModel;
 using Microsoft.Phone.Shell;
-using vneslightmangopublic1.Resources2;
 using vneslightmangopublic1.Controls;
 
-using Eltenia.HqNesEmulator;
 namespace vneslightmangopublic1.Model {
     public class NESItemDataService : INESItemDataService {
 

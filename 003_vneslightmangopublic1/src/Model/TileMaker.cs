@@ -141,13 +141,13 @@ namespace vneslightmangopublic1.Model
 
             var extendedImage = new ExtendedImage(wb.ToImage());
 
-            var fileToSave = Path.Combine(@"Shared\ShellContent\", entry.ShortName + "_tile_front.png");
+            var fileToSave = Path.Combine("Shared/ShellContent/", entry.ShortName + "_tile_front.png");
 
             using (var store = IsolatedStorageFile.GetUserStoreForApplication())
             {
-                if (!store.DirectoryExists("Shared\\ShellContent\\"))
+                if (!store.DirectoryExists("Shared/ShellContent/"))
                 {
-                    store.CreateDirectory(@"Shared\ShellContent\");
+                    store.CreateDirectory("Shared/ShellContent/");
                 }
 
                 // FileMode.Create truncates an older image, so re-pinning replaces it.

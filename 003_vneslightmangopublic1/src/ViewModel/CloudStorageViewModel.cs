@@ -163,7 +163,7 @@ namespace vneslightmangopublic1.ViewModel
 
                                 // The item and its completion callback travel together as one
                                 // argument to DownloadFile.
-                                var tuple = new Tuple<SkydriveData, Action<bool, string, System.Collections.Generic.List<ROMState>>>(item, onFinished);
+                                var tuple = new DB.Tuple<SkydriveData, Action<bool, string, System.Collections.Generic.List<ROMState>>>(item, onFinished);
 
                                 _setBusy(true);
                                 _dataService.DownloadFile(tuple);

@@ -12,7 +12,6 @@ using vneslightmangopublic1.DB;
 using vneslightmangopublic1.Model;
 using vneslightmangopublic1.ViewModel;
 using System.Windows.Media.Imaging;
-using Microsoft.Xna.Framework.Media;
 using System.Windows;
 using GalaSoft.MvvmLight.Threading;
 using Telerik.Windows.Controls;

@@ -2,7 +2,6 @@ using System.Collections.ObjectModel;
 using vneslightmangopublic1.DB;
 using GalaSoft.MvvmLight;
 using Microsoft.Xna.Framework.Input;
-using Telerik.Windows.Controls.Data.PropertyGrid;
 using GalaSoft.MvvmLight.Command;
 using System.Windows;
 

@@ -2,7 +2,7 @@ using System.Linq;
 using System.Runtime.CompilerServices;
 
 using GalaSoft.MvvmLight;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using GalaSoft.MvvmLight.Ioc;
 using vneslightmangopublic1.Model;
 using vneslightmangopublic1.Design;
@@ -11,7 +11,6 @@ using Telerik.Windows.Controls;
 using System.Windows.Controls;
 using Microsoft.Phone.Controls;
 using Eltenia.Util;
-using Telerik.Windows.Controls.Data.ValueEditors;
 
 namespace vneslightmangopublic1.ViewModel
 {

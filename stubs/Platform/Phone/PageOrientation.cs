@@ -12,4 +12,19 @@ namespace Microsoft.Phone.Controls
         LandscapeLeft = 18,
         LandscapeRight = 34
     }
+
+    /// <summary>The orientations a page accepts.</summary>
+    public enum SupportedPageOrientation
+    {
+        Portrait = 1,
+        Landscape = 2,
+        PortraitOrLandscape = 3
+    }
+
+    public partial class OrientationChangedEventArgs : System.EventArgs
+    {
+        public OrientationChangedEventArgs(PageOrientation orientation) { Orientation = orientation; }
+
+        public PageOrientation Orientation { get; private set; }
+    }
 }

@@ -20,6 +20,16 @@ namespace System.Windows
         public Visibility Visibility { get { return Get<Visibility>(); } set { Set(value); } }
         public double Opacity { get { return Get<double>(); } set { Set(value); } }
         public bool IsHitTestVisible { get { return Get<bool>(); } set { Set(value); } }
+        public Size DesiredSize { get; private set; }
+        public Size RenderSize { get; private set; }
+
+        /// <summary>No layout is rebuilt: Measure records the offered size as the desired one.</summary>
+        public void Measure(Size availableSize) { DesiredSize = availableSize; }
+
+        /// <summary>No layout is rebuilt: Arrange records the final rectangle's size.</summary>
+        public void Arrange(Rect finalRect) { RenderSize = new Size(finalRect.Width, finalRect.Height); }
+
+        public void UpdateLayout() { }
 
         protected override T DefaultOf<T>(string name)
         {
@@ -37,20 +47,73 @@ namespace System.Windows
         public double Height { get { return Get<double>(); } set { Set(value); } }
         public Thickness Margin { get { return Get<Thickness>(); } set { Set(value); } }
 
+        private FrameworkElement _parent;
+
         /// <summary>The logical parent, set when the element is placed in a panel, content or list.</summary>
-        public FrameworkElement Parent { get; internal set; }
+        public FrameworkElement Parent
+        {
+            get { return _parent; }
+            internal set
+            {
+                if (_parent == value) return;
+                _parent = value;
+                if (!HasValue("DataContext")) OnDataContextChanged();
+                else RefreshBindings();
+            }
+        }
 
         /// <summary>Its own value if set, otherwise the parent's (inherited down the tree).</summary>
         public object DataContext
         {
             get { return HasValue("DataContext") ? GetValue("DataContext") : (Parent != null ? Parent.DataContext : null); }
-            set { SetValue("DataContext", value); }
+            set
+            {
+                object old = DataContext;
+                SetValue("DataContext", value);
+                if (!ReferenceEquals(old, value)) OnDataContextChanged();
+            }
+        }
+
+        /// <summary>
+        /// The element's effective DataContext changed: its bindings and those of every element
+        /// below it that inherits the value are evaluated again.
+        /// </summary>
+        internal void OnDataContextChanged()
+        {
+            RefreshBindings();
+            RaisePropertyChanged("DataContext");
+            foreach (FrameworkElement child in LogicalChildren.ToList())
+            {
+                if (child.HasValue("DataContext")) child.RefreshBindings();
+                else child.OnDataContextChanged();
+            }
         }
 
         public ResourceDictionary Resources
         {
             get { return Get<ResourceDictionary>() ?? (Resources = new ResourceDictionary()); }
-            set { Set(value); }
+            set { if (value != null) value.Owner = this; Set(value); }
+        }
+
+        public HorizontalAlignment HorizontalAlignment { get { return Get<HorizontalAlignment>(); } set { Set(value); } }
+        public VerticalAlignment VerticalAlignment { get { return Get<VerticalAlignment>(); } set { Set(value); } }
+        public System.Windows.Markup.XmlLanguage Language { get { return Get<System.Windows.Markup.XmlLanguage>(); } set { Set(value); } }
+
+        /// <summary>Setting a style applies its setters to the properties not set on the element itself.</summary>
+        public Style Style
+        {
+            get { return Get<Style>(); }
+            set { Set(value); if (value != null) value.ApplyTo(this); }
+        }
+
+        /// <summary>Looks a resource up on this element, its ancestors, the application and the phone theme.</summary>
+        public object FindResource(object key)
+        {
+            for (FrameworkElement e = this; e != null; e = e.Parent)
+            {
+                if (e.HasValue("Resources") && e.Resources.ContainsKey(key)) return e.Resources.GetOwn(key);
+            }
+            return Application.LookupResource(key);
         }
 
         public event RoutedEventHandler Loaded;
@@ -88,9 +151,19 @@ namespace System.Windows
             if (element != null && element.Parent == this) element.Parent = null;
         }
 
+        private Dictionary<string, object> _nameScope;
+
+        /// <summary>Records an x:Name of the markup this element is the root of (FindName finds it first).</summary>
+        public void RegisterName(string name, object scopedElement)
+        {
+            (_nameScope ?? (_nameScope = new Dictionary<string, object>()))[name] = scopedElement;
+        }
+
         /// <summary>Finds a named element in this element's subtree, or null.</summary>
         public object FindName(string name)
         {
+            object registered;
+            if (_nameScope != null && _nameScope.TryGetValue(name, out registered)) return registered;
             if (Name == name) return this;
             foreach (FrameworkElement child in LogicalChildren)
             {
@@ -115,11 +188,26 @@ namespace System.Windows
     {
         public ResourceDictionary() { }
 
+        /// <summary>The element whose Resources this is; a key not found here is looked up from its parent.</summary>
+        internal FrameworkElement Owner { get; set; }
+
+        /// <summary>Set on the application's dictionary: a key not found falls back to the phone theme.</summary>
+        internal bool IsApplicationDictionary { get; set; }
+
         public new object this[object key]
         {
-            get { object value; return TryGetValue(key, out value) ? value : null; }
+            get
+            {
+                object value;
+                if (TryGetValue(key, out value)) return value;
+                if (Owner != null) return Owner.Parent != null ? Owner.Parent.FindResource(key) : Application.LookupResource(key);
+                if (IsApplicationDictionary) return PhoneTheme.Lookup(key);
+                return null;
+            }
             set { base[key] = value; }
         }
+
+        internal object GetOwn(object key) { object value; return TryGetValue(key, out value) ? value : null; }
 
         public bool Contains(object key) { return ContainsKey(key); }
     }

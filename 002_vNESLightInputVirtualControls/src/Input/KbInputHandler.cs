@@ -1,0 +1,148 @@
+using System;
+using System.Collections.Generic;
+using Microsoft.Xna.Framework.Input;
+
+namespace vNESLight.Input
+{
+    /// <summary>
+    /// The eight buttons of a NES pad, in the order the pad reports them.
+    /// </summary>
+    public enum PadButton
+    {
+        A = 0,
+        B = 1,
+        Select = 2,
+        Start = 3,
+        Up = 4,
+        Down = 5,
+        Left = 6,
+        Right = 7
+    }
+
+    /// <summary>
+    /// The first pad of the emulator: maps key codes to the eight pad buttons. Two sources press
+    /// buttons: the hardware keyboard, read by Update, and the on-screen controller, which sends
+    /// KeyDown/KeyUp with the key codes of its hitboxes. A button is pressed while either source
+    /// presses it. The core reads the pad through IsPressed or PadState.
+    /// </summary>
+    public class KbInputHandler
+    {
+        /// <summary>
+        /// The key codes the on-screen layouts send, in the order SetKeys takes: the arrows for Up,
+        /// Down, Left, Right; 88 (X, right action button) A; 90 (Z, left action button) B; 162 (left
+        /// Control, left menu button) Select; 72 (H, right menu button) Start.
+        /// </summary>
+        private static readonly int[] DefaultKeys = { 38, 40, 37, 39, 88, 90, 162, 72 };
+
+        /// <summary>The pad button each position of the SetKeys order stands for.</summary>
+        private static readonly PadButton[] KeyOrder =
+        {
+            PadButton.Up, PadButton.Down, PadButton.Left, PadButton.Right,
+            PadButton.A, PadButton.B, PadButton.Select, PadButton.Start
+        };
+
+        private readonly object _sync = new object();
+        // key code of each pad button, indexed by PadButton
+        private readonly int[] _map = new int[8];
+        private readonly bool[] _keyboardPressed = new bool[8];
+        private readonly HashSet<int> _virtualKeys = new HashSet<int>();
+
+        public KbInputHandler()
+        {
+            SetKeyCodes(DefaultKeys);
+        }
+
+        /// <summary>
+        /// Takes the keys in the order Up, Down, Left, Right, A, B, Select, Start.
+        /// </summary>
+        public void SetKeys(Keys[] keys)
+        {
+            if (keys == null) throw new ArgumentNullException("keys");
+            if (keys.Length < KeyOrder.Length) throw new ArgumentException("Eight keys are needed: Up, Down, Left, Right, A, B, Select, Start.", "keys");
+
+            int[] codes = new int[KeyOrder.Length];
+            for (int i = 0; i < codes.Length; i++)
+            {
+                codes[i] = (int)keys[i];
+            }
+            SetKeyCodes(codes);
+        }
+
+        private void SetKeyCodes(int[] codes)
+        {
+            lock (_sync)
+            {
+                for (int i = 0; i < KeyOrder.Length; i++)
+                {
+                    _map[(int)KeyOrder[i]] = codes[i];
+                }
+                Array.Clear(_keyboardPressed, 0, _keyboardPressed.Length);
+            }
+        }
+
+        /// <summary>
+        /// Reads the hardware keyboard and presses the buttons whose keys are held.
+        /// </summary>
+        public void Update()
+        {
+            KeyboardState state = Keyboard.GetState();
+            lock (_sync)
+            {
+                for (int i = 0; i < _map.Length; i++)
+                {
+                    _keyboardPressed[i] = state.IsKeyDown((Keys)_map[i]);
+                }
+            }
+        }
+
+        /// <summary>The on-screen controller holds the key with this code.</summary>
+        public void KeyDown(int keyCode)
+        {
+            lock (_sync)
+            {
+                _virtualKeys.Add(keyCode);
+            }
+        }
+
+        /// <summary>The on-screen controller lets go of the key with this code.</summary>
+        public void KeyUp(int keyCode)
+        {
+            lock (_sync)
+            {
+                _virtualKeys.Remove(keyCode);
+            }
+        }
+
+        public bool IsPressed(PadButton button)
+        {
+            int index = (int)button;
+            if (index < 0 || index >= _map.Length) throw new ArgumentOutOfRangeException("button");
+            lock (_sync)
+            {
+                return _keyboardPressed[index] || _virtualKeys.Contains(_map[index]);
+            }
+        }
+
+        /// <summary>As IsPressed(PadButton), with the button as its number (A = 0 ... Right = 7).</summary>
+        public bool IsPressed(int padButton)
+        {
+            return IsPressed((PadButton)padButton);
+        }
+
+        /// <summary>
+        /// All eight buttons at once: bit n is set while the button numbered n (PadButton) is pressed.
+        /// </summary>
+        public byte PadState
+        {
+            get
+            {
+                int state = 0;
+                for (int i = 0; i < _map.Length; i++)
+                {
+                    if (IsPressed((PadButton)i)) state |= 1 << i;
+                }
+                return (byte)state;
+            }
+        }
+    }
+}

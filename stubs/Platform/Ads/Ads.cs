@@ -1,0 +1,78 @@
+// Stand-in for the phone ad SDK (Microsoft.Advertising, Microsoft.Advertising.Mobile.Xna): ads
+// are kept as placed rectangles and counted as updated and drawn; nothing is fetched or shown
+// (no network).
+using System;
+using System.Collections.Generic;
+using Microsoft.Xna.Framework;
+
+namespace Microsoft.Advertising
+{
+    public partial class AdErrorEventArgs : EventArgs
+    {
+        public AdErrorEventArgs(Exception error) { Error = error; }
+        public Exception Error { get; private set; }
+    }
+}
+
+namespace Microsoft.Advertising.Mobile.Xna
+{
+    /// <summary>One banner placed on the game screen.</summary>
+    public partial class DrawableAd
+    {
+        internal DrawableAd(string adUnitId, Rectangle displayRectangle)
+        {
+            AdUnitId = adUnitId;
+            DisplayRectangle = displayRectangle;
+        }
+
+        public string AdUnitId { get; private set; }
+        public Rectangle DisplayRectangle { get; set; }
+
+        public event EventHandler<Microsoft.Advertising.AdErrorEventArgs> ErrorOccurred;
+    }
+
+    /// <summary>The game's ads: created, updated, drawn and removed by the page.</summary>
+    public partial class AdComponent
+    {
+        private readonly List<DrawableAd> _ads = new List<DrawableAd>();
+
+        private AdComponent(string applicationId) { ApplicationId = applicationId; }
+
+        public static AdComponent Current { get; private set; }
+
+        public string ApplicationId { get; private set; }
+
+        /// <summary>The ads now placed.</summary>
+        public IList<DrawableAd> Ads { get { return _ads.AsReadOnly(); } }
+
+        public TimeSpan ElapsedTime { get; private set; }
+        public int DrawCount { get; private set; }
+
+        public static void Initialize(string applicationId)
+        {
+            Current = new AdComponent(applicationId);
+        }
+
+        public DrawableAd CreateAd(string adUnitId, Rectangle displayRectangle)
+        {
+            var ad = new DrawableAd(adUnitId, displayRectangle);
+            _ads.Add(ad);
+            return ad;
+        }
+
+        public void RemoveAll()
+        {
+            _ads.Clear();
+        }
+
+        public void Update(TimeSpan elapsedTime)
+        {
+            ElapsedTime += elapsedTime;
+        }
+
+        public void Draw()
+        {
+            if (_ads.Count > 0) DrawCount++;
+        }
+    }
+}

@@ -1,0 +1,74 @@
+// Stand-in for the phone UI runtime's drawing values (System.Windows.Media): colours, brushes,
+// font families, image sources and the transform type. Nothing is drawn; they are values the
+// elements keep and the phone host prints.
+using System;
+using System.Globalization;
+using System.Reflection;
+
+namespace System.Windows.Media
+{
+    public partial struct Color
+    {
+        public byte A, R, G, B;
+
+        public static Color FromArgb(byte a, byte r, byte g, byte b) { return new Color { A = a, R = r, G = g, B = b }; }
+
+        public override string ToString() { return string.Format("#{0:X2}{1:X2}{2:X2}{3:X2}", A, R, G, B); }
+
+        /// <summary>Reads "#AARRGGBB", "#RRGGBB", "#RGB" or a named colour ("White").</summary>
+        public static Color Parse(string text)
+        {
+            text = text.Trim();
+            if (text.StartsWith("#"))
+            {
+                string hex = text.Substring(1);
+                if (hex.Length == 3 || hex.Length == 4)
+                {
+                    string longer = string.Empty;
+                    foreach (char c in hex) longer += new string(c, 2);
+                    hex = longer;
+                }
+                if (hex.Length == 6) hex = "FF" + hex;
+                uint argb = uint.Parse(hex, NumberStyles.HexNumber, CultureInfo.InvariantCulture);
+                return FromArgb((byte)(argb >> 24), (byte)(argb >> 16), (byte)(argb >> 8), (byte)argb);
+            }
+            PropertyInfo named = typeof(Colors).GetProperty(text, BindingFlags.Public | BindingFlags.Static | BindingFlags.IgnoreCase);
+            if (named == null) throw new FormatException("Unknown colour " + text);
+            return (Color)named.GetValue(null, null);
+        }
+    }
+
+    public static partial class Colors
+    {
+        public static Color Black { get { return Color.FromArgb(0xFF, 0x00, 0x00, 0x00); } }
+        public static Color White { get { return Color.FromArgb(0xFF, 0xFF, 0xFF, 0xFF); } }
+        public static Color Red { get { return Color.FromArgb(0xFF, 0xFF, 0x00, 0x00); } }
+        public static Color Green { get { return Color.FromArgb(0xFF, 0x00, 0x80, 0x00); } }
+        public static Color Transparent { get { return Color.FromArgb(0x00, 0xFF, 0xFF, 0xFF); } }
+    }
+
+    public partial class Brush : DependencyObject { }
+
+    public partial class SolidColorBrush : Brush
+    {
+        public SolidColorBrush() { }
+        public SolidColorBrush(Color color) { Color = color; }
+
+        public Color Color { get { return Get<Color>(); } set { Set(value); } }
+
+        public override string ToString() { return Color.ToString(); }
+    }
+
+    public partial class FontFamily
+    {
+        public FontFamily(string familyName) { Source = familyName; }
+        public string Source { get; private set; }
+        public override string ToString() { return Source; }
+    }
+
+    public partial class ImageSource : DependencyObject { }
+
+    public enum Stretch { None = 0, Fill = 1, Uniform = 2, UniformToFill = 3 }
+
+    public partial class Transform : DependencyObject { }
+}
