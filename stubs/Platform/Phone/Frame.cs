@@ -35,7 +35,6 @@ namespace Microsoft.Phone.Controls
         public event NavigatedEventHandler Navigated;
         public event NavigatingCancelEventHandler Navigating;
         public event NavigationFailedEventHandler NavigationFailed;
-        public event EventHandler<OrientationChangedEventArgs> OrientationChanged;
 
         /// <summary>The URI of the page shown (as navigated to, with its query).</summary>
         public Uri CurrentSource { get; private set; }
@@ -170,8 +169,7 @@ namespace Microsoft.Phone.Controls
         {
             _deviceOrientation = orientation;
             PhoneApplicationPage page = Content as PhoneApplicationPage;
-            if (page != null && page.ApplyOrientation(orientation, true) && OrientationChanged != null)
-                OrientationChanged(this, new OrientationChangedEventArgs(page.Orientation));
+            if (page != null) page.ApplyOrientation(orientation, true);
         }
 
         /// <summary>

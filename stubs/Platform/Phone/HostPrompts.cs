@@ -84,9 +84,6 @@ namespace Microsoft.Phone.Controls
     {
         private static readonly List<HostPrompt> _open = new List<HostPrompt>();
 
-        /// <summary>Raised on the opening thread after a prompt is registered.</summary>
-        public static event Action<HostPrompt> Opened;
-
         /// <summary>
         /// Registers an open prompt. <paramref name="answer"/> gets the pressed button's index or -1
         /// when dismissed. Pass <paramref name="runOnAnsweringThread"/> true when the opener blocks
@@ -96,8 +93,6 @@ namespace Microsoft.Phone.Controls
         {
             var prompt = new HostPrompt(kind, title, text, buttons, answer, runOnAnsweringThread);
             lock (_open) { _open.Add(prompt); }
-            Action<HostPrompt> handler = Opened;
-            if (handler != null) handler(prompt);
             return prompt;
         }
 

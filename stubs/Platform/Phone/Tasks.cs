@@ -19,14 +19,12 @@ namespace Microsoft.Phone.Tasks
     public partial class EmailComposeTask
     {
         public string To { get; set; }
-        public string Cc { get; set; }
         public string Subject { get; set; }
         public string Body { get; set; }
 
         public void Show()
         {
-            HostOutput.WriteLine("[email] to: " + To + (string.IsNullOrEmpty(Cc) ? "" : " cc: " + Cc)
-                + " | subject: " + Subject + (string.IsNullOrEmpty(Body) ? "" : " | body: " + Body));
+            HostOutput.WriteLine("[email] to: " + To + " | subject: " + Subject + (string.IsNullOrEmpty(Body) ? "" : " | body: " + Body));
         }
     }
 }
