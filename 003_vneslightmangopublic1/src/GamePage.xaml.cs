@@ -777,19 +777,19 @@ namespace vneslightmangopublic1
                 // The portrait controller is used here even in landscape, so it has to exist.
                 // Keyboard mode fills the game area with black.
                 portraitController.Data.Gamescreen.ClearColor = Color.Black;
-                // The key list comes in the order A, B, Select, Start, Left, Right, Up, Down. It
-                // is rearranged into the order Up, Down, Left, Right, A, B, Select, Start that
-                // SetKeys takes.
+                // The key list comes in the stored order Up, Down, Left, Right, Start, Select, A,
+                // B. It is rearranged into the order Up, Down, Left, Right, A, B, Select, Start
+                // that SetKeys takes.
                 Keys[] keys = new[]
                 {
-                    order[6], // Up
-                    order[7], // Down
-                    order[4], // Left
-                    order[5], // Right
-                    order[0], // A
-                    order[1], // B
-                    order[2], // Select
-                    order[3]  // Start
+                    order[0], // Up
+                    order[1], // Down
+                    order[2], // Left
+                    order[3], // Right
+                    order[6], // A
+                    order[7], // B
+                    order[5], // Select
+                    order[4]  // Start
                 };
                 _vNes.kbJoy1.SetKeys(keys);
             }

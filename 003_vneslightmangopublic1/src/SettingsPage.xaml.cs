@@ -21,6 +21,8 @@ using vneslightmangopublic1.ViewModel;
         {
 			InitializeComponent();
 			Loaded += OnLoaded;
+			// Leaving the page saves the settings through the view model's save command.
+			NavigatedFrom += (s, e) => App.Locator.Settings.DoSaveChanges.Execute(null);
 		}
 
         bool _isLoaded;

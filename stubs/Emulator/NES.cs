@@ -3,10 +3,12 @@
 // header; each cpu.emulate() advances one frame, reads the pad through kbJoy1, keeps the pad and a
 // scroll position in the work RAM and, unless FrameSkip, draws a 256x240 RGB565 picture made from
 // the ROM's tiles, scrolled by the pad's arrows and tinted by its other buttons. The battery RAM
-// counts the frames played; rom.closeRom() writes it to the SRAM path.
+// counts the frames played; rom.closeRom() writes it to the SRAM path. The phone host hears
+// (HostOutput) when the pad the game reads changes and when the sound starts or stops.
 using System;
 using System.IO;
 using System.IO.IsolatedStorage;
+using Microsoft.Phone.Controls;
 using vNESLight.Input;
 
 namespace vNESLight.Core
@@ -138,6 +140,7 @@ namespace vNESLight.Core
 
             byte pad = _nes.ReadPad();
             var ram = _nes.Ram;
+            if (pad != ram[NES.RamPad]) HostOutput.WriteLine("[core] pad: " + PadNames(pad));
             ram[NES.RamPad] = pad;
             int dx = ((pad >> NES.PadRight) & 1) - ((pad >> NES.PadLeft) & 1);
             int dy = ((pad >> NES.PadDown) & 1) - ((pad >> NES.PadUp) & 1);
@@ -148,6 +151,14 @@ namespace vNESLight.Core
             _nes.rom.CountPlayedFrame();
 
             if (!FrameSkip) _nes.ppu.renderFrame();
+        }
+
+        private static string PadNames(byte pad)
+        {
+            var names = new System.Collections.Generic.List<string>();
+            for (int i = 0; i < 8; i++)
+                if ((pad & (1 << i)) != 0) names.Add(((PadButton)i).ToString());
+            return names.Count == 0 ? "none" : string.Join(", ", names);
         }
     }
 
@@ -244,8 +255,17 @@ namespace vNESLight.Core
             FrameRate = rate;
         }
 
-        public void start() { IsPlaying = true; }
-        public void stop() { IsPlaying = false; }
+        public void start()
+        {
+            IsPlaying = true;
+            HostOutput.WriteLine("[core] sound on at " + FrameRate + " Hz");
+        }
+
+        public void stop()
+        {
+            if (IsPlaying) HostOutput.WriteLine("[core] sound off");
+            IsPlaying = false;
+        }
     }
 
     public partial class ROM

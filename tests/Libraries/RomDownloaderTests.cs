@@ -13,7 +13,7 @@ namespace Tests.Libraries
     public class RomDownloaderTests
     {
         /// <summary>A one-request-at-a-time HTTP server on 127.0.0.1 answering with the given handler.</summary>
-        private sealed class LocalServer : IDisposable
+        internal sealed class LocalServer : IDisposable
         {
             private readonly HttpListener _listener = new HttpListener();
             public readonly int Port = FreePort();
@@ -50,7 +50,7 @@ namespace Tests.Libraries
             return port;
         }
 
-        private static void Answer(HttpListenerContext context, int status, byte[] body)
+        internal static void Answer(HttpListenerContext context, int status, byte[] body)
         {
             context.Response.StatusCode = status;
             context.Response.OutputStream.Write(body, 0, body.Length);

@@ -49,9 +49,9 @@ namespace vneslightmangopublic1.DB
 
         public static void RefreshItem(object item)
         {
-            // Overwrites in-memory values with the database values, discarding unsaved changes to
-            // this item, then submits any other pending changes.
-            NesDB.Refresh(RefreshMode.OverwriteCurrentValues, item);
+            // Reloads the database values but keeps this item's unsaved changes, which the
+            // submit then writes.
+            NesDB.Refresh(RefreshMode.KeepChanges, item);
             SubmitChanges();
         }
 

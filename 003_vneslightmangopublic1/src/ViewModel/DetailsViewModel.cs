@@ -247,7 +247,8 @@ namespace vneslightmangopublic1.ViewModel
 			};
 
 
-            // Only the pin button is added; the play button built above is not placed on the bar.
+            // The play button comes first, then the pin button.
+            bar.Buttons.Add(loadandplay);
             bar.Buttons.Add(pinentryStat);
 			bar.MenuItems.Add(deleteSRAM);
 			bar.MenuItems.Add(deleteentry);

@@ -1,6 +1,6 @@
 // Stand-in for the phone ad SDK (Microsoft.Advertising, Microsoft.Advertising.Mobile.Xna): ads
 // are kept as placed rectangles and counted as updated and drawn; nothing is fetched or shown
-// (no network).
+// (no network). The phone host hears (HostOutput) where a banner is placed and when they go.
 using System;
 using System.Collections.Generic;
 using Microsoft.Xna.Framework;
@@ -57,11 +57,14 @@ namespace Microsoft.Advertising.Mobile.Xna
         {
             var ad = new DrawableAd(adUnitId, displayRectangle);
             _ads.Add(ad);
+            Microsoft.Phone.Controls.HostOutput.WriteLine("[ad] banner at " + displayRectangle.X + "," + displayRectangle.Y
+                + " " + displayRectangle.Width + "x" + displayRectangle.Height);
             return ad;
         }
 
         public void RemoveAll()
         {
+            if (_ads.Count > 0) Microsoft.Phone.Controls.HostOutput.WriteLine("[ad] banners removed");
             _ads.Clear();
         }
 
