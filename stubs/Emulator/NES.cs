@@ -1,10 +1,11 @@
 // Stand-in for the emulator core (vNESLight.Core.NES and its parts cpu, ppu, papu, rom, kbJoy1).
-// It does not run the game's code: init reads the ROM from isolated storage and refuses a bad iNES
-// header; each cpu.emulate() advances one frame, reads the pad through kbJoy1, keeps the pad and a
-// scroll position in the work RAM and, unless FrameSkip, draws a 256x240 RGB565 picture made from
-// the ROM's tiles, scrolled by the pad's arrows and tinted by its other buttons. The battery RAM
-// counts the frames played; rom.closeRom() writes it to the SRAM path. The phone host hears
-// (HostOutput) when the pad the game reads changes and when the sound starts or stops.
+// It does not run the game's code: init reads the ROM from isolated storage into rom and refuses a
+// bad iNES header (rom then stays empty); each cpu.emulate() advances one frame, reads the pad
+// through kbJoy1, keeps the pad and a scroll position in the work RAM and, unless FrameSkip, draws
+// a 256x240 RGB565 picture made from the ROM's tiles, scrolled by the pad's arrows and tinted by
+// its other buttons. The battery RAM counts the frames played; rom.closeRom() writes it to the SRAM
+// path. The phone host hears (HostOutput) when the pad the game reads changes and when the sound
+// starts or stops.
 using System;
 using System.IO;
 using System.IO.IsolatedStorage;
@@ -55,7 +56,8 @@ namespace vNESLight.Core
         /// <summary>Loads the ROM at romPath (isolated storage) and the battery RAM from sramPath if it exists.</summary>
         public void init(string romPath, string sramPath)
         {
-            rom = ROM.Load(romPath, sramPath);
+            rom = new ROM(romPath, sramPath);
+            rom.Load();
             papu.init();
             Reset();
             Current = this;
@@ -66,7 +68,8 @@ namespace vNESLight.Core
         {
             if (rom == null) throw new InvalidOperationException("No ROM is loaded.");
             var saveRam = rom.SaveRam;
-            rom = ROM.Load(rom.Path, rom.SramPath);
+            rom = new ROM(rom.Path, rom.SramPath);
+            rom.Load();
             Array.Copy(saveRam, rom.SaveRam, saveRam.Length);
             Reset();
         }
@@ -274,8 +277,6 @@ namespace vNESLight.Core
 
         public string Path { get; private set; }
         public string SramPath { get; private set; }
-        public int PrgBanks { get; private set; }
-        public int ChrBanks { get; private set; }
         public bool HasBattery { get; private set; }
         public byte[] PrgRom { get; private set; }
         public byte[] ChrRom { get; private set; }
@@ -292,13 +293,21 @@ namespace vNESLight.Core
             BitConverter.TryWriteBytes(new Span<byte>(SaveRam, 0, 4), PlayedFrames + 1);
         }
 
-        internal static ROM Load(string path, string sramPath)
+        public ROM(string path, string sramPath)
+        {
+            Path = path;
+            SramPath = sramPath;
+            SaveRam = new byte[SaveRamSize];
+        }
+
+        /// <summary>Reads the ROM file; a file that is not a valid iNES ROM is refused (and stays empty).</summary>
+        internal void Load()
         {
             byte[] data;
             using (var store = IsolatedStorageFile.GetUserStoreForApplication())
             {
-                if (!store.FileExists(path)) throw new FileNotFoundException("The ROM file is missing.", path);
-                using (var stream = store.OpenFile(path, FileMode.Open, FileAccess.Read))
+                if (!store.FileExists(Path)) throw new FileNotFoundException("The ROM file is missing.", Path);
+                using (var stream = store.OpenFile(Path, FileMode.Open, FileAccess.Read))
                 using (var memory = new MemoryStream())
                 {
                     stream.CopyTo(memory);
@@ -307,27 +316,18 @@ namespace vNESLight.Core
             }
 
             if (data.Length < HeaderSize || data[0] != 'N' || data[1] != 'E' || data[2] != 'S' || data[3] != 0x1A)
-                throw new InvalidDataException("Not an iNES file: " + path);
-            var rom = new ROM
-            {
-                Path = path,
-                SramPath = sramPath,
-                PrgBanks = data[4],
-                ChrBanks = data[5],
-                HasBattery = (data[6] & 0x02) != 0,
-                SaveRam = new byte[SaveRamSize]
-            };
+                throw new InvalidDataException("Not an iNES file: " + Path);
             int offset = HeaderSize + ((data[6] & 0x04) != 0 ? TrainerSize : 0);
-            int prgSize = rom.PrgBanks * PrgBankSize, chrSize = rom.ChrBanks * ChrBankSize;
-            if (rom.PrgBanks == 0 || data.Length < offset + prgSize + chrSize)
-                throw new InvalidDataException("The iNES header does not match the file: " + path);
-            rom.PrgRom = new byte[prgSize];
-            Array.Copy(data, offset, rom.PrgRom, 0, prgSize);
-            rom.ChrRom = new byte[chrSize];
-            Array.Copy(data, offset + prgSize, rom.ChrRom, 0, chrSize);
+            int prgSize = data[4] * PrgBankSize, chrSize = data[5] * ChrBankSize;
+            if (prgSize == 0 || data.Length < offset + prgSize + chrSize)
+                throw new InvalidDataException("The iNES header does not match the file: " + Path);
+            PrgRom = new byte[prgSize];
+            Array.Copy(data, offset, PrgRom, 0, prgSize);
+            ChrRom = new byte[chrSize];
+            Array.Copy(data, offset + prgSize, ChrRom, 0, chrSize);
+            HasBattery = (data[6] & 0x02) != 0;
 
-            rom.LoadSaveRam();
-            return rom;
+            LoadSaveRam();
         }
 
         private void LoadSaveRam()
@@ -344,7 +344,7 @@ namespace vNESLight.Core
             }
         }
 
-        /// <summary>Writes the battery RAM to the SRAM path (games with a battery only).</summary>
+        /// <summary>Writes the battery RAM to the SRAM path (games with a battery only; a refused ROM has none).</summary>
         public void closeRom()
         {
             if (!HasBattery || string.IsNullOrEmpty(SramPath)) return;

@@ -54,19 +54,25 @@ namespace PhoneHosting
         {
             string output = string.Empty;
             if (IsRunning) output = Run("close");
-            Stop();
+            return output + Open("Start", uri);
+        }
 
+        /// <summary>Stops the session and opens the app in a new one (a fresh load context) with Start or Resume.</summary>
+        private string Open(string method, string arg)
+        {
+            Stop();
             string folder = Path.GetDirectoryName(typeof(PhoneHost).Assembly.Location);
             var context = new SessionLoadContext(folder);
             Assembly hostAssembly = context.LoadFromAssemblyPath(typeof(PhoneHost).Assembly.Location);
             _sessionType = hostAssembly.GetType(typeof(PhoneSession).FullName, true);
             _session = Activator.CreateInstance(_sessionType, AppTypeName, Trial, QuietMilliseconds, CapMilliseconds);
-            return output + Call("Start", uri);
+            return Call(method, arg);
         }
 
         /// <summary>
-        /// Runs one command line (see DESIGN.md) and waits until the UI thread is idle; answers
-        /// what the app printed and what the command shows. "launch &lt;uri&gt;" starts the app afresh.
+        /// Runs one command line (see the README) and waits until the UI thread is idle; answers
+        /// what the app printed and what the command shows. "launch &lt;uri&gt;" starts the app afresh,
+        /// "activate tombstoned" brings it back in a new load context.
         /// </summary>
         public string Run(string command)
         {
@@ -77,6 +83,8 @@ namespace PhoneHosting
                 return Start(uri.Length == 0 ? DefaultUri : uri);
             }
             if (_session == null) return "[app not running]" + Environment.NewLine;
+            // Like the phone: a tombstoned app comes back as a new process, at the pages it showed.
+            if (IsRunning && line.Equals("activate tombstoned", StringComparison.OrdinalIgnoreCase)) return Open("Resume", Call("Journal"));
             return Call("Execute", line);
         }
 

@@ -71,6 +71,37 @@ namespace PhoneHosting
         /// <summary>Creates the app, raises Launching, navigates to the first page; answers the screen.</summary>
         public string Start(string uri)
         {
+            return Open(() =>
+            {
+                if (PhoneApplicationService.Current != null) PhoneApplicationService.Current.RaiseLaunching();
+                _frame.Navigate(new Uri(uri, UriKind.Relative));
+            }) + Screen();
+        }
+
+        /// <summary>
+        /// A tombstoned app's return: creates the app, raises Activated (instance not preserved) and
+        /// navigates again to the last page of <paramref name="journal"/> (Journal's lines), the
+        /// others on the back stack.
+        /// </summary>
+        public string Resume(string journal)
+        {
+            Uri[] pages = journal.Split('\n').Select(u => new Uri(u, UriKind.Relative)).ToArray();
+            return Open(() =>
+            {
+                if (PhoneApplicationService.Current != null) PhoneApplicationService.Current.RaiseActivated(false);
+                _frame.Restore(pages.Take(pages.Length - 1), pages.Last());
+            }) + "[app activated, instance not preserved]" + Environment.NewLine;
+        }
+
+        /// <summary>The addresses of the pages on the back stack (oldest first) and of the page shown, a line each.</summary>
+        public string Journal()
+        {
+            return OnUi(() => string.Join("\n", _frame.BackStack.Reverse().Select(e => e.Source).Append(_frame.CurrentSource).Select(u => u.OriginalString)));
+        }
+
+        /// <summary>Creates the app on the UI thread, then runs <paramref name="begin"/> there; answers what it printed.</summary>
+        private string Open(Action begin)
+        {
             OnUi(() =>
             {
                 try
@@ -88,11 +119,10 @@ namespace PhoneHosting
                     IsClosed = true;
                     return null;
                 }
-                if (PhoneApplicationService.Current != null) PhoneApplicationService.Current.RaiseLaunching();
-                _frame.Navigate(new Uri(uri, UriKind.Relative));
+                begin();
                 return null;
             });
-            return TakeOutput() + Screen();
+            return TakeOutput();
         }
 
         public string Stop()
@@ -167,15 +197,12 @@ namespace PhoneHosting
                         return "[app deactivated]";
                     });
                 case "activate":
+                    return OnUi(() =>
                     {
-                        bool preserved = !arg.Equals("tombstoned", StringComparison.OrdinalIgnoreCase);
-                        return OnUi(() =>
-                        {
-                            if (PhoneApplicationService.Current != null) PhoneApplicationService.Current.RaiseActivated(preserved);
-                            _frame.ReturnToApp();
-                            return "[app activated" + (preserved ? "" : ", instance not preserved") + "]";
-                        });
-                    }
+                        if (PhoneApplicationService.Current != null) PhoneApplicationService.Current.RaiseActivated(true);
+                        _frame.ReturnToApp();
+                        return "[app activated]";
+                    });
                 case "close":
                     return OnUi(() => { CloseApp(); return null; });
                 case "tiles":

@@ -154,7 +154,7 @@ namespace Tests.App
         }
 
         [Fact]
-        public void ABrokenRomOrAnUnknownGameShowsWhyAndTheUnknownGoesBack()
+        public void ABrokenRomOrAnUnknownGameShowsWhyAndBothGoBack()
         {
             using (var app = new AppSession())
             {
@@ -163,6 +163,11 @@ namespace Tests.App
                 string broken = Run(app, "tap Bravo Demo", "screen");
                 Assert.Contains("\"Error\": Unable to load game. [Ok]", broken);
                 Assert.DoesNotContain("[ad]", broken);
+                string left = Run(app, "answer Ok", "back", "tap main menu", "screen");
+                Assert.DoesNotContain("[exception", left);
+                Assert.Contains("page /MainPage.xaml", left);
+                Assert.False(AppSession.FileExists("sav/Bravo Demo.sram"));
+                Assert.Equal(new[] { "A" }, Pads(Run(app, "tap Alpha Demo", "touch 430 650", "frames 2")));
 
                 string unknown = app.Run("launch /GamePage.xaml?index=99");
                 Assert.Contains("\"Load error\": Unable to find the game in the local database. [Ok]", unknown);

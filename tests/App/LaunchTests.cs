@@ -105,6 +105,25 @@ namespace Tests.App
         }
 
         [Fact]
+        public void ATombstonedReturnIsAFreshAppAtTheSamePages()
+        {
+            using (var app = new AppSession())
+            {
+                Environment.SetEnvironmentVariable("VNES_KEYBOARD", "true");
+                app.Start();
+                foreach (string command in new[] { "answer ok", "tap settings", "tap keyboard", "deactivate" }) app.Run(command);
+                Assert.Contains("[app activated, instance not preserved]", app.Run("activate tombstoned"));
+                Assert.Contains("page /SettingsPage.xaml", app.Screen());
+
+                foreach (string command in new[] { "tap a", "key F down", "key F up", "tap close" }) app.Run(command);
+                app.Run("back");
+                Assert.Contains("page /MainPage.xaml", app.Screen());
+                app.Run("close");
+                Assert.Contains("Button #a \"F\"", app.Start("/SettingsPage.xaml"));
+            }
+        }
+
+        [Fact]
         public void AStoreWithTheOldDatabaseIsCleanedUpAndStartsAfresh()
         {
             using (var app = new AppSession())

@@ -85,12 +85,8 @@ namespace Microsoft.Phone.Controls
             if (old != null && !navigating.Cancel) old.OnNavigatingFrom(navigating);
             if (navigating.Cancel) return;
 
-            PhoneApplicationPage page;
-            if (entry != null)
-            {
-                page = entry.Page;
-            }
-            else
+            PhoneApplicationPage page = entry == null ? null : entry.Page;
+            if (page == null)
             {
                 try
                 {
@@ -141,6 +137,16 @@ namespace Microsoft.Phone.Controls
             if (Navigated != null) Navigated(this, args);
             page.OnNavigatedTo(args);
             UpdateLoaded();
+        }
+
+        /// <summary>
+        /// A tombstoned app's return: the back stack holds the earlier pages' addresses (their pages
+        /// are made again when the user goes back) and the page shown is made again and navigated to.
+        /// </summary>
+        public void Restore(IEnumerable<Uri> backStack, Uri current)
+        {
+            foreach (Uri source in backStack) _backStack.Add(new JournalEntry(source, null));
+            Dispatcher.BeginInvoke(() => NavigateNow(current, NavigationMode.Back, null));
         }
 
         /// <summary>

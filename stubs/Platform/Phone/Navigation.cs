@@ -67,7 +67,7 @@ namespace System.Windows.Navigation
 
         public Uri Source { get; private set; }
 
-        /// <summary>The page instance kept alive while on the back stack.</summary>
+        /// <summary>The page instance kept alive while on the back stack (none after a tombstoned return).</summary>
         internal PhoneApplicationPage Page { get; private set; }
     }
 
