@@ -41,7 +41,6 @@ namespace vNESLight.Input
             PadButton.A, PadButton.B, PadButton.Select, PadButton.Start
         };
 
-        private readonly object _sync = new object();
         // key code of each pad button, indexed by PadButton
         private readonly int[] _map = new int[8];
         private readonly bool[] _keyboardPressed = new bool[8];
@@ -57,9 +56,6 @@ namespace vNESLight.Input
         /// </summary>
         public void SetKeys(Keys[] keys)
         {
-            if (keys == null) throw new ArgumentNullException("keys");
-            if (keys.Length < KeyOrder.Length) throw new ArgumentException("Eight keys are needed: Up, Down, Left, Right, A, B, Select, Start.", "keys");
-
             int[] codes = new int[KeyOrder.Length];
             for (int i = 0; i < codes.Length; i++)
             {
@@ -70,14 +66,11 @@ namespace vNESLight.Input
 
         private void SetKeyCodes(int[] codes)
         {
-            lock (_sync)
+            for (int i = 0; i < KeyOrder.Length; i++)
             {
-                for (int i = 0; i < KeyOrder.Length; i++)
-                {
-                    _map[(int)KeyOrder[i]] = codes[i];
-                }
-                Array.Clear(_keyboardPressed, 0, _keyboardPressed.Length);
+                _map[(int)KeyOrder[i]] = codes[i];
             }
+            Array.Clear(_keyboardPressed, 0, _keyboardPressed.Length);
         }
 
         /// <summary>
@@ -86,47 +79,28 @@ namespace vNESLight.Input
         public void Update()
         {
             KeyboardState state = Keyboard.GetState();
-            lock (_sync)
+            for (int i = 0; i < _map.Length; i++)
             {
-                for (int i = 0; i < _map.Length; i++)
-                {
-                    _keyboardPressed[i] = state.IsKeyDown((Keys)_map[i]);
-                }
+                _keyboardPressed[i] = state.IsKeyDown((Keys)_map[i]);
             }
         }
 
         /// <summary>The on-screen controller holds the key with this code.</summary>
         public void KeyDown(int keyCode)
         {
-            lock (_sync)
-            {
-                _virtualKeys.Add(keyCode);
-            }
+            _virtualKeys.Add(keyCode);
         }
 
         /// <summary>The on-screen controller lets go of the key with this code.</summary>
         public void KeyUp(int keyCode)
         {
-            lock (_sync)
-            {
-                _virtualKeys.Remove(keyCode);
-            }
+            _virtualKeys.Remove(keyCode);
         }
 
         public bool IsPressed(PadButton button)
         {
             int index = (int)button;
-            if (index < 0 || index >= _map.Length) throw new ArgumentOutOfRangeException("button");
-            lock (_sync)
-            {
-                return _keyboardPressed[index] || _virtualKeys.Contains(_map[index]);
-            }
-        }
-
-        /// <summary>As IsPressed(PadButton), with the button as its number (A = 0 ... Right = 7).</summary>
-        public bool IsPressed(int padButton)
-        {
-            return IsPressed((PadButton)padButton);
+            return _keyboardPressed[index] || _virtualKeys.Contains(_map[index]);
         }
 
         /// <summary>

@@ -10,7 +10,6 @@ namespace vNESLight.Input
     /// </summary>
     public static class VirtualControllerDataCache
     {
-        private static readonly object Sync = new object();
         private static VirtualControllerData _landscape;
         private static bool _landscapeIsTrial;
         private static VirtualControllerData _portrait;
@@ -18,42 +17,33 @@ namespace vNESLight.Input
 
         public static VirtualControllerData GetLandscapeController(bool isTrial)
         {
-            lock (Sync)
+            if (_landscape == null || _landscapeIsTrial != isTrial)
             {
-                if (_landscape == null || _landscapeIsTrial != isTrial)
-                {
-                    _landscape = isTrial
-                        ? VirtualControllerData.CreateFreeLandscapeData()
-                        : VirtualControllerData.CreatePaidLandscapeData();
-                    _landscapeIsTrial = isTrial;
-                }
-                return _landscape;
+                _landscape = isTrial
+                    ? VirtualControllerData.CreateFreeLandscapeData()
+                    : VirtualControllerData.CreatePaidLandscapeData();
+                _landscapeIsTrial = isTrial;
             }
+            return _landscape;
         }
 
         public static VirtualControllerData GetPortraitController(bool isTrial)
         {
-            lock (Sync)
+            if (_portrait == null || _portraitIsTrial != isTrial)
             {
-                if (_portrait == null || _portraitIsTrial != isTrial)
-                {
-                    _portrait = isTrial
-                        ? VirtualControllerData.CreateFreePortraitData()
-                        : VirtualControllerData.CreatePaidPortraitData();
-                    _portraitIsTrial = isTrial;
-                }
-                return _portrait;
+                _portrait = isTrial
+                    ? VirtualControllerData.CreateFreePortraitData()
+                    : VirtualControllerData.CreatePaidPortraitData();
+                _portraitIsTrial = isTrial;
             }
+            return _portrait;
         }
 
         /// <summary>Drops both layouts; the next request builds them afresh.</summary>
         public static void Reset()
         {
-            lock (Sync)
-            {
-                _landscape = null;
-                _portrait = null;
-            }
+            _landscape = null;
+            _portrait = null;
         }
     }
 }

@@ -14,8 +14,6 @@ namespace vNESLight.Misc
         /// </summary>
         public static long GetTicksFromFrameskip(int frameskip, int fps)
         {
-            if (frameskip < 0) throw new ArgumentOutOfRangeException("frameskip");
-            if (fps <= 0) throw new ArgumentOutOfRangeException("fps");
             return (frameskip + 1) * TimeSpan.TicksPerSecond / fps;
         }
     }

@@ -1,4 +1,3 @@
-using System;
 using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;
 
@@ -19,7 +18,6 @@ namespace vNESLight.Misc
 
         public FrameRateCounterSL(ContentManager content)
         {
-            if (content == null) throw new ArgumentNullException("content");
             _content = content;
         }
 

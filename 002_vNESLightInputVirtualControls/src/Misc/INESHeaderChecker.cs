@@ -1,4 +1,3 @@
-using System;
 using System.IO;
 
 namespace vNESLight.Misc
@@ -16,8 +15,6 @@ namespace vNESLight.Misc
         /// </summary>
         public bool IsValid(Stream stream)
         {
-            if (stream == null) throw new ArgumentNullException("stream");
-
             byte[] header = new byte[Magic.Length];
             int read = 0;
             while (read < header.Length)

@@ -11,11 +11,10 @@ namespace vNESLight.Misc
         /// <summary>
         /// Writes the bytes to the file at path (e.g. "sav/game.nes[0].sav"), replacing it and
         /// creating its folder when missing. The game page calls it on a worker thread, so a
-        /// failure is reported by returning false rather than thrown.
+        /// failure is not thrown: the file is left as it was.
         /// </summary>
-        public bool Save(string path, byte[] data)
+        public void Save(string path, byte[] data)
         {
-            if (string.IsNullOrEmpty(path) || data == null) return false;
             try
             {
                 using (IsolatedStorageFile store = IsolatedStorageFile.GetUserStoreForApplication())
@@ -29,19 +28,15 @@ namespace vNESLight.Misc
                         file.Write(data, 0, data.Length);
                     }
                 }
-                return true;
             }
             catch (IOException)
             {
-                return false;
             }
             catch (IsolatedStorageException)
             {
-                return false;
             }
             catch (System.UnauthorizedAccessException)
             {
-                return false;
             }
         }
 
@@ -50,7 +45,6 @@ namespace vNESLight.Misc
         /// </summary>
         public byte[] Load(string path)
         {
-            if (string.IsNullOrEmpty(path)) return null;
             try
             {
                 using (IsolatedStorageFile store = IsolatedStorageFile.GetUserStoreForApplication())

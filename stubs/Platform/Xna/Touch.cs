@@ -1,8 +1,6 @@
 // Stand-in for XNA's touch input (Microsoft.Xna.Framework.Input.Touch): the phone host puts fingers
-// down (TouchPanel.Press), moves and lifts them; GetState reports each finger once as Pressed, then
+// down (TouchPanel.Press) and lifts them; GetState reports each finger once as Pressed, then
 // as Moved while it stays down, and once as Released after it is lifted.
-using System;
-using System.Collections;
 using System.Collections.Generic;
 
 namespace Microsoft.Xna.Framework.Input.Touch
@@ -15,67 +13,28 @@ namespace Microsoft.Xna.Framework.Input.Touch
         Moved = 3
     }
 
-    public struct TouchLocation : IEquatable<TouchLocation>
+    public struct TouchLocation
     {
-        private readonly int _id;
         private readonly Vector2 _position;
         private readonly TouchLocationState _state;
 
-        public TouchLocation(int id, TouchLocationState state, Vector2 position)
+        public TouchLocation(TouchLocationState state, Vector2 position)
         {
-            _id = id; _state = state; _position = position;
+            _state = state; _position = position;
         }
 
-        public int Id { get { return _id; } }
         public Vector2 Position { get { return _position; } }
         public TouchLocationState State { get { return _state; } }
-
-        public bool Equals(TouchLocation other) { return _id == other._id && _state == other._state && _position == other._position; }
-        public override bool Equals(object obj) { return obj is TouchLocation && Equals((TouchLocation)obj); }
-        public override int GetHashCode() { return _id ^ ((int)_state << 24) ^ _position.GetHashCode(); }
-        public static bool operator ==(TouchLocation a, TouchLocation b) { return a.Equals(b); }
-        public static bool operator !=(TouchLocation a, TouchLocation b) { return !a.Equals(b); }
-        public override string ToString() { return "{Id:" + _id + " State:" + _state + " Position:" + _position + "}"; }
     }
 
-    /// <summary>The fingers seen by one TouchPanel.GetState call (read-only).</summary>
-    public struct TouchCollection : IList<TouchLocation>
+    /// <summary>The fingers seen by one TouchPanel.GetState call.</summary>
+    public struct TouchCollection
     {
         private readonly TouchLocation[] _items;
 
-        public TouchCollection(TouchLocation[] touches) { _items = touches ?? new TouchLocation[0]; }
+        public TouchCollection(TouchLocation[] touches) { _items = touches; }
 
-        private TouchLocation[] Items { get { return _items ?? new TouchLocation[0]; } }
-
-        public bool IsConnected { get { return true; } }
-        public int Count { get { return Items.Length; } }
-        public bool IsReadOnly { get { return true; } }
-
-        public TouchLocation this[int index]
-        {
-            get { return Items[index]; }
-            set { throw new NotSupportedException(); }
-        }
-
-        public bool FindById(int id, out TouchLocation touchLocation)
-        {
-            foreach (var t in Items)
-                if (t.Id == id) { touchLocation = t; return true; }
-            touchLocation = default(TouchLocation);
-            return false;
-        }
-
-        public int IndexOf(TouchLocation item) { return Array.IndexOf(Items, item); }
-        public bool Contains(TouchLocation item) { return IndexOf(item) >= 0; }
-        public void CopyTo(TouchLocation[] array, int arrayIndex) { Items.CopyTo(array, arrayIndex); }
-        public void Insert(int index, TouchLocation item) { throw new NotSupportedException(); }
-        public void RemoveAt(int index) { throw new NotSupportedException(); }
-        public void Add(TouchLocation item) { throw new NotSupportedException(); }
-        public void Clear() { throw new NotSupportedException(); }
-        public bool Remove(TouchLocation item) { throw new NotSupportedException(); }
-
-        public IEnumerator<TouchLocation> GetEnumerator() { return ((IEnumerable<TouchLocation>)Items).GetEnumerator(); }
-        IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
+        public IEnumerator<TouchLocation> GetEnumerator() { return ((IEnumerable<TouchLocation>)(_items ?? new TouchLocation[0])).GetEnumerator(); }
     }
 
     public static class TouchPanel
@@ -103,7 +62,7 @@ namespace Microsoft.Xna.Framework.Input.Touch
             {
                 var result = new TouchLocation[_fingers.Count];
                 for (int i = 0; i < _fingers.Count; i++)
-                    result[i] = new TouchLocation(_fingers[i].Id, _fingers[i].State, _fingers[i].Position);
+                    result[i] = new TouchLocation(_fingers[i].State, _fingers[i].Position);
 
                 for (int i = _fingers.Count - 1; i >= 0; i--)
                 {
@@ -124,27 +83,6 @@ namespace Microsoft.Xna.Framework.Input.Touch
                 var f = new Finger { Id = _nextId++, Position = new Vector2(x, y), State = TouchLocationState.Pressed };
                 _fingers.Add(f);
                 return f.Id;
-            }
-        }
-
-        /// <summary>Host side: moves a finger that is down.</summary>
-        public static void Move(int id, float x, float y)
-        {
-            lock (_lock)
-            {
-                foreach (var f in _fingers)
-                    if (f.Id == id && !f.LiftPending && f.State != TouchLocationState.Released)
-                        f.Position = new Vector2(x, y);
-            }
-        }
-
-        /// <summary>Host side: lifts one finger.</summary>
-        public static void Release(int id)
-        {
-            lock (_lock)
-            {
-                foreach (var f in _fingers)
-                    if (f.Id == id) Lift(f);
             }
         }
 
