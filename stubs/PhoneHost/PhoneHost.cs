@@ -13,31 +13,26 @@ namespace PhoneHosting
     {
         public const string DefaultUri = "/MainPage.xaml";
 
+        /// <summary>The application class the host creates.</summary>
+        private const string AppTypeName = "vneslightmangopublic1.App, vneslightmangopublic1";
+        /// <summary>The UI thread counts as idle once nothing ran for this long after a command.</summary>
+        private const int QuietMilliseconds = 300;
+        /// <summary>The longest a command waits for the UI thread to become idle.</summary>
+        private const int CapMilliseconds = 5000;
+
         private object _session;
         private Type _sessionType;
 
         public PhoneHost()
         {
-            AppTypeName = "vneslightmangopublic1.App, vneslightmangopublic1";
             Trial = true;
-            QuietMilliseconds = 300;
-            CapMilliseconds = 5000;
         }
-
-        /// <summary>The application class the host creates.</summary>
-        public string AppTypeName { get; set; }
 
         /// <summary>
         /// What the licence check answers in the next starts (LicenseInformation.TrialForTests):
         /// true, unpaid, unless a test sets it.
         /// </summary>
         public bool Trial { get; set; }
-
-        /// <summary>The UI thread counts as idle once nothing ran for this long after a command.</summary>
-        public int QuietMilliseconds { get; set; }
-
-        /// <summary>The longest a command waits for the UI thread to become idle.</summary>
-        public int CapMilliseconds { get; set; }
 
         /// <summary>True while the app runs (started and not closed).</summary>
         public bool IsRunning

@@ -1,5 +1,5 @@
 // One run of the app on the phone host, inside its own load context: owns the UI thread (its
-// dispatcher), creates the app, raises its lifetime events, runs the commands of DESIGN.md and
+// dispatcher), creates the app, raises its lifetime events, runs the commands of the README and
 // prints the screen. After each command the UI thread runs until it is idle: nothing queued and
 // nothing run for a quiet period, or waiting on a prompt the user must answer.
 using System;

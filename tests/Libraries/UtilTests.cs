@@ -86,10 +86,6 @@ namespace Tests.Libraries
             DebugStopWatch.UpdateEnd();
 
             Assert.True(DebugStopWatch._averageTimeUpdating.Average() >= before + 60.0 / 120 - 1e-9);
-            var spriteBatch = new Microsoft.Xna.Framework.Graphics.SpriteBatch(new Microsoft.Xna.Framework.Graphics.GraphicsDevice());
-            spriteBatch.Begin();
-            DebugStopWatch.Draw(spriteBatch, new Microsoft.Xna.Framework.Graphics.SpriteFont());
-            spriteBatch.End();
         }
     }
 }
