@@ -147,20 +147,6 @@ namespace System.Data.Linq
             }
         }
 
-        public void DeleteDatabase()
-        {
-            CheckDisposed();
-            lock (FileLock)
-            {
-                using (var store = IsolatedStorageFile.GetUserStoreForApplication())
-                {
-                    if (!store.FileExists(_fileName))
-                        throw new InvalidOperationException("Database '" + _fileName + "' does not exist.");
-                    store.DeleteFile(_fileName);
-                }
-            }
-        }
-
         /// <summary>
         /// Applies the pending inserts and deletes and the columns changed since the last load to
         /// the stored rows, and writes the file.

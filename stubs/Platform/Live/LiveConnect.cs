@@ -43,12 +43,9 @@ namespace Microsoft.Live
 
     public partial class LiveConnectException : Exception
     {
-        public LiveConnectException(string errorCode, string message) : base(message)
+        public LiveConnectException(string message) : base(message)
         {
-            ErrorCode = errorCode;
         }
-
-        public string ErrorCode { get; private set; }
     }
 
     public partial class LiveOperationCompletedEventArgs : AsyncCompletedEventArgs
@@ -127,7 +124,7 @@ namespace Microsoft.Live
                     else if (File.Exists(full)) result = Item(full, false);
                     else throw NotFound(path);
                 }
-                else throw new LiveConnectException("request_url_invalid", "GET of '" + path + "' is not supported.");
+                else throw new LiveConnectException("GET of '" + path + "' is not supported.");
             }
             catch (Exception e) { error = AsLiveError(e); result = null; }
             var args = new LiveOperationCompletedEventArgs(result, error, userState);
@@ -143,14 +140,14 @@ namespace Microsoft.Live
             {
                 string operation;
                 string parent = Resolve(path, out operation);
-                if (operation == "content") throw new LiveConnectException("request_url_invalid", "POST to '" + path + "' is not supported.");
+                if (operation == "content") throw new LiveConnectException("POST to '" + path + "' is not supported.");
                 if (!Directory.Exists(parent)) throw NotFound(path);
                 object name;
                 if (body == null || !body.TryGetValue("name", out name) || string.IsNullOrEmpty(name as string))
-                    throw new LiveConnectException("request_body_invalid", "The folder needs a name.");
+                    throw new LiveConnectException("The folder needs a name.");
                 string folder = ChildPath(parent, (string)name);
                 if (Directory.Exists(folder) || File.Exists(folder))
-                    throw new LiveConnectException("resource_already_exists", "'" + name + "' already exists.");
+                    throw new LiveConnectException("'" + name + "' already exists.");
                 Directory.CreateDirectory(folder);
                 result = Item(folder, true);
             }
@@ -169,12 +166,12 @@ namespace Microsoft.Live
             {
                 string operation;
                 string folder = Resolve(path, out operation);
-                if (operation == "content") throw new LiveConnectException("request_url_invalid", "Upload to '" + path + "' is not supported.");
+                if (operation == "content") throw new LiveConnectException("Upload to '" + path + "' is not supported.");
                 if (!Directory.Exists(folder)) throw NotFound(path);
-                if (string.IsNullOrEmpty(fileName)) throw new LiveConnectException("request_parameter_invalid", "The file needs a name.");
+                if (string.IsNullOrEmpty(fileName)) throw new LiveConnectException("The file needs a name.");
                 string file = ChildPath(folder, fileName);
                 if (Directory.Exists(file) || (File.Exists(file) && !overwrite))
-                    throw new LiveConnectException("resource_already_exists", "'" + fileName + "' already exists.");
+                    throw new LiveConnectException("'" + fileName + "' already exists.");
                 using (var output = new FileStream(file, FileMode.Create, FileAccess.Write))
                 {
                     inputStream.CopyTo(output);
@@ -196,7 +193,7 @@ namespace Microsoft.Live
             {
                 string operation;
                 string file = Resolve(path, out operation);
-                if (operation != "content") throw new LiveConnectException("request_url_invalid", "Download of '" + path + "' needs '/content'.");
+                if (operation != "content") throw new LiveConnectException("Download of '" + path + "' needs '/content'.");
                 if (!File.Exists(file)) throw NotFound(path);
                 result = new MemoryStream(File.ReadAllBytes(file));
             }
@@ -212,12 +209,12 @@ namespace Microsoft.Live
 
         private static Exception AsLiveError(Exception e)
         {
-            return e is LiveConnectException ? e : new LiveConnectException("request_failed", e.Message);
+            return e is LiveConnectException ? e : new LiveConnectException(e.Message);
         }
 
         private static LiveConnectException NotFound(string path)
         {
-            return new LiveConnectException("resource_not_found", "'" + path + "' was not found.");
+            return new LiveConnectException("'" + path + "' was not found.");
         }
 
         /// <summary>
@@ -251,7 +248,7 @@ namespace Microsoft.Live
         private static string ChildPath(string folder, string name)
         {
             if (name.IndexOfAny(new[] { '/', '\\' }) >= 0 || name == "." || name == "..")
-                throw new LiveConnectException("request_parameter_invalid", "'" + name + "' is not a valid name.");
+                throw new LiveConnectException("'" + name + "' is not a valid name.");
             return Path.Combine(folder, name);
         }
 

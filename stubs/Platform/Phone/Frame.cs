@@ -33,7 +33,6 @@ namespace Microsoft.Phone.Controls
         public NavigationService NavigationService { get; private set; }
 
         public event NavigatedEventHandler Navigated;
-        public event NavigatingCancelEventHandler Navigating;
         public event NavigationFailedEventHandler NavigationFailed;
 
         /// <summary>The URI of the page shown (as navigated to, with its query).</summary>
@@ -80,10 +79,6 @@ namespace Microsoft.Phone.Controls
         private void NavigateNow(Uri uri, NavigationMode mode, JournalEntry entry)
         {
             PhoneApplicationPage old = Content as PhoneApplicationPage;
-            var navigating = new NavigatingCancelEventArgs(uri, mode);
-            if (Navigating != null) Navigating(this, navigating);
-            if (old != null && !navigating.Cancel) old.OnNavigatingFrom(navigating);
-            if (navigating.Cancel) return;
 
             PhoneApplicationPage page = entry == null ? null : entry.Page;
             if (page == null)
@@ -95,9 +90,8 @@ namespace Microsoft.Phone.Controls
                 catch (Exception ex)
                 {
                     Exception error = ex is TargetInvocationException && ex.InnerException != null ? ex.InnerException : ex;
-                    var failed = new NavigationFailedEventArgs(uri, error);
+                    var failed = new NavigationFailedEventArgs();
                     if (NavigationFailed != null) NavigationFailed(this, failed);
-                    if (failed.Handled) return;
                     throw new InvalidOperationException("Navigation to " + uri + " failed: " + error.Message, error);
                 }
             }
@@ -105,7 +99,7 @@ namespace Microsoft.Phone.Controls
             if (mode == NavigationMode.Back) _backStack.Remove(entry);
             else if (old != null) _backStack.Add(new JournalEntry(CurrentSource, old));
 
-            var args = new NavigationEventArgs(page, uri, mode);
+            var args = new NavigationEventArgs(uri, mode);
             if (old != null) old.OnNavigatedFrom(args);
 
             page.NavigationService = NavigationService;
@@ -123,8 +117,7 @@ namespace Microsoft.Phone.Controls
         {
             PhoneApplicationPage page = Content as PhoneApplicationPage;
             if (page == null) return;
-            var args = new NavigationEventArgs(null, ExternalUri, closing ? NavigationMode.Back : NavigationMode.New);
-            page.OnNavigatingFrom(new NavigatingCancelEventArgs(ExternalUri, args.NavigationMode));
+            var args = new NavigationEventArgs(ExternalUri, closing ? NavigationMode.Back : NavigationMode.New);
             page.OnNavigatedFrom(args);
         }
 
@@ -133,7 +126,7 @@ namespace Microsoft.Phone.Controls
         {
             PhoneApplicationPage page = Content as PhoneApplicationPage;
             if (page == null) return;
-            var args = new NavigationEventArgs(page, CurrentSource, NavigationMode.Back);
+            var args = new NavigationEventArgs(CurrentSource, NavigationMode.Back);
             if (Navigated != null) Navigated(this, args);
             page.OnNavigatedTo(args);
             UpdateLoaded();
@@ -179,11 +172,10 @@ namespace Microsoft.Phone.Controls
         }
 
         /// <summary>
-        /// Raises Loaded on the elements that entered the shown tree (the page and
-        /// <paramref name="extraRoots"/>, e.g. open windows) and Unloaded on those that left it.
-        /// Returns how many events were raised.
+        /// Raises Loaded on the elements that entered the shown tree (the page) and Unloaded on
+        /// those that left it. Returns how many events were raised.
         /// </summary>
-        public int UpdateLoaded(IEnumerable<FrameworkElement> extraRoots = null)
+        public int UpdateLoaded()
         {
             int raised = 0;
             for (int round = 0; round < 10; round++)
@@ -192,8 +184,6 @@ namespace Microsoft.Phone.Controls
                 var present = new HashSet<FrameworkElement>(ReferenceEqualityComparer.Instance);
                 FrameworkElement root = Content as FrameworkElement;
                 if (root != null) Collect(root, order, present);
-                if (extraRoots != null)
-                    foreach (FrameworkElement extra in extraRoots.ToList()) if (extra != null) Collect(extra, order, present);
 
                 List<FrameworkElement> gone = _loaded.Where(e => !present.Contains(e)).ToList();
                 List<FrameworkElement> added = order.Where(e => !_loaded.Contains(e)).ToList();
@@ -267,15 +257,10 @@ namespace Microsoft.Phone.Controls
 
     public partial class PhoneApplicationPage : UserControl
     {
-        private readonly Dictionary<string, object> _state = new Dictionary<string, object>();
-
         public PhoneApplicationPage() { }
 
         public NavigationService NavigationService { get; internal set; }
         public NavigationContext NavigationContext { get; internal set; }
-
-        /// <summary>Kept while the app is deactivated.</summary>
-        public IDictionary<string, object> State { get { return _state; } }
 
         public ApplicationBar ApplicationBar { get { return Get<ApplicationBar>(); } set { Set(value); } }
 
@@ -294,7 +279,6 @@ namespace Microsoft.Phone.Controls
 
         protected internal virtual void OnNavigatedTo(NavigationEventArgs e) { }
         protected internal virtual void OnNavigatedFrom(NavigationEventArgs e) { }
-        protected internal virtual void OnNavigatingFrom(NavigatingCancelEventArgs e) { }
 
         protected internal virtual void OnBackKeyPress(CancelEventArgs e)
         {

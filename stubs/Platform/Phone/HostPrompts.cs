@@ -35,7 +35,6 @@ namespace Microsoft.Phone.Controls
         public IList<string> Buttons { get; private set; }
         /// <summary>True when the opener waits on the UI thread (Guide): the answer is not posted to it.</summary>
         public bool RunsOnAnsweringThread { get; private set; }
-        public bool IsOpen { get { return _closed == 0; } }
 
         /// <summary>
         /// Closes the prompt as if button <paramref name="index"/> was pressed (-1: dismissed with
@@ -65,12 +64,6 @@ namespace Microsoft.Phone.Controls
             for (int i = 0; i < Buttons.Count; i++)
                 if (string.Equals(Buttons[i].Trim(), (buttonText ?? string.Empty).Trim(), StringComparison.OrdinalIgnoreCase)) return i;
             return -1;
-        }
-
-        /// <summary>Closes it without an answer (the opener closed it itself).</summary>
-        public void Close()
-        {
-            if (Interlocked.Exchange(ref _closed, 1) == 0) HostPrompts.Remove(this);
         }
 
         public override string ToString()

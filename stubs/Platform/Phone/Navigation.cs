@@ -3,7 +3,6 @@
 // back stack's entries. The navigation itself is done by Microsoft.Phone.Controls.PhoneApplicationFrame.
 using System;
 using System.Collections.Generic;
-using System.ComponentModel;
 using Microsoft.Phone.Controls;
 
 namespace System.Windows.Navigation
@@ -12,46 +11,20 @@ namespace System.Windows.Navigation
 
     public partial class NavigationEventArgs : EventArgs
     {
-        public NavigationEventArgs(object content, Uri uri, NavigationMode navigationMode)
+        public NavigationEventArgs(Uri uri, NavigationMode navigationMode)
         {
-            Content = content;
             Uri = uri;
             NavigationMode = navigationMode;
         }
 
-        /// <summary>The page navigated to (null when leaving the app).</summary>
-        public object Content { get; private set; }
         public Uri Uri { get; private set; }
         public NavigationMode NavigationMode { get; private set; }
     }
 
     public delegate void NavigatedEventHandler(object sender, NavigationEventArgs e);
 
-    public partial class NavigatingCancelEventArgs : CancelEventArgs
-    {
-        public NavigatingCancelEventArgs(Uri uri, NavigationMode navigationMode)
-        {
-            Uri = uri;
-            NavigationMode = navigationMode;
-        }
-
-        public Uri Uri { get; private set; }
-        public NavigationMode NavigationMode { get; private set; }
-    }
-
-    public delegate void NavigatingCancelEventHandler(object sender, NavigatingCancelEventArgs e);
-
     public partial class NavigationFailedEventArgs : EventArgs
     {
-        public NavigationFailedEventArgs(Uri uri, Exception exception)
-        {
-            Uri = uri;
-            Exception = exception;
-        }
-
-        public Uri Uri { get; private set; }
-        public Exception Exception { get; private set; }
-        public bool Handled { get; set; }
     }
 
     public delegate void NavigationFailedEventHandler(object sender, NavigationFailedEventArgs e);
@@ -107,7 +80,6 @@ namespace System.Windows.Navigation
         internal NavigationService(PhoneApplicationFrame frame) { _frame = frame; }
 
         public bool CanGoBack { get { return _frame.CanGoBack; } }
-        public IEnumerable<JournalEntry> BackStack { get { return _frame.BackStack; } }
 
         public bool Navigate(Uri source) { return _frame.Navigate(source); }
         public void GoBack() { _frame.GoBack(); }

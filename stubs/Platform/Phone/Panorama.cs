@@ -115,7 +115,6 @@ namespace Microsoft.Phone.Controls
     [ContentProperty("Items")]
     public partial class Panorama : PhoneItemsSelector
     {
-        public object Background { get { return Get<object>(); } set { Set(value); } }
     }
 
     public partial class PanoramaItem : PhoneHeaderedItem

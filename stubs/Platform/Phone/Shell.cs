@@ -15,15 +15,7 @@ namespace Microsoft.Phone.Shell
 {
     public static class SystemTray
     {
-        public static bool IsVisible { get; set; }
-
         public static void SetIsVisible(DependencyObject element, bool isVisible) { element.SetValue("SystemTray.IsVisible", isVisible); }
-
-        public static bool GetIsVisible(DependencyObject element)
-        {
-            object value = element.GetValue("SystemTray.IsVisible");
-            return value == null || (bool)value;
-        }
     }
 
     public enum ApplicationBarMode { Default, Minimized }
@@ -69,7 +61,6 @@ namespace Microsoft.Phone.Shell
 
     public partial class ApplicationBarIconButton : ApplicationBarMenuItem
     {
-        public ApplicationBarIconButton() { }
         public ApplicationBarIconButton(Uri iconUri) { IconUri = iconUri; }
 
         public Uri IconUri { get; set; }
@@ -94,8 +85,6 @@ namespace Microsoft.Phone.Shell
     /// <summary>The app's lifetime object (placed in App.xaml); the phone host raises its events.</summary>
     public partial class PhoneApplicationService
     {
-        private readonly Dictionary<string, object> _state = new Dictionary<string, object>();
-
         public PhoneApplicationService()
         {
             Current = this;
@@ -103,11 +92,7 @@ namespace Microsoft.Phone.Shell
 
         public static PhoneApplicationService Current { get; private set; }
 
-        /// <summary>Kept while the app is deactivated.</summary>
-        public IDictionary<string, object> State { get { return _state; } }
-
         public IdleDetectionMode UserIdleDetectionMode { get; set; }
-        public IdleDetectionMode ApplicationIdleDetectionMode { get; set; }
 
         public event EventHandler<LaunchingEventArgs> Launching;
         public event EventHandler<ActivatedEventArgs> Activated;

@@ -20,11 +20,10 @@ namespace Microsoft.Phone.Tasks
     {
         public string To { get; set; }
         public string Subject { get; set; }
-        public string Body { get; set; }
 
         public void Show()
         {
-            HostOutput.WriteLine("[email] to: " + To + " | subject: " + Subject + (string.IsNullOrEmpty(Body) ? "" : " | body: " + Body));
+            HostOutput.WriteLine("[email] to: " + To + " | subject: " + Subject);
         }
     }
 }

@@ -66,28 +66,6 @@ namespace System.IO.IsolatedStorage
             lock (_values) { _values.Add(key, value); }
         }
 
-        public bool Remove(string key)
-        {
-            if (key == null) throw new ArgumentNullException("key");
-            lock (_values) { return _values.Remove(key); }
-        }
-
-        public bool TryGetValue<T>(string key, out T value)
-        {
-            if (key == null) throw new ArgumentNullException("key");
-            lock (_values)
-            {
-                object stored;
-                if (_values.TryGetValue(key, out stored) && stored is T)
-                {
-                    value = (T)stored;
-                    return true;
-                }
-            }
-            value = default(T);
-            return false;
-        }
-
         /// <summary>Writes every value to the settings file.</summary>
         public void Save()
         {

@@ -29,15 +29,13 @@ namespace Telerik.Windows.Controls
 
         public RadContextMenu()
         {
-            _popup.WindowClosed += (s, e) => { _popup.Content = null; IsOpen = false; };
+            _popup.WindowClosed += (s, e) => { _popup.Content = null; };
         }
 
         public event EventHandler<ContextMenuOpeningEventArgs> Opening;
 
         /// <summary>The element the menu is attached to.</summary>
         public FrameworkElement Owner { get; private set; }
-
-        public bool IsOpen { get { return Get<bool>(); } private set { Set(value); } }
 
         public static RadContextMenu GetContextMenu(DependencyObject element)
         {
@@ -97,7 +95,6 @@ namespace Telerik.Windows.Controls
             if (args.Cancel) return false;
             DataContext = focused != null ? focused.DataContext : Owner.DataContext;
             _popup.Content = this;
-            IsOpen = true;
             _popup.IsOpen = true;
             return true;
         }
@@ -109,13 +106,11 @@ namespace Telerik.Windows.Controls
         }
     }
 
-    /// <summary>A tap runs its Command with its CommandParameter, raises Tapped and closes the menu.</summary>
+    /// <summary>A tap runs its Command with its CommandParameter and closes the menu.</summary>
     public partial class RadContextMenuItem : ContentControl
     {
         public ICommand Command { get { return Get<ICommand>(); } set { Set(value); } }
         public object CommandParameter { get { return Get<object>(); } set { Set(value); } }
-
-        public event EventHandler Tapped;
 
         protected override void OnTap(GestureEventArgs e)
         {
@@ -124,8 +119,6 @@ namespace Telerik.Windows.Controls
             e.Handled = true;
             RadContextMenu menu = Parent as RadContextMenu;
             if (menu != null) menu.Close();
-            EventHandler tapped = Tapped;
-            if (tapped != null) tapped(this, EventArgs.Empty);
             ICommand command = Command;
             object parameter = CommandParameter;
             if (command != null && command.CanExecute(parameter)) command.Execute(parameter);

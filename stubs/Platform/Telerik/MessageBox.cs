@@ -18,9 +18,6 @@ namespace Telerik.Windows.Controls
     {
         /// <summary>OK for the first button, Cancel for any other button or a dismissal.</summary>
         public DialogResult Result { get; internal set; }
-        /// <summary>The index of the pressed button; -1 when dismissed.</summary>
-        public int ButtonIndex { get; internal set; }
-        public object ClickedButton { get; internal set; }
     }
 
     public static partial class RadMessageBox
@@ -56,9 +53,7 @@ namespace Telerik.Windows.Controls
                     if (closedHandler == null) return;
                     closedHandler(new MessageBoxClosedEventArgs
                     {
-                        ButtonIndex = index,
-                        Result = index == 0 ? DialogResult.OK : DialogResult.Cancel,
-                        ClickedButton = index >= 0 && index < buttons.Length ? buttons[index] : null
+                        Result = index == 0 ? DialogResult.OK : DialogResult.Cancel
                     });
                 });
         }

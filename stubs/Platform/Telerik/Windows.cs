@@ -19,7 +19,6 @@ namespace Telerik.Windows.Controls
             get { lock (_openWindows) { return _openWindows.ToList(); } }
         }
 
-        public event EventHandler WindowOpened;
         public event EventHandler WindowClosed;
 
         public bool IsOpen { get { return Get<bool>(); } set { Set(value); } }
@@ -41,7 +40,6 @@ namespace Telerik.Windows.Controls
             {
                 lock (_openWindows) { _openWindows.Remove(this); _openWindows.Add(this); }
                 RaiseLoaded();
-                if (WindowOpened != null) WindowOpened(this, EventArgs.Empty);
             }
             else
             {
