@@ -16,7 +16,7 @@ namespace vNESLight.Core
 {
     public partial class NES
     {
-        /// <summary>Pad buttons as bits of LastPad, in the order the pad reports them (as PadButton).</summary>
+        /// <summary>Pad buttons as bits of the pad byte (Ram[RamPad]), in the order the pad reports them (as PadButton).</summary>
         public const int PadA = (int)PadButton.A, PadB = (int)PadButton.B, PadSelect = (int)PadButton.Select,
             PadStart = (int)PadButton.Start, PadUp = (int)PadButton.Up, PadDown = (int)PadButton.Down,
             PadLeft = (int)PadButton.Left, PadRight = (int)PadButton.Right;
@@ -36,14 +36,8 @@ namespace vNESLight.Core
 
         public bool IsDestroyed { get; private set; }
 
-        /// <summary>The core that was started last and not yet destroyed (for the phone host and tests).</summary>
-        public static NES Current { get; private set; }
-
         /// <summary>Frames emulated since init or the last reset (restored by a state load).</summary>
         public long FrameCount { get; internal set; }
-
-        /// <summary>The pad as the last frame read it: bit n set when pad button n (PadA..PadRight) was held.</summary>
-        public byte LastPad { get { return Ram[RamPad]; } }
 
         public NES()
         {
@@ -60,7 +54,6 @@ namespace vNESLight.Core
             rom.Load();
             papu.init();
             Reset();
-            Current = this;
         }
 
         /// <summary>Reads the ROM file again and starts the game over; the battery RAM is kept.</summary>
@@ -86,7 +79,6 @@ namespace vNESLight.Core
         {
             IsDestroyed = true;
             papu.stop();
-            if (Current == this) Current = null;
         }
 
         private const int StateMagic = 0x5353454E; // "NESS"

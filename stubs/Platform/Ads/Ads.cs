@@ -1,6 +1,6 @@
 // Stand-in for the phone ad SDK (Microsoft.Advertising, Microsoft.Advertising.Mobile.Xna): ads
-// are kept as placed rectangles and counted as updated and drawn; nothing is fetched or shown
-// (no network). The phone host hears (HostOutput) where a banner is placed and when they go.
+// are only placed and removed; nothing is fetched or shown (no network). The phone host hears
+// (HostOutput) where a banner is placed and when they go.
 using System;
 using System.Collections.Generic;
 using Microsoft.Xna.Framework;
@@ -9,7 +9,6 @@ namespace Microsoft.Advertising
 {
     public partial class AdErrorEventArgs : EventArgs
     {
-        public AdErrorEventArgs(Exception error) { Error = error; }
         public Exception Error { get; private set; }
     }
 }
@@ -19,14 +18,7 @@ namespace Microsoft.Advertising.Mobile.Xna
     /// <summary>One banner placed on the game screen.</summary>
     public partial class DrawableAd
     {
-        internal DrawableAd(string adUnitId, Rectangle displayRectangle)
-        {
-            AdUnitId = adUnitId;
-            DisplayRectangle = displayRectangle;
-        }
-
-        public string AdUnitId { get; private set; }
-        public Rectangle DisplayRectangle { get; set; }
+        internal DrawableAd() { }
 
         public event EventHandler<Microsoft.Advertising.AdErrorEventArgs> ErrorOccurred;
     }
@@ -36,26 +28,18 @@ namespace Microsoft.Advertising.Mobile.Xna
     {
         private readonly List<DrawableAd> _ads = new List<DrawableAd>();
 
-        private AdComponent(string applicationId) { ApplicationId = applicationId; }
+        private AdComponent() { }
 
         public static AdComponent Current { get; private set; }
 
-        public string ApplicationId { get; private set; }
-
-        /// <summary>The ads now placed.</summary>
-        public IList<DrawableAd> Ads { get { return _ads.AsReadOnly(); } }
-
-        public TimeSpan ElapsedTime { get; private set; }
-        public int DrawCount { get; private set; }
-
         public static void Initialize(string applicationId)
         {
-            Current = new AdComponent(applicationId);
+            Current = new AdComponent();
         }
 
         public DrawableAd CreateAd(string adUnitId, Rectangle displayRectangle)
         {
-            var ad = new DrawableAd(adUnitId, displayRectangle);
+            var ad = new DrawableAd();
             _ads.Add(ad);
             Microsoft.Phone.Controls.HostOutput.WriteLine("[ad] banner at " + displayRectangle.X + "," + displayRectangle.Y
                 + " " + displayRectangle.Width + "x" + displayRectangle.Height);
@@ -70,12 +54,10 @@ namespace Microsoft.Advertising.Mobile.Xna
 
         public void Update(TimeSpan elapsedTime)
         {
-            ElapsedTime += elapsedTime;
         }
 
         public void Draw()
         {
-            if (_ads.Count > 0) DrawCount++;
         }
     }
 }

@@ -1,8 +1,8 @@
 // Stand-in for the ImageTools imaging library (ImageTools, ImageTools.IO, ImageTools.IO.Png):
 // an ExtendedImage holding RGBA pixels taken from a WriteableBitmap, the encoder/decoder
-// registry, and a PNG encoder that writes a real PNG through StbImageWriteSharp.
+// registration (which keeps nothing), and a PNG encoder that writes a real PNG through
+// StbImageWriteSharp.
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Windows.Media.Imaging;
 
@@ -62,32 +62,25 @@ namespace ImageTools.IO
 {
     public partial interface IImageEncoder
     {
-        void Encode(ExtendedImage image, Stream stream);
     }
 
     public partial interface IImageDecoder
     {
     }
 
-    /// <summary>The encoders the app registered, by type.</summary>
+    /// <summary>Where the app registers its encoders; nothing reads them, so none is kept.</summary>
     public static partial class Encoders
     {
-        private static readonly List<Type> _types = new List<Type>();
-
         public static void AddEncoder<TEncoder>() where TEncoder : IImageEncoder, new()
         {
-            lock (_types) { if (!_types.Contains(typeof(TEncoder))) _types.Add(typeof(TEncoder)); }
         }
     }
 
-    /// <summary>The decoders the app registered, by type.</summary>
+    /// <summary>Where the app registers its decoders; nothing reads them, so none is kept.</summary>
     public static partial class Decoders
     {
-        private static readonly List<Type> _types = new List<Type>();
-
         public static void AddDecoder<TDecoder>() where TDecoder : IImageDecoder, new()
         {
-            lock (_types) { if (!_types.Contains(typeof(TDecoder))) _types.Add(typeof(TDecoder)); }
         }
     }
 }

@@ -12,14 +12,11 @@ namespace Microsoft.Xna.Framework.Content
     public class ContentLoadException : Exception
     {
         public ContentLoadException(string message) : base(message) { }
-        public ContentLoadException(string message, Exception innerException) : base(message, innerException) { }
     }
 
-    public partial class ContentManager : IDisposable
+    public partial class ContentManager
     {
         private readonly Dictionary<string, object> _loaded = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
-
-        public ContentManager(IServiceProvider serviceProvider) : this(serviceProvider, string.Empty) { }
 
         public ContentManager(IServiceProvider serviceProvider, string rootDirectory)
         {
@@ -49,21 +46,6 @@ namespace Microsoft.Xna.Framework.Content
             }
         }
 
-        public virtual void Unload()
-        {
-            lock (_loaded)
-            {
-                foreach (var asset in _loaded.Values)
-                {
-                    var disposable = asset as IDisposable;
-                    if (disposable != null) disposable.Dispose();
-                }
-                _loaded.Clear();
-            }
-        }
-
-        public void Dispose() { Unload(); }
-
         private string AssetPath(string name, string extension)
         {
             return Path.Combine(AppContext.BaseDirectory, RootDirectory.Replace('\\', '/'), name + extension);
@@ -77,13 +59,13 @@ namespace Microsoft.Xna.Framework.Content
                 if (!File.Exists(path)) throw new ContentLoadException("File not found: " + name + " (" + path + ")");
                 int width, height;
                 ReadPngSize(path, name, out width, out height);
-                return new Texture2D(FindGraphicsDevice(), width, height) { Name = name };
+                return new Texture2D(FindGraphicsDevice(), width, height);
             }
             if (type == typeof(SpriteFont))
             {
                 string path = AssetPath(name, ".spritefont");
                 if (!File.Exists(path)) throw new ContentLoadException("File not found: " + name + " (" + path + ")");
-                return new SpriteFont { Name = name };
+                return new SpriteFont();
             }
             throw new ContentLoadException("No loader for assets of type " + type.Name + " (" + name + ").");
         }

@@ -1,6 +1,6 @@
 // Stand-in for XNA's graphics device and textures (Microsoft.Xna.Framework.Graphics): the device
-// only remembers its settings and the last clear colour; a Texture2D really holds its pixels
-// (GetData/SetData) and SaveAsPng writes a real PNG, scaled to the size asked for.
+// keeps nothing and draws nothing; a Texture2D really holds its pixels (GetData/SetData) and
+// SaveAsPng writes a real PNG, scaled to the size asked for.
 using System;
 using System.IO;
 using System.Runtime.InteropServices;
@@ -10,17 +10,12 @@ namespace Microsoft.Xna.Framework.Graphics
     public enum SurfaceFormat
     {
         Color = 0,
-        Bgr565 = 1,
-        Bgra5551 = 2,
-        Bgra4444 = 3,
-        Alpha8 = 12
+        Bgr565 = 1
     }
 
     public enum PresentInterval
     {
         Default = 0,
-        One = 1,
-        Two = 2,
         Immediate = 3
     }
 
@@ -31,9 +26,7 @@ namespace Microsoft.Xna.Framework.Graphics
 
     public abstract class GraphicsResource : IDisposable
     {
-        public GraphicsDevice GraphicsDevice { get; protected set; }
         public bool IsDisposed { get; private set; }
-        public string Name { get; set; }
 
         public void Dispose()
         {
@@ -47,7 +40,6 @@ namespace Microsoft.Xna.Framework.Graphics
     public abstract class Texture : GraphicsResource
     {
         public SurfaceFormat Format { get; protected set; }
-        public int LevelCount { get { return 1; } }
     }
 
     /// <summary>The device's texture slots (GraphicsDevice.Textures[0] = null frees slot 0).</summary>
@@ -62,26 +54,16 @@ namespace Microsoft.Xna.Framework.Graphics
         }
     }
 
-    public partial class GraphicsDevice : IDisposable
+    public partial class GraphicsDevice
     {
         private readonly TextureCollection _textures = new TextureCollection();
 
         public TextureCollection Textures { get { return _textures; } }
 
-        /// <summary>The colour of the last Clear; nothing is drawn.</summary>
-        public Color LastClearColor { get; private set; }
-
-        /// <summary>True while the phone's UI shares the device with XNA drawing (the game page).</summary>
-        public bool IsSharingMode { get; private set; }
-
-        public bool IsDisposed { get; private set; }
-
-        public void Clear(Color color) { LastClearColor = color; }
+        public void Clear(Color color) { }
 
         /// <summary>The phone's SetSharingMode: on while XNA draws into the page, off when it leaves.</summary>
-        public void SetSharingMode(bool enabled) { IsSharingMode = enabled; }
-
-        public void Dispose() { IsDisposed = true; }
+        public void SetSharingMode(bool enabled) { }
     }
 
     public partial class Texture2D : Texture
@@ -95,7 +77,6 @@ namespace Microsoft.Xna.Framework.Graphics
         {
             if (graphicsDevice == null) throw new ArgumentNullException("graphicsDevice");
             if (width <= 0 || height <= 0) throw new ArgumentOutOfRangeException(width <= 0 ? "width" : "height");
-            GraphicsDevice = graphicsDevice;
             Width = width;
             Height = height;
             Format = format;
@@ -104,17 +85,13 @@ namespace Microsoft.Xna.Framework.Graphics
 
         public int Width { get; private set; }
         public int Height { get; private set; }
-        public Rectangle Bounds { get { return new Rectangle(0, 0, Width, Height); } }
 
         private static int BytesPerPixel(SurfaceFormat format)
         {
             switch (format)
             {
                 case SurfaceFormat.Color: return 4;
-                case SurfaceFormat.Bgr565:
-                case SurfaceFormat.Bgra5551:
-                case SurfaceFormat.Bgra4444: return 2;
-                case SurfaceFormat.Alpha8: return 1;
+                case SurfaceFormat.Bgr565: return 2;
                 default: throw new NotSupportedException("Surface format " + format);
             }
         }
@@ -161,7 +138,7 @@ namespace Microsoft.Xna.Framework.Graphics
                 throw new InvalidOperationException("The type " + typeof(T).Name + " does not fit the surface format " + Format + ".");
         }
 
-        /// <summary>The pixel at (x, y) as a colour, whatever the surface format.</summary>
+        /// <summary>The pixel at (x, y) as a colour, from a Color or Bgr565 surface.</summary>
         public Color GetPixel(int x, int y)
         {
             int i = y * Width + x;
@@ -169,25 +146,12 @@ namespace Microsoft.Xna.Framework.Graphics
             {
                 case SurfaceFormat.Color:
                     return new Color(_pixels[i * 4], _pixels[i * 4 + 1], _pixels[i * 4 + 2], _pixels[i * 4 + 3]);
-                case SurfaceFormat.Bgr565:
+                default:
                 {
                     int v = _pixels[i * 2] | (_pixels[i * 2 + 1] << 8);
                     int r = (v >> 11) & 0x1F, g = (v >> 5) & 0x3F, b = v & 0x1F;
                     return new Color((r << 3) | (r >> 2), (g << 2) | (g >> 4), (b << 3) | (b >> 2));
                 }
-                case SurfaceFormat.Bgra5551:
-                {
-                    int v = _pixels[i * 2] | (_pixels[i * 2 + 1] << 8);
-                    int r = (v >> 10) & 0x1F, g = (v >> 5) & 0x1F, b = v & 0x1F;
-                    return new Color((r << 3) | (r >> 2), (g << 3) | (g >> 2), (b << 3) | (b >> 2), (v & 0x8000) != 0 ? 255 : 0);
-                }
-                case SurfaceFormat.Bgra4444:
-                {
-                    int v = _pixels[i * 2] | (_pixels[i * 2 + 1] << 8);
-                    return new Color(((v >> 8) & 0xF) * 17, ((v >> 4) & 0xF) * 17, (v & 0xF) * 17, ((v >> 12) & 0xF) * 17);
-                }
-                default:
-                    return new Color(0, 0, 0, _pixels[i]);
             }
         }
 

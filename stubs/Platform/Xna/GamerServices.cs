@@ -13,7 +13,6 @@ namespace Microsoft.Xna.Framework.GamerServices
 {
     public enum MessageBoxIcon
     {
-        None = 0,
         Error = 1,
         Warning = 2,
         Alert = 3
@@ -43,7 +42,6 @@ namespace Microsoft.Xna.Framework.GamerServices
             public bool CompletedSynchronously { get { return false; } }
             public bool IsCompleted { get { return _isCompleted; } }
             public int? Result { get; private set; }
-            public HostPrompt Prompt { get; set; }
 
             public void Complete(int? result)
             {
@@ -77,7 +75,7 @@ namespace Microsoft.Xna.Framework.GamerServices
                 if (_current != null) throw new GuideAlreadyVisibleException("A Guide message box is already open.");
                 _current = result;
             }
-            result.Prompt = HostPrompts.Open("Guide", title, text, list, index => Close(result, index >= 0 ? index : (int?)null), true);
+            HostPrompts.Open("Guide", title, text, list, index => Close(result, index >= 0 ? index : (int?)null), true);
             return result;
         }
 

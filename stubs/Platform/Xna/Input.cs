@@ -30,12 +30,6 @@ namespace Microsoft.Xna.Framework.Input
         OemQuotes = 222, OemBackslash = 226
     }
 
-    public enum KeyState
-    {
-        Up = 0,
-        Down = 1
-    }
-
     /// <summary>A snapshot of the keys held when Keyboard.GetState was called.</summary>
     public struct KeyboardState
     {
@@ -49,8 +43,6 @@ namespace Microsoft.Xna.Framework.Input
         }
 
         public bool IsKeyDown(Keys key) { return _pressed != null && Array.IndexOf(_pressed, key) >= 0; }
-        public bool IsKeyUp(Keys key) { return !IsKeyDown(key); }
-        public KeyState this[Keys key] { get { return IsKeyDown(key) ? KeyState.Down : KeyState.Up; } }
 
         /// <summary>The held keys in ascending key-code order.</summary>
         public Keys[] GetPressedKeys() { return _pressed == null ? new Keys[0] : (Keys[])_pressed.Clone(); }

@@ -1,4 +1,4 @@
-// Stand-in for XNA's math types (Microsoft.Xna.Framework): Vector2, Rectangle, Point and Color,
+// Stand-in for XNA's math types (Microsoft.Xna.Framework): Vector2, Rectangle and Color,
 // with the members this project calls. Rectangle and Vector2 keep public mutable fields as XNA's do.
 using System;
 
@@ -10,14 +10,9 @@ namespace Microsoft.Xna.Framework
         public float Y;
 
         public Vector2(float x, float y) { X = x; Y = y; }
-        public Vector2(float value) { X = value; Y = value; }
 
         public static Vector2 Zero { get { return new Vector2(0, 0); } }
-        public static Vector2 One { get { return new Vector2(1, 1); } }
 
-        public static Vector2 operator +(Vector2 a, Vector2 b) { return new Vector2(a.X + b.X, a.Y + b.Y); }
-        public static Vector2 operator -(Vector2 a, Vector2 b) { return new Vector2(a.X - b.X, a.Y - b.Y); }
-        public static Vector2 operator *(Vector2 a, float s) { return new Vector2(a.X * s, a.Y * s); }
         public static bool operator ==(Vector2 a, Vector2 b) { return a.X == b.X && a.Y == b.Y; }
         public static bool operator !=(Vector2 a, Vector2 b) { return !(a == b); }
 
@@ -25,20 +20,6 @@ namespace Microsoft.Xna.Framework
         public override bool Equals(object obj) { return obj is Vector2 && this == (Vector2)obj; }
         public override int GetHashCode() { return X.GetHashCode() ^ (Y.GetHashCode() << 1); }
         public override string ToString() { return "{X:" + X + " Y:" + Y + "}"; }
-    }
-
-    public struct Point : IEquatable<Point>
-    {
-        public int X;
-        public int Y;
-
-        public Point(int x, int y) { X = x; Y = y; }
-
-        public static bool operator ==(Point a, Point b) { return a.X == b.X && a.Y == b.Y; }
-        public static bool operator !=(Point a, Point b) { return !(a == b); }
-        public bool Equals(Point other) { return this == other; }
-        public override bool Equals(object obj) { return obj is Point && this == (Point)obj; }
-        public override int GetHashCode() { return X ^ (Y << 16); }
     }
 
     public struct Rectangle : IEquatable<Rectangle>
@@ -53,16 +34,8 @@ namespace Microsoft.Xna.Framework
             X = x; Y = y; Width = width; Height = height;
         }
 
-        public static Rectangle Empty { get { return new Rectangle(); } }
-        public int Left { get { return X; } }
-        public int Top { get { return Y; } }
-        public int Right { get { return X + Width; } }
-        public int Bottom { get { return Y + Height; } }
-        public bool IsEmpty { get { return X == 0 && Y == 0 && Width == 0 && Height == 0; } }
-
         /// <summary>Right and bottom edges are outside, as in XNA.</summary>
         public bool Contains(int x, int y) { return x >= X && x < X + Width && y >= Y && y < Y + Height; }
-        public bool Contains(Point p) { return Contains(p.X, p.Y); }
 
         public static bool operator ==(Rectangle a, Rectangle b)
         {
@@ -75,7 +48,7 @@ namespace Microsoft.Xna.Framework
         public override string ToString() { return "{X:" + X + " Y:" + Y + " Width:" + Width + " Height:" + Height + "}"; }
     }
 
-    public struct Color : IEquatable<Color>
+    public struct Color
     {
         public byte R;
         public byte G;
@@ -87,8 +60,6 @@ namespace Microsoft.Xna.Framework
         {
             R = Clamp(r); G = Clamp(g); B = Clamp(b); A = Clamp(a);
         }
-        public Color(float r, float g, float b) : this((int)(r * 255), (int)(g * 255), (int)(b * 255)) { }
-        public Color(float r, float g, float b, float a) : this((int)(r * 255), (int)(g * 255), (int)(b * 255), (int)(a * 255)) { }
 
         private static byte Clamp(int v) { return (byte)(v < 0 ? 0 : v > 255 ? 255 : v); }
 
@@ -98,21 +69,8 @@ namespace Microsoft.Xna.Framework
             return new Color((int)(c.R * s), (int)(c.G * s), (int)(c.B * s), (int)(c.A * s));
         }
 
-        public static bool operator ==(Color a, Color b) { return a.R == b.R && a.G == b.G && a.B == b.B && a.A == b.A; }
-        public static bool operator !=(Color a, Color b) { return !(a == b); }
-        public bool Equals(Color other) { return this == other; }
-        public override bool Equals(object obj) { return obj is Color && this == (Color)obj; }
-        public override int GetHashCode() { return R | (G << 8) | (B << 16) | (A << 24); }
-        public override string ToString() { return "{R:" + R + " G:" + G + " B:" + B + " A:" + A + "}"; }
-
         public static Color Black { get { return new Color(0, 0, 0); } }
         public static Color White { get { return new Color(255, 255, 255); } }
         public static Color Red { get { return new Color(255, 0, 0); } }
-        public static Color Green { get { return new Color(0, 128, 0); } }
-        public static Color Blue { get { return new Color(0, 0, 255); } }
-        public static Color Gray { get { return new Color(128, 128, 128); } }
-        public static Color Yellow { get { return new Color(255, 255, 0); } }
-        public static Color Transparent { get { return new Color(0, 0, 0, 0); } }
-        public static Color CornflowerBlue { get { return new Color(100, 149, 237); } }
     }
 }

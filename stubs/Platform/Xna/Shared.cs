@@ -8,7 +8,7 @@ using Microsoft.Xna.Framework.Graphics;
 
 namespace Microsoft.Xna.Framework
 {
-    public partial class SharedGraphicsDeviceManager : IGraphicsDeviceService, IDisposable
+    public partial class SharedGraphicsDeviceManager : IGraphicsDeviceService
     {
         public SharedGraphicsDeviceManager()
         {
@@ -28,12 +28,6 @@ namespace Microsoft.Xna.Framework
         public int PreferredBackBufferWidth { get; set; }
         public int PreferredBackBufferHeight { get; set; }
         public PresentInterval PresentationInterval { get; set; }
-
-        public void Dispose()
-        {
-            GraphicsDevice.Dispose();
-            if (Current == this) Current = null;
-        }
     }
 }
 
@@ -47,11 +41,9 @@ namespace Microsoft.Xna.Framework.Graphics
             if (rootElement == null) throw new ArgumentNullException("rootElement");
             var manager = SharedGraphicsDeviceManager.Current;
             if (manager == null) throw new InvalidOperationException("UIElementRenderer needs the SharedGraphicsDeviceManager.");
-            Element = rootElement;
             Texture = new Texture2D(manager.GraphicsDevice, textureWidth, textureHeight);
         }
 
-        public UIElement Element { get; private set; }
         public Texture2D Texture { get; private set; }
 
         public void Render()

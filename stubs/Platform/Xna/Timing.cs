@@ -9,15 +9,12 @@ namespace Microsoft.Xna.Framework
 {
     public class GameTimerEventArgs : EventArgs
     {
-        public GameTimerEventArgs() { }
-        public GameTimerEventArgs(TimeSpan totalTime, TimeSpan elapsedTime)
+        public GameTimerEventArgs(TimeSpan elapsedTime)
         {
-            TotalTime = totalTime;
             ElapsedTime = elapsedTime;
         }
 
         public TimeSpan ElapsedTime { get; internal set; }
-        public TimeSpan TotalTime { get; internal set; }
     }
 
     /// <summary>
@@ -25,7 +22,7 @@ namespace Microsoft.Xna.Framework
     /// time (every frame when UpdateInterval is zero), then Draw unless SuppressFrame was called.
     /// Only started timers tick.
     /// </summary>
-    public partial class GameTimer : IDisposable
+    public partial class GameTimer
     {
         /// <summary>The display time one host frame stands for (1/60 s, rounded up).</summary>
         public static readonly TimeSpan FrameTime = TimeSpan.FromTicks((TimeSpan.TicksPerSecond + 59) / 60);
@@ -38,7 +35,6 @@ namespace Microsoft.Xna.Framework
 
         private TimeSpan _updateInterval = TimeSpan.FromTicks(333333);
         private TimeSpan _pending;
-        private TimeSpan _total;
         private TimeSpan _sinceDraw;
 
         public event EventHandler<EventArgs> FrameAction;
@@ -72,8 +68,6 @@ namespace Microsoft.Xna.Framework
         {
             lock (_lock) { _running.Remove(this); }
         }
-
-        public void Dispose() { Stop(); }
 
         /// <summary>Skips the Draw that would follow the Update now running.</summary>
         public static void SuppressFrame() { _suppressDraw = true; }
@@ -114,7 +108,6 @@ namespace Microsoft.Xna.Framework
             _suppressDraw = false;
             if (_updateInterval <= TimeSpan.Zero)
             {
-                _total += FrameTime;
                 RaiseUpdate(FrameTime);
                 updated = true;
             }
@@ -124,7 +117,6 @@ namespace Microsoft.Xna.Framework
                 while (_pending >= _updateInterval && IsRunning)
                 {
                     _pending -= _updateInterval;
-                    _total += _updateInterval;
                     RaiseUpdate(_updateInterval);
                     updated = true;
                 }
@@ -137,13 +129,13 @@ namespace Microsoft.Xna.Framework
             var draw = Draw;
             var elapsed = _sinceDraw;
             _sinceDraw = TimeSpan.Zero;
-            if (draw != null) draw(this, new GameTimerEventArgs(_total, elapsed));
+            if (draw != null) draw(this, new GameTimerEventArgs(elapsed));
         }
 
         private void RaiseUpdate(TimeSpan elapsed)
         {
             var update = Update;
-            if (update != null) update(this, new GameTimerEventArgs(_total, elapsed));
+            if (update != null) update(this, new GameTimerEventArgs(elapsed));
         }
     }
 
