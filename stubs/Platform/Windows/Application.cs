@@ -89,25 +89,23 @@ namespace System.Windows
 
     public partial struct Size
     {
-        public double Width, Height;
-        public Size(double width, double height) { Width = width; Height = height; }
+        public Size(double width, double height) { }
     }
 
     public partial struct Rect
     {
-        public double X, Y, Width, Height;
-        public Rect(double x, double y, double width, double height) { X = x; Y = y; Width = width; Height = height; }
+        public Rect(double x, double y, double width, double height) { }
     }
 
-    public enum HorizontalAlignment { Left = 0, Center = 1, Right = 2, Stretch = 3 }
+    public enum HorizontalAlignment { Center = 1, Stretch = 3 }
 
-    public enum VerticalAlignment { Top = 0, Center = 1, Bottom = 2, Stretch = 3 }
+    public enum VerticalAlignment { Top = 0, Center = 1 }
 
     public enum TextWrapping { NoWrap = 1, Wrap = 2 }
 
-    public enum MessageBoxButton { OK = 0, OKCancel = 1 }
+    public enum MessageBoxButton { OK = 0 }
 
-    public enum MessageBoxResult { None = 0, OK = 1, Cancel = 2, Yes = 6, No = 7 }
+    public enum MessageBoxResult { OK = 1 }
 
     /// <summary>
     /// The phone's system message box. It does not block here: the box is registered with the

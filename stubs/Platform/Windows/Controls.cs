@@ -1,8 +1,7 @@
 // Stand-in for the phone UI runtime's controls (System.Windows.Controls and .Primitives): panels,
 // text, buttons, toggles, text boxes, images, scroll viewers and borders with plain CLR properties
 // in the element's bag. Buttons raise Click (running their Command) when the phone host taps
-// them (RaiseTap) or clicks them (RaiseClick); toggles flip IsChecked first. No layout or
-// rendering is rebuilt.
+// them (RaiseTap); toggles flip IsChecked first. No layout or rendering is rebuilt.
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -28,20 +27,13 @@ namespace System.Windows.Controls
         public FontFamily FontFamily { get { return Get<FontFamily>(); } set { Set(value); } }
     }
 
-    public enum Orientation { Vertical = 0, Horizontal = 1 }
-
     public enum GridUnitType { Auto = 0, Pixel = 1, Star = 2 }
 
     public partial struct GridLength
     {
-        private readonly double _value;
-        private readonly GridUnitType _type;
-
         public GridLength(double pixels) : this(pixels, GridUnitType.Pixel) { }
-        public GridLength(double value, GridUnitType type) { _value = value; _type = type; }
+        public GridLength(double value, GridUnitType type) { }
 
-        public double Value { get { return _value; } }
-        public GridUnitType GridUnitType { get { return _type; } }
         public static GridLength Auto { get { return new GridLength(1, GridUnitType.Auto); } }
 
         /// <summary>Reads "Auto", "*", "2*" or a number of pixels.</summary>
@@ -64,44 +56,21 @@ namespace System.Windows.Controls
         protected override T DefaultOf<T>(string name) { return name == "Height" ? (T)(object)new GridLength(1, GridUnitType.Star) : base.DefaultOf<T>(name); }
     }
 
-    public partial class ColumnDefinition : DependencyObject
-    {
-        public GridLength Width { get { return Get<GridLength>(); } set { Set(value); } }
-        protected override T DefaultOf<T>(string name) { return name == "Width" ? (T)(object)new GridLength(1, GridUnitType.Star) : base.DefaultOf<T>(name); }
-    }
-
     public partial class RowDefinitionCollection : Collection<RowDefinition> { }
-
-    public partial class ColumnDefinitionCollection : Collection<ColumnDefinition> { }
 
     public partial class Grid : Panel
     {
         private readonly RowDefinitionCollection _rows = new RowDefinitionCollection();
-        private readonly ColumnDefinitionCollection _columns = new ColumnDefinitionCollection();
 
         public RowDefinitionCollection RowDefinitions { get { return _rows; } }
-        public ColumnDefinitionCollection ColumnDefinitions { get { return _columns; } }
 
         public static void SetRow(FrameworkElement element, int value) { element.SetValue("Grid.Row", value); }
-        public static int GetRow(FrameworkElement element) { return (int)(element.GetValue("Grid.Row") ?? 0); }
-        public static void SetColumn(FrameworkElement element, int value) { element.SetValue("Grid.Column", value); }
-        public static int GetColumn(FrameworkElement element) { return (int)(element.GetValue("Grid.Column") ?? 0); }
         public static void SetRowSpan(FrameworkElement element, int value) { element.SetValue("Grid.RowSpan", value); }
-        public static int GetRowSpan(FrameworkElement element) { return (int)(element.GetValue("Grid.RowSpan") ?? 1); }
     }
 
-    public partial class StackPanel : Panel
-    {
-        public Orientation Orientation { get { return Get<Orientation>(); } set { Set(value); } }
-    }
+    public partial class StackPanel : Panel { }
 
-    public partial class Canvas : Panel
-    {
-        public static void SetLeft(UIElement element, double length) { element.SetValue("Canvas.Left", length); }
-        public static double GetLeft(UIElement element) { return (double)(element.GetValue("Canvas.Left") ?? 0.0); }
-        public static void SetTop(UIElement element, double length) { element.SetValue("Canvas.Top", length); }
-        public static double GetTop(UIElement element) { return (double)(element.GetValue("Canvas.Top") ?? 0.0); }
-    }
+    public partial class Canvas : Panel { }
 
     [ContentProperty("Child")]
     public partial class Border : FrameworkElement
@@ -180,24 +149,13 @@ namespace System.Windows.Controls
 
     public partial class CheckBox : System.Windows.Controls.Primitives.ToggleButton { }
 
-    public delegate void TextChangedEventHandler(object sender, TextChangedEventArgs e);
-
-    public partial class TextChangedEventArgs : RoutedEventArgs { }
-
     public partial class TextBox : Control
     {
         public string Text
         {
             get { return Get<string>(); }
-            set
-            {
-                string old = Text;
-                Set(value ?? string.Empty);
-                if (old != Text && TextChanged != null) TextChanged(this, new TextChangedEventArgs { OriginalSource = this });
-            }
+            set { Set(value ?? string.Empty); }
         }
-
-        public event TextChangedEventHandler TextChanged;
 
         protected override T DefaultOf<T>(string name)
         {
@@ -215,15 +173,6 @@ namespace System.Windows.Controls.Primitives
         public object CommandParameter { get { return Get<object>(); } set { Set(value); } }
 
         public event RoutedEventHandler Click;
-
-        /// <summary>
-        /// What a tap on the button does (the phone host's "tap"): nothing when disabled, else
-        /// <see cref="OnClick"/>: Click, then the Command with CommandParameter if it can execute.
-        /// </summary>
-        public void RaiseClick()
-        {
-            if (IsEnabled) OnClick();
-        }
 
         protected virtual void OnClick()
         {
@@ -249,18 +198,8 @@ namespace System.Windows.Controls.Primitives
         public bool? IsChecked
         {
             get { return Get<bool?>(); }
-            set
-            {
-                bool? old = IsChecked;
-                Set(value);
-                if (old == value) return;
-                RoutedEventHandler handler = value == true ? Checked : Unchecked;
-                if (handler != null) handler(this, new RoutedEventArgs { OriginalSource = this });
-            }
+            set { Set(value); }
         }
-
-        public event RoutedEventHandler Checked;
-        public event RoutedEventHandler Unchecked;
 
         /// <summary>A click turns the toggle over before Click is raised.</summary>
         protected override void OnClick()

@@ -19,36 +19,6 @@ namespace System.Windows
     }
 
     /// <summary>
-    /// Identifies a property by name and owner; Register/RegisterAttached only record it. Values
-    /// live in the owner's property bag under the property's name.
-    /// </summary>
-    public partial class DependencyProperty
-    {
-        public string Name { get; private set; }
-        public Type PropertyType { get; private set; }
-        public Type OwnerType { get; private set; }
-        public object DefaultValue { get; private set; }
-
-        public static DependencyProperty Register(string name, Type propertyType, Type ownerType, PropertyMetadata metadata)
-        {
-            return new DependencyProperty { Name = name, PropertyType = propertyType, OwnerType = ownerType, DefaultValue = metadata == null ? null : metadata.DefaultValue };
-        }
-
-        public static DependencyProperty RegisterAttached(string name, Type propertyType, Type ownerType, PropertyMetadata metadata)
-        {
-            DependencyProperty property = Register(name, propertyType, ownerType, metadata);
-            property.Name = ownerType.Name + "." + name;
-            return property;
-        }
-    }
-
-    public partial class PropertyMetadata
-    {
-        public object DefaultValue { get; private set; }
-        public PropertyMetadata(object defaultValue) { DefaultValue = defaultValue; }
-    }
-
-    /// <summary>
     /// Property bag with change notification. Properties declared as
     /// <c>get { return Get&lt;T&gt;(); } set { Set(value); }</c> are stored by name; attached
     /// properties are stored as "Owner.Name".
@@ -65,8 +35,6 @@ namespace System.Windows
         public Dispatcher Dispatcher { get; private set; }
 
         public event PropertyChangedEventHandler PropertyChanged;
-
-        public bool CheckAccess() { return Dispatcher.CheckAccess(); }
 
         protected T Get<T>([CallerMemberName] string name = null)
         {
@@ -105,16 +73,6 @@ namespace System.Windows
             OnPropertyChanged(name, old, value);
             RaisePropertyChanged(name);
         }
-
-        public object GetValue(DependencyProperty property)
-        {
-            object value;
-            return _values.TryGetValue(property.Name, out value) ? value : property.DefaultValue;
-        }
-
-        public void SetValue(DependencyProperty property, object value) { SetValue(property.Name, value); }
-
-        public void ClearValue(DependencyProperty property) { _values.Remove(property.Name); RaisePropertyChanged(property.Name); }
 
         /// <summary>Called after a stored value changes, before PropertyChanged is raised.</summary>
         protected virtual void OnPropertyChanged(string name, object oldValue, object newValue) { }

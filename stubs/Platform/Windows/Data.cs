@@ -29,7 +29,6 @@ namespace System.Windows.Data
     public partial class Binding : BindingBase
     {
         public Binding() { Mode = BindingMode.OneWay; }
-        public Binding(string path) : this() { Path = new PropertyPath(path); }
 
         public PropertyPath Path { get; set; }
         public object Source { get; set; }
@@ -59,9 +58,6 @@ namespace System.Windows.Data
         public DependencyObject Target { get; private set; }
         public string TargetProperty { get; private set; }
         public Binding ParentBinding { get; private set; }
-
-        /// <summary>The object whose member the path ends at (null when the path does not resolve).</summary>
-        public object DataItem { get { return _leaf; } }
 
         /// <summary>Reads the source again and sets the target property.</summary>
         public void Refresh()
@@ -204,20 +200,6 @@ namespace System.Windows.Data
             _listening.Clear();
         }
     }
-
-    public static partial class BindingOperations
-    {
-        /// <summary>Binds a property of the target ("Text", or "Grid.Row" for an attached one) and reads the value at once.</summary>
-        public static BindingExpression SetBinding(DependencyObject target, string property, Binding binding)
-        {
-            return target.SetBinding(property, binding);
-        }
-
-        public static BindingExpression SetBinding(DependencyObject target, DependencyProperty property, Binding binding)
-        {
-            return target.SetBinding(property.Name, binding);
-        }
-    }
 }
 
 namespace System.Windows
@@ -237,8 +219,6 @@ namespace System.Windows
             expression.Refresh();
             return expression;
         }
-
-        public BindingExpression SetBinding(DependencyProperty property, Binding binding) { return SetBinding(property.Name, binding); }
 
         public BindingExpression GetBindingExpression(string property)
         {

@@ -35,11 +35,6 @@ namespace System.Windows.Threading
             _posted.Set();
         }
 
-        public void BeginInvoke(Delegate method, params object[] args)
-        {
-            BeginInvoke(() => method.DynamicInvoke(args));
-        }
-
         public int PendingCount
         {
             get { lock (_lock) { return _queue.Count; } }

@@ -10,9 +10,8 @@ namespace System.Windows
 {
     public partial struct Thickness
     {
-        public double Left, Top, Right, Bottom;
-        public Thickness(double uniform) { Left = Top = Right = Bottom = uniform; }
-        public Thickness(double left, double top, double right, double bottom) { Left = left; Top = top; Right = right; Bottom = bottom; }
+        public Thickness(double uniform) { }
+        public Thickness(double left, double top, double right, double bottom) { }
     }
 
     public partial class UIElement : DependencyObject
@@ -20,14 +19,12 @@ namespace System.Windows
         public Visibility Visibility { get { return Get<Visibility>(); } set { Set(value); } }
         public double Opacity { get { return Get<double>(); } set { Set(value); } }
         public bool IsHitTestVisible { get { return Get<bool>(); } set { Set(value); } }
-        public Size DesiredSize { get; private set; }
-        public Size RenderSize { get; private set; }
 
-        /// <summary>No layout is rebuilt: Measure records the offered size as the desired one.</summary>
-        public void Measure(Size availableSize) { DesiredSize = availableSize; }
+        /// <summary>No layout is rebuilt: Measure does nothing.</summary>
+        public void Measure(Size availableSize) { }
 
-        /// <summary>No layout is rebuilt: Arrange records the final rectangle's size.</summary>
-        public void Arrange(Rect finalRect) { RenderSize = new Size(finalRect.Width, finalRect.Height); }
+        /// <summary>No layout is rebuilt: Arrange does nothing.</summary>
+        public void Arrange(Rect finalRect) { }
 
         public void UpdateLayout() { }
 
@@ -208,8 +205,6 @@ namespace System.Windows
         }
 
         internal object GetOwn(object key) { object value; return TryGetValue(key, out value) ? value : null; }
-
-        public bool Contains(object key) { return ContainsKey(key); }
     }
 }
 
@@ -220,7 +215,6 @@ namespace System.Windows.Controls
         public bool IsEnabled { get { return Get<bool>(); } set { Set(value); } }
         public double FontSize { get { return Get<double>(); } set { Set(value); } }
         public object Foreground { get { return Get<object>(); } set { Set(value); } }
-        public object Background { get { return Get<object>(); } set { Set(value); } }
     }
 
     public partial class ContentControl : Control
@@ -269,24 +263,10 @@ namespace System.Windows.Controls
             if (element != null) element.Parent = _owner;
         }
 
-        protected override void SetItem(int index, UIElement item)
-        {
-            RemoveItemParent(this[index]);
-            base.SetItem(index, item);
-            FrameworkElement element = item as FrameworkElement;
-            if (element != null) element.Parent = _owner;
-        }
-
         protected override void RemoveItem(int index)
         {
             RemoveItemParent(this[index]);
             base.RemoveItem(index);
-        }
-
-        protected override void ClearItems()
-        {
-            foreach (UIElement item in this) RemoveItemParent(item);
-            base.ClearItems();
         }
 
         private void RemoveItemParent(UIElement item)

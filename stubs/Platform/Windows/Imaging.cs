@@ -1,5 +1,5 @@
 // Stand-in for the phone UI runtime's bitmaps (System.Windows.Media.Imaging): BitmapImage keeps
-// its URI or the bytes it was given (and reads a PNG's size from its header); WriteableBitmap
+// its URI (and reads a PNG's size from the header of the bytes it is given); WriteableBitmap
 // holds its pixels. Rendering is not rebuilt: Render leaves the pixels blank.
 using System;
 using System.IO;
@@ -7,29 +7,24 @@ using System.IO;
 namespace System.Windows.Media.Imaging
 {
     [Flags]
-    public enum BitmapCreateOptions { None = 0, DelayCreation = 2, IgnoreImageCache = 8, BackgroundCreation = 16 }
+    public enum BitmapCreateOptions { None = 0, BackgroundCreation = 16 }
 
     public partial class BitmapSource : ImageSource
     {
         public int PixelWidth { get; protected set; }
         public int PixelHeight { get; protected set; }
 
-        /// <summary>The image bytes last given through SetSource, or null.</summary>
-        public byte[] Data { get; private set; }
-
         /// <summary>Reads the whole stream (so it may be closed after); a PNG's header gives the size.</summary>
         public void SetSource(Stream streamSource)
         {
             var copy = new MemoryStream();
             streamSource.CopyTo(copy);
-            Data = copy.ToArray();
-            byte[] d = Data;
+            byte[] d = copy.ToArray();
             if (d.Length >= 24 && d[0] == 0x89 && d[1] == (byte)'P' && d[2] == (byte)'N' && d[3] == (byte)'G')
             {
                 PixelWidth = (d[16] << 24) | (d[17] << 16) | (d[18] << 8) | d[19];
                 PixelHeight = (d[20] << 24) | (d[21] << 16) | (d[22] << 8) | d[23];
             }
-            RaisePropertyChanged("Data");
         }
     }
 
@@ -40,12 +35,6 @@ namespace System.Windows.Media.Imaging
 
         public Uri UriSource { get { return Get<Uri>(); } set { Set(value); } }
         public BitmapCreateOptions CreateOptions { get { return Get<BitmapCreateOptions>(); } set { Set(value); } }
-
-        public override string ToString()
-        {
-            if (UriSource != null) return UriSource.OriginalString;
-            return Data != null ? "image " + PixelWidth + "x" + PixelHeight : "no image";
-        }
     }
 
     public partial class WriteableBitmap : BitmapSource
@@ -56,8 +45,6 @@ namespace System.Windows.Media.Imaging
             PixelHeight = pixelHeight;
             Pixels = new int[pixelWidth * pixelHeight];
         }
-
-        public WriteableBitmap(BitmapSource source) : this(source.PixelWidth, source.PixelHeight) { }
 
         /// <summary>Premultiplied ARGB pixels, row by row.</summary>
         public int[] Pixels { get; private set; }

@@ -1,5 +1,5 @@
-// Stand-in for the phone UI runtime's touch gestures (System.Windows.Input.GestureEventArgs and
-// the Tap and Hold events of System.Windows.UIElement). The phone host raises them with
+// Stand-in for the phone UI runtime's touch gestures (System.Windows.Input.GestureEventArgs, the
+// Hold event of System.Windows.UIElement and what a tap does). The phone host raises them with
 // RaiseTap/RaiseHold; like the real gestures they bubble from the touched
 // element up its parents until one marks them handled, and reach nothing that is collapsed,
 // disabled or not hit-test visible.
@@ -20,7 +20,6 @@ namespace System.Windows
 
     public partial class UIElement
     {
-        public event EventHandler<GestureEventArgs> Tap;
         public event EventHandler<GestureEventArgs> Hold;
 
         /// <summary>
@@ -41,7 +40,7 @@ namespace System.Windows
             }
         }
 
-        /// <summary>The phone host's tap: raises Tap here and on each parent (buttons click, list items select). False when the touch cannot reach the element.</summary>
+        /// <summary>The phone host's tap: reaches this element and each parent (buttons click, list items select). False when the touch cannot reach the element.</summary>
         public bool RaiseTap() { return Raise(true); }
 
         /// <summary>The phone host's hold (touch and keep): raises Hold here and on each parent.</summary>
@@ -53,7 +52,7 @@ namespace System.Windows
             var args = new GestureEventArgs { OriginalSource = this };
             for (UIElement e = this; e != null && !args.Handled; e = (e as FrameworkElement) != null ? ((FrameworkElement)e).Parent : null)
             {
-                EventHandler<GestureEventArgs> handler = tap ? e.Tap : e.Hold;
+                EventHandler<GestureEventArgs> handler = tap ? null : e.Hold;
                 if (handler != null) handler(e, args);
                 if (args.Handled) break;
                 if (tap) e.OnTap(args);
@@ -62,7 +61,7 @@ namespace System.Windows
             return true;
         }
 
-        /// <summary>What the element itself does when a tap reaches it (after its Tap handlers).</summary>
+        /// <summary>What the element itself does when a tap reaches it.</summary>
         protected virtual void OnTap(GestureEventArgs e) { }
 
         /// <summary>What the element itself does when a hold reaches it (after its Hold handlers).</summary>

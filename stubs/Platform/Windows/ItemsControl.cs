@@ -11,7 +11,6 @@ using System.Collections.ObjectModel;
 using System.Collections.Specialized;
 using System.Linq;
 using System.Windows.Controls.Primitives;
-using System.Windows.Data;
 using System.Windows.Input;
 using System.Windows.Markup;
 
@@ -29,26 +28,9 @@ namespace System.Windows.Controls
         private readonly ItemsControl _owner;
         internal ItemContainerGenerator(ItemsControl owner) { _owner = owner; }
 
-        public DependencyObject ContainerFromIndex(int index)
-        {
-            return index >= 0 && index < _owner.Containers.Count ? _owner.Containers[index] : null;
-        }
-
-        public DependencyObject ContainerFromItem(object item)
-        {
-            int index = _owner.Items.IndexOf(item);
-            return ContainerFromIndex(index);
-        }
-
         public int IndexFromContainer(DependencyObject container)
         {
             return _owner.Containers.IndexOf(container as FrameworkElement);
-        }
-
-        public object ItemFromContainer(DependencyObject container)
-        {
-            int index = IndexFromContainer(container);
-            return index < 0 ? null : _owner.Items[index];
         }
     }
 
@@ -83,12 +65,6 @@ namespace System.Windows.Controls
         public DataTemplate ItemTemplate
         {
             get { return Get<DataTemplate>(); }
-            set { Set(value); Regenerate(true); }
-        }
-
-        public string DisplayMemberPath
-        {
-            get { return Get<string>(); }
             set { Set(value); Regenerate(true); }
         }
 
@@ -135,16 +111,10 @@ namespace System.Windows.Controls
         /// <summary>Raised after Items changed and the containers were made again.</summary>
         protected virtual void OnItemsChanged(NotifyCollectionChangedEventArgs e) { }
 
-        /// <summary>The ItemTemplate's tree, a TextBlock bound to DisplayMemberPath, the element itself, or a TextBlock with the item's text.</summary>
+        /// <summary>The ItemTemplate's tree, the element itself, or a TextBlock with the item's text.</summary>
         private object CreateItemContent(object item)
         {
             if (ItemTemplate != null) return ItemTemplate.LoadContent();
-            if (!string.IsNullOrEmpty(DisplayMemberPath))
-            {
-                var text = new TextBlock();
-                BindingOperations.SetBinding(text, "Text", new Binding(DisplayMemberPath));
-                return text;
-            }
             if (item is UIElement) return item;
             return new TextBlock { Text = item == null ? string.Empty : item.ToString() };
         }
@@ -236,12 +206,7 @@ namespace System.Windows.Controls
     {
         public SelectionChangedEventArgs(IList removedItems, IList addedItems)
         {
-            RemovedItems = removedItems;
-            AddedItems = addedItems;
         }
-
-        public IList AddedItems { get; private set; }
-        public IList RemovedItems { get; private set; }
     }
 
     public partial class ListBox : Selector
@@ -270,8 +235,6 @@ namespace System.Windows.Controls.Primitives
     public partial class Selector : ItemsControl
     {
         private bool _selecting;
-
-        public event SelectionChangedEventHandler SelectionChanged;
 
         public int SelectedIndex
         {
@@ -309,11 +272,6 @@ namespace System.Windows.Controls.Primitives
                 }
             }
             finally { _selecting = false; }
-            SelectionChangedEventHandler handler = SelectionChanged;
-            if (handler != null)
-            {
-                handler(this, new SelectionChangedEventArgs(oldItem == null ? new object[0] : new[] { oldItem }, newItem == null ? new object[0] : new[] { newItem }));
-            }
         }
 
         /// <summary>After the items change the selection follows its item, or is cleared when it is gone.</summary>

@@ -1,6 +1,6 @@
 // Stand-in for the phone UI runtime's drawing values (System.Windows.Media): colours, brushes,
 // font families, image sources and the transform type. Nothing is drawn; they are values the
-// elements keep and the phone host prints.
+// elements keep.
 using System;
 using System.Globalization;
 using System.Reflection;
@@ -9,11 +9,7 @@ namespace System.Windows.Media
 {
     public partial struct Color
     {
-        public byte A, R, G, B;
-
-        public static Color FromArgb(byte a, byte r, byte g, byte b) { return new Color { A = a, R = r, G = g, B = b }; }
-
-        public override string ToString() { return string.Format("#{0:X2}{1:X2}{2:X2}{3:X2}", A, R, G, B); }
+        public static Color FromArgb(byte a, byte r, byte g, byte b) { return new Color(); }
 
         /// <summary>Reads "#AARRGGBB", "#RRGGBB", "#RGB" or a named colour ("White").</summary>
         public static Color Parse(string text)
@@ -40,7 +36,6 @@ namespace System.Windows.Media
 
     public static partial class Colors
     {
-        public static Color Black { get { return Color.FromArgb(0xFF, 0x00, 0x00, 0x00); } }
         public static Color White { get { return Color.FromArgb(0xFF, 0xFF, 0xFF, 0xFF); } }
         public static Color Red { get { return Color.FromArgb(0xFF, 0xFF, 0x00, 0x00); } }
         public static Color Green { get { return Color.FromArgb(0xFF, 0x00, 0x80, 0x00); } }
@@ -51,24 +46,17 @@ namespace System.Windows.Media
 
     public partial class SolidColorBrush : Brush
     {
-        public SolidColorBrush() { }
-        public SolidColorBrush(Color color) { Color = color; }
-
-        public Color Color { get { return Get<Color>(); } set { Set(value); } }
-
-        public override string ToString() { return Color.ToString(); }
+        public SolidColorBrush(Color color) { }
     }
 
     public partial class FontFamily
     {
-        public FontFamily(string familyName) { Source = familyName; }
-        public string Source { get; private set; }
-        public override string ToString() { return Source; }
+        public FontFamily(string familyName) { }
     }
 
     public partial class ImageSource : DependencyObject { }
 
-    public enum Stretch { None = 0, Fill = 1, Uniform = 2, UniformToFill = 3 }
+    public enum Stretch { Fill = 1, Uniform = 2 }
 
     public partial class Transform : DependencyObject { }
 }

@@ -15,7 +15,6 @@ namespace System.Windows
     /// <summary>One property value of a style; Value is converted to the property's type when applied.</summary>
     public partial class Setter : SetterBase
     {
-        public Setter() { }
         public Setter(string property, object value) { Property = property; Value = value; }
 
         /// <summary>The property's name as XAML writes it ("Foreground", "Grid.Row").</summary>
@@ -30,7 +29,6 @@ namespace System.Windows
     {
         private readonly SetterBaseCollection _setters = new SetterBaseCollection();
 
-        public Style() { }
         public Style(Type targetType) { TargetType = targetType; }
 
         public Type TargetType { get; set; }
@@ -97,63 +95,30 @@ namespace System.Windows
         {
             var r = new Dictionary<object, object>();
             r["PhoneDarkThemeVisibility"] = Visibility.Visible;
-            r["PhoneLightThemeVisibility"] = Visibility.Collapsed;
-            r["PhoneDarkThemeOpacity"] = 1.0;
-            r["PhoneLightThemeOpacity"] = 0.0;
 
             r["PhoneForegroundColor"] = Color.FromArgb(0xFF, 0xFF, 0xFF, 0xFF);
-            r["PhoneBackgroundColor"] = Color.FromArgb(0xFF, 0x00, 0x00, 0x00);
-            r["PhoneContrastForegroundColor"] = Color.FromArgb(0xFF, 0x00, 0x00, 0x00);
-            r["PhoneContrastBackgroundColor"] = Color.FromArgb(0xFF, 0xFF, 0xFF, 0xFF);
-            r["PhoneAccentColor"] = Color.FromArgb(0xFF, 0x1B, 0xA1, 0xE2);
             r["PhoneSubtleColor"] = Color.FromArgb(0x99, 0xFF, 0xFF, 0xFF);
             r["PhoneChromeColor"] = Color.FromArgb(0xFF, 0x1F, 0x1F, 0x1F);
-            r["PhoneDisabledColor"] = Color.FromArgb(0x66, 0xFF, 0xFF, 0xFF);
-            r["PhoneInactiveColor"] = Color.FromArgb(0x33, 0xFF, 0xFF, 0xFF);
-            r["PhoneBorderColor"] = Color.FromArgb(0xBF, 0xFF, 0xFF, 0xFF);
-            r["PhoneSemitransparentColor"] = Color.FromArgb(0xAA, 0x00, 0x00, 0x00);
-            foreach (string name in new[] { "Foreground", "Background", "ContrastForeground", "ContrastBackground", "Accent", "Subtle", "Chrome", "Disabled", "Inactive", "Border", "Semitransparent" })
+            foreach (string name in new[] { "Foreground", "Subtle", "Chrome" })
             {
                 r["Phone" + name + "Brush"] = new SolidColorBrush((Color)r["Phone" + name + "Color"]);
             }
-            r["PhoneTransparentBrush"] = new SolidColorBrush(Colors.Transparent);
-            r["TransparentBrush"] = r["PhoneTransparentBrush"];
 
             r["PhoneFontFamilyNormal"] = new FontFamily("Segoe WP");
-            r["PhoneFontFamilyLight"] = new FontFamily("Segoe WP Light");
             r["PhoneFontFamilySemiLight"] = new FontFamily("Segoe WP SemiLight");
             r["PhoneFontFamilySemiBold"] = new FontFamily("Segoe WP Semibold");
-            r["PhoneFontFamilyBold"] = new FontFamily("Segoe WP Bold");
-            r["PhoneFontFamilyBlack"] = new FontFamily("Segoe WP Black");
 
-            r["PhoneFontSizeSmall"] = 18.667;
             r["PhoneFontSizeNormal"] = 20.0;
             r["PhoneFontSizeMedium"] = 22.667;
-            r["PhoneFontSizeMediumLarge"] = 25.333;
             r["PhoneFontSizeLarge"] = 32.0;
-            r["PhoneFontSizeExtraLarge"] = 42.667;
             r["PhoneFontSizeExtraExtraLarge"] = 72.0;
-            r["PhoneFontSizeHuge"] = 186.667;
 
             r["PhoneHorizontalMargin"] = new Thickness(12, 0, 12, 0);
-            r["PhoneVerticalMargin"] = new Thickness(0, 12, 0, 12);
-            r["PhoneMargin"] = new Thickness(12);
-            r["PhoneTouchTargetOverhang"] = new Thickness(12);
-            r["PhoneBorderThickness"] = new Thickness(3);
-            r["PhoneStrokeThickness"] = 3.0;
 
             r["PhoneTextNormalStyle"] = TextStyle(r, "Normal", "Normal", "Foreground");
             r["PhoneTextTitle1Style"] = TextStyle(r, "SemiLight", "ExtraExtraLarge", "Foreground");
             r["PhoneTextTitle2Style"] = TextStyle(r, "SemiLight", "Large", "Foreground");
-            r["PhoneTextTitle3Style"] = TextStyle(r, "Normal", "Medium", "Foreground");
-            r["PhoneTextLargeStyle"] = TextStyle(r, "SemiLight", "Large", "Foreground");
-            r["PhoneTextExtraLargeStyle"] = TextStyle(r, "SemiLight", "ExtraLarge", "Foreground");
-            r["PhoneTextGroupHeaderStyle"] = TextStyle(r, "SemiLight", "Large", "Subtle");
             r["PhoneTextSubtleStyle"] = TextStyle(r, "Normal", "Normal", "Subtle");
-            r["PhoneTextSmallStyle"] = TextStyle(r, "Normal", "Small", "Subtle");
-            r["PhoneTextAccentStyle"] = TextStyle(r, "SemiBold", "Normal", "Accent");
-            r["PhoneTextContrastStyle"] = TextStyle(r, "SemiBold", "Normal", "ContrastForeground");
-            r["PhoneTextHugeStyle"] = TextStyle(r, "SemiBold", "Huge", "Foreground");
             return r;
         }
 

@@ -33,9 +33,8 @@ namespace System.Windows.Markup
 
     public partial class XmlLanguage
     {
-        private XmlLanguage(string tag) { IetfLanguageTag = tag; }
-        public string IetfLanguageTag { get; private set; }
-        public static XmlLanguage GetLanguage(string ietfLanguageTag) { return new XmlLanguage(ietfLanguageTag ?? string.Empty); }
+        private XmlLanguage() { }
+        public static XmlLanguage GetLanguage(string ietfLanguageTag) { return new XmlLanguage(); }
     }
 
     public partial class XamlParseException : Exception
