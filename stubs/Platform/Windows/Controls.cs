@@ -95,7 +95,6 @@ namespace System.Windows.Controls
         }
     }
 
-    [ContentProperty("Text")]
     public partial class TextBlock : FrameworkElement
     {
         public string Text { get { return Get<string>(); } set { Set(value); } }

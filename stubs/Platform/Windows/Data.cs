@@ -20,11 +20,7 @@ namespace System.Windows.Data
         object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture);
     }
 
-    public partial class BindingBase
-    {
-        /// <summary>What the target gets while the path does not resolve.</summary>
-        public object FallbackValue { get; set; }
-    }
+    public partial class BindingBase { }
 
     public partial class Binding : BindingBase
     {
@@ -34,7 +30,6 @@ namespace System.Windows.Data
         public object Source { get; set; }
         public string ElementName { get; set; }
         public IValueConverter Converter { get; set; }
-        public object ConverterParameter { get; set; }
         public BindingMode Mode { get; set; }
     }
 
@@ -68,10 +63,10 @@ namespace System.Windows.Data
             bool resolved = Resolve(out value);
             if (ParentBinding.Mode == BindingMode.OneTime) Unlisten();
             Type targetType = XamlLoader.MemberType(Target, TargetProperty) ?? typeof(object);
-            if (!resolved) value = ParentBinding.FallbackValue;
+            if (!resolved) value = null;
             else if (ParentBinding.Converter != null)
             {
-                value = ParentBinding.Converter.Convert(value, targetType, ParentBinding.ConverterParameter, CultureInfo.CurrentCulture);
+                value = ParentBinding.Converter.Convert(value, targetType, null, CultureInfo.CurrentCulture);
             }
             _updatingTarget = true;
             try { XamlLoader.SetMember(Target, TargetProperty, value); }
@@ -91,7 +86,7 @@ namespace System.Windows.Data
             Type sourceType = XamlLoader.MemberType(_leaf, _leafMember) ?? typeof(object);
             if (ParentBinding.Converter != null)
             {
-                value = ParentBinding.Converter.ConvertBack(value, sourceType, ParentBinding.ConverterParameter, CultureInfo.CurrentCulture);
+                value = ParentBinding.Converter.ConvertBack(value, sourceType, null, CultureInfo.CurrentCulture);
             }
             try { XamlLoader.SetMember(_leaf, _leafMember, value); }
             catch (Exception e) when (e is InvalidCastException || e is FormatException || e is XamlParseException || e is ArgumentException)

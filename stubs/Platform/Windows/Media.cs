@@ -2,7 +2,6 @@
 // font families, image sources and the transform type. Nothing is drawn; they are values the
 // elements keep.
 using System;
-using System.Globalization;
 using System.Reflection;
 
 namespace System.Windows.Media
@@ -11,23 +10,10 @@ namespace System.Windows.Media
     {
         public static Color FromArgb(byte a, byte r, byte g, byte b) { return new Color(); }
 
-        /// <summary>Reads "#AARRGGBB", "#RRGGBB", "#RGB" or a named colour ("White").</summary>
+        /// <summary>Reads a named colour ("White").</summary>
         public static Color Parse(string text)
         {
             text = text.Trim();
-            if (text.StartsWith("#"))
-            {
-                string hex = text.Substring(1);
-                if (hex.Length == 3 || hex.Length == 4)
-                {
-                    string longer = string.Empty;
-                    foreach (char c in hex) longer += new string(c, 2);
-                    hex = longer;
-                }
-                if (hex.Length == 6) hex = "FF" + hex;
-                uint argb = uint.Parse(hex, NumberStyles.HexNumber, CultureInfo.InvariantCulture);
-                return FromArgb((byte)(argb >> 24), (byte)(argb >> 16), (byte)(argb >> 8), (byte)argb);
-            }
             PropertyInfo named = typeof(Colors).GetProperty(text, BindingFlags.Public | BindingFlags.Static | BindingFlags.IgnoreCase);
             if (named == null) throw new FormatException("Unknown colour " + text);
             return (Color)named.GetValue(null, null);

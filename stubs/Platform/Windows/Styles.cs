@@ -24,14 +24,12 @@ namespace System.Windows
 
     public partial class SetterBaseCollection : Collection<SetterBase> { }
 
-    [ContentProperty("Setters")]
     public partial class Style : DependencyObject
     {
         private readonly SetterBaseCollection _setters = new SetterBaseCollection();
 
-        public Style(Type targetType) { TargetType = targetType; }
+        public Style(Type targetType) { }
 
-        public Type TargetType { get; set; }
         public Style BasedOn { get; set; }
         public SetterBaseCollection Setters { get { return _setters; } }
 

@@ -2,17 +2,15 @@
 // DataTemplate.LoadContent do): reads a view's markup and builds its objects. It maps xmlns to
 // CLR namespaces, sets attributes and property elements (also attached ones, Owner.Prop),
 // fills content properties, converts text to the property's type, registers x:Name for
-// FindName, keeps x:Key resources, resolves {StaticResource}, {Binding}, {x:Null}, keeps
+// FindName, keeps x:Key resources, resolves {StaticResource} and {Binding}, keeps
 // DataTemplates as markup to build per item, and hooks event attributes to the component's
 // methods. Also: the member access (get, set with conversion) bindings and styles use.
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using System.ComponentModel;
 using System.Globalization;
 using System.IO;
 using System.Linq;
-using System.Linq.Expressions;
 using System.Reflection;
 using System.Runtime.Loader;
 using System.Windows.Controls;
@@ -145,22 +143,9 @@ namespace System.Windows.Markup
             foreach (FrameworkElement child in element.LogicalChildren.ToList()) RefreshTree(child);
         }
 
-        private static bool IsIgnorableNamespace(XNamespace ns)
-        {
-            string name = ns.NamespaceName;
-            return name == "http://schemas.openxmlformats.org/markup-compatibility/2006"
-                || name == "http://schemas.microsoft.com/expression/blend/2008";
-        }
-
         /// <summary>Makes the object an element stands for (templates keep their markup instead of children).</summary>
         internal static object Create(XElement element, Context ctx)
         {
-            if (element.Name.Namespace == XamlNamespace)
-            {
-                if (element.Name.LocalName == "Null") return null;
-                if (element.Name.LocalName == "String") return element.Value;
-                throw new XamlParseException("Unknown x: element " + element.Name.LocalName);
-            }
             Type type = ResolveType(element.Name);
             if (typeof(FrameworkTemplate).IsAssignableFrom(type))
             {
@@ -173,9 +158,7 @@ namespace System.Windows.Markup
                 return template;
             }
             object instance;
-            string text = element.HasElements ? null : element.Value;
-            if (type.GetConstructor(Type.EmptyTypes) == null && text != null) instance = ConvertFromString(text.Trim(), type, ctx);
-            else instance = Activator.CreateInstance(type);
+            instance = Activator.CreateInstance(type);
             Populate(instance, element, ctx);
             return instance;
         }
@@ -193,13 +176,9 @@ namespace System.Windows.Markup
                     XElement child = node as XElement;
                     if (child != null)
                     {
-                        if (IsIgnorableNamespace(child.Name.Namespace)) continue;
                         if (child.Name.LocalName.Contains(".")) SetPropertyElement(instance, child, ctx);
                         else AddContent(instance, Create(child, ctx), child, ctx);
-                        continue;
                     }
-                    XText textNode = node as XText;
-                    if (textNode != null && !string.IsNullOrWhiteSpace(textNode.Value)) AddContent(instance, textNode.Value.Trim(), null, ctx);
                 }
             }
             finally { ctx.Stack.RemoveAt(ctx.Stack.Count - 1); }
@@ -209,16 +188,11 @@ namespace System.Windows.Markup
         {
             foreach (XAttribute attribute in element.Attributes())
             {
-                if (attribute.IsNamespaceDeclaration || IsIgnorableNamespace(attribute.Name.Namespace)) continue;
+                if (attribute.IsNamespaceDeclaration) continue;
                 string local = attribute.Name.LocalName;
                 if (attribute.Name.Namespace == XamlNamespace)
                 {
                     if (local == "Name") SetName(instance, attribute.Value, ctx);
-                    continue;
-                }
-                if (local == "Name" && attribute.Name.Namespace == XNamespace.None && instance is FrameworkElement)
-                {
-                    SetName(instance, attribute.Value, ctx);
                     continue;
                 }
                 Type attachedOwner = null;
@@ -258,34 +232,22 @@ namespace System.Windows.Markup
                 }
             }
             string name = attachedOwner == null ? member : attachedOwner.Name + "." + member;
-            if (text.StartsWith("{") && !text.StartsWith("{}"))
+            if (text.StartsWith("{"))
             {
                 object value = EvaluateExtension(ParseExtension(text, 0, out _), element, ctx);
                 Binding binding = value as Binding;
                 DependencyObject target = instance as DependencyObject;
-                if (binding != null && target != null && !(instance is Setter))
+                if (binding != null && target != null)
                 {
-                    if (attachedOwner != null) name = AttachedKey(attachedOwner, member);
                     target.SetBinding(name, binding);
                     return;
                 }
                 SetMember(instance, attachedOwner, member, value, ctx);
                 return;
             }
-            if (text.StartsWith("{}")) text = text.Substring(2);
-            if (instance is Style && member == "TargetType")
-            {
-                ((Style)instance).TargetType = ResolveTypeName(text, element);
-                return;
-            }
-            if (instance is Setter && member == "Property")
-            {
-                ((Setter)instance).Property = text;
-                return;
-            }
             Type type = attachedOwner == null ? MemberType(instance, member) : AttachedType(attachedOwner, member);
             if (type == typeof(object) && (member.EndsWith("Brush") || member == "Foreground" || member == "Background" || member == "Fill" || member == "Stroke")) type = typeof(Brush);
-            object converted = type == null ? (object)text : ConvertFromString(text, type, ctx, element);
+            object converted = type == null ? (object)text : ConvertFromString(text, type);
             SetMember(instance, attachedOwner, member, converted, ctx);
         }
 
@@ -296,12 +258,12 @@ namespace System.Windows.Markup
             Type owner = ResolveType(propertyElement.Name.Namespace + local.Substring(0, local.IndexOf('.')));
             string member = local.Substring(local.IndexOf('.') + 1);
             bool attached = !owner.IsInstanceOfType(instance);
-            List<XElement> children = propertyElement.Elements().Where(e => !IsIgnorableNamespace(e.Name.Namespace)).ToList();
+            List<XElement> children = propertyElement.Elements().ToList();
             if (!attached)
             {
                 PropertyInfo property = FindProperty(instance.GetType(), member);
                 object existing = property != null && property.CanRead ? property.GetValue(instance, null) : null;
-                bool singleOfType = children.Count == 1 && property != null && property.CanWrite && children[0].Name.Namespace != XamlNamespace
+                bool singleOfType = children.Count == 1 && property != null && property.CanWrite
                     && property.PropertyType.IsAssignableFrom(ResolveType(children[0].Name));
                 if ((existing is IList || existing is IDictionary) && !singleOfType)
                 {
@@ -318,26 +280,15 @@ namespace System.Windows.Markup
             ctx.Stack.Add(instance);
             try
             {
-                if (children.Count == 0) value = propertyElement.Value.Trim();
-                else value = Create(children[0], ctx);
+                value = Create(children[0], ctx);
             }
             finally { ctx.Stack.RemoveAt(ctx.Stack.Count - 1); }
-            if (value is string)
-            {
-                SetFromMarkup(instance, attached ? owner : null, member, (string)value, propertyElement, ctx);
-                return;
-            }
             SetMember(instance, attached ? owner : null, member, value, ctx);
         }
 
-        /// <summary>A child element or text of an element: goes to its content property (or into it, if it is a collection).</summary>
+        /// <summary>A child element of an element: goes to its content property (or into it, if it is a collection).</summary>
         private static void AddContent(object instance, object child, XElement childElement, Context ctx)
         {
-            if (instance is IDictionary || (instance is IList && !(instance is DependencyObject)))
-            {
-                AddToCollection(instance, child, childElement, ctx);
-                return;
-            }
             string property = ContentPropertyName(instance.GetType());
             if (property == null) throw new XamlParseException(instance.GetType().Name + " takes no content (" + (childElement != null ? childElement.Name.LocalName : "text") + ")");
             PropertyInfo info = FindProperty(instance.GetType(), property);
@@ -345,11 +296,6 @@ namespace System.Windows.Markup
             if ((existing is IList || existing is IDictionary) && !(info.CanWrite && child != null && info.PropertyType.IsInstanceOfType(child) && child is IEnumerable && !(child is string)))
             {
                 AddToCollection(existing, child, childElement, ctx);
-                return;
-            }
-            if (child is string && childElement == null)
-            {
-                SetFromMarkup(instance, null, property, (string)child, null, ctx);
                 return;
             }
             SetMember(instance, null, property, child, ctx);
@@ -366,20 +312,11 @@ namespace System.Windows.Markup
                     XAttribute keyAttribute = childElement.Attribute(XName.Get("Key", XamlNamespace)) ?? childElement.Attribute(XName.Get("Name", XamlNamespace));
                     if (keyAttribute != null) key = keyAttribute.Value;
                 }
-                if (key == null && child is Style) key = ((Style)child).TargetType;
                 if (key == null) throw new XamlParseException("A resource needs an x:Key: " + (childElement != null ? childElement.Name.LocalName : "?"));
                 dictionary[key] = child;
                 return;
             }
-            Type itemType = CollectionItemType(collection.GetType());
-            if (child is string && itemType != null && itemType != typeof(object) && itemType != typeof(string)) child = ConvertFromString((string)child, itemType, ctx);
             ((IList)collection).Add(child);
-        }
-
-        private static Type CollectionItemType(Type collectionType)
-        {
-            Type list = collectionType.GetInterfaces().FirstOrDefault(i => i.IsGenericType && i.GetGenericTypeDefinition() == typeof(IList<>));
-            return list == null ? null : list.GetGenericArguments()[0];
         }
 
         private static string ContentPropertyName(Type type)
@@ -388,7 +325,7 @@ namespace System.Windows.Markup
             return attribute == null ? null : attribute.Name;
         }
 
-        /// <summary>Hooks a component's method (any visibility) by name to the event, converting the delegate type as needed.</summary>
+        /// <summary>Hooks a component's method (any visibility) by name to the event.</summary>
         private static void HookEvent(object instance, EventInfo ev, string handlerName, Context ctx)
         {
             object component = ctx.Component;
@@ -400,15 +337,6 @@ namespace System.Windows.Markup
             }
             if (method == null) throw new XamlParseException("No method " + handlerName + " on " + (component == null ? "the component" : component.GetType().Name) + " for event " + ev.Name);
             Delegate handler = Delegate.CreateDelegate(ev.EventHandlerType, component, method, false);
-            if (handler == null)
-            {
-                ParameterInfo[] eventParameters = ev.EventHandlerType.GetMethod("Invoke").GetParameters();
-                ParameterExpression[] parameters = eventParameters.Select(p => Expression.Parameter(p.ParameterType, p.Name)).ToArray();
-                ParameterInfo[] methodParameters = method.GetParameters();
-                Expression call = Expression.Call(Expression.Constant(component), method,
-                    parameters.Select((p, i) => (Expression)Expression.Convert(p, methodParameters[i].ParameterType)));
-                handler = Expression.Lambda(ev.EventHandlerType, call, parameters).Compile();
-            }
             ev.AddEventHandler(instance, handler);
         }
 
@@ -438,7 +366,7 @@ namespace System.Windows.Markup
                 string key = null;
                 object value;
                 int tokenStart = i;
-                while (i < text.Length && text[i] != '=' && text[i] != ',' && text[i] != '}' && text[i] != '{' && text[i] != '\'') i++;
+                while (i < text.Length && text[i] != '=' && text[i] != ',' && text[i] != '}' && text[i] != '{') i++;
                 if (i < text.Length && text[i] == '=')
                 {
                     key = text.Substring(tokenStart, i - tokenStart).Trim();
@@ -451,12 +379,6 @@ namespace System.Windows.Markup
                     int inner;
                     value = ParseExtension(text, i, out inner);
                     i = inner;
-                }
-                else if (i < text.Length && text[i] == '\'')
-                {
-                    int close = text.IndexOf('\'', i + 1);
-                    value = text.Substring(i + 1, close - i - 1);
-                    i = close + 1;
                 }
                 else
                 {
@@ -477,10 +399,8 @@ namespace System.Windows.Markup
             Func<object, object> value = v => v is Extension ? EvaluateExtension((Extension)v, element, ctx) : v;
             switch (name)
             {
-                case "Null":
-                    return null;
                 case "StaticResource":
-                    return FindResource(value(ext.Positional.Count > 0 ? ext.Positional[0] : ext.Named["ResourceKey"]), ctx);
+                    return FindResource(value(ext.Positional[0]), ctx);
                 case "Binding":
                     var binding = new Binding();
                     if (ext.Positional.Count > 0) binding.Path = new PropertyPath((string)value(ext.Positional[0]));
@@ -489,13 +409,10 @@ namespace System.Windows.Markup
                         object v = value(pair.Value);
                         switch (pair.Key)
                         {
-                            case "Path": binding.Path = new PropertyPath((string)v); break;
                             case "Source": binding.Source = v; break;
                             case "ElementName": binding.ElementName = (string)v; break;
                             case "Converter": binding.Converter = (IValueConverter)v; break;
-                            case "ConverterParameter": binding.ConverterParameter = v; break;
                             case "Mode": binding.Mode = (BindingMode)Enum.Parse(typeof(BindingMode), (string)v, true); break;
-                            case "FallbackValue": binding.FallbackValue = v; break;
                             default: throw new XamlParseException("Binding." + pair.Key + " is not supported");
                         }
                     }
@@ -532,7 +449,7 @@ namespace System.Windows.Markup
         private static IEnumerable<string> ClrNamespaces(XNamespace ns)
         {
             string name = ns.NamespaceName;
-            if (name == PresentationNamespace || name == "http://schemas.microsoft.com/client/2007" || name.Length == 0) return PresentationClrNamespaces;
+            if (name == PresentationNamespace) return PresentationClrNamespaces;
             if (name.StartsWith("clr-namespace:"))
             {
                 string clr = name.Substring("clr-namespace:".Length);
@@ -551,15 +468,6 @@ namespace System.Windows.Markup
                 if (type != null) return type;
             }
             throw new XamlParseException("Unknown type " + name.LocalName + " in " + name.NamespaceName);
-        }
-
-        /// <summary>"prefix:Name" or "Name" as written in an attribute value (Style TargetType, x:Type).</summary>
-        private static Type ResolveTypeName(string text, XElement element)
-        {
-            text = text.Trim();
-            int colon = text.IndexOf(':');
-            XNamespace ns = colon < 0 ? element.GetDefaultNamespace() : element.GetNamespaceOfPrefix(text.Substring(0, colon));
-            return ResolveType(ns + (colon < 0 ? text : text.Substring(colon + 1)));
         }
 
         /// <summary>
@@ -741,7 +649,7 @@ namespace System.Windows.Markup
             if (type.IsInstanceOfType(value)) return value;
             if (underlying != null) return ConvertValue(value, underlying);
             string text = value as string;
-            if (text != null) return ConvertFromString(text, type, null);
+            if (text != null) return ConvertFromString(text, type);
             if (type == typeof(string)) return Convert.ToString(value, CultureInfo.CurrentCulture);
             if (value is Color && typeof(Brush).IsAssignableFrom(type)) return new SolidColorBrush((Color)value);
             if (type.IsEnum) return Enum.ToObject(type, value);
@@ -750,10 +658,8 @@ namespace System.Windows.Markup
             throw new InvalidCastException("Cannot convert " + value.GetType().Name + " to " + type.Name);
         }
 
-        private static object ConvertFromString(string text, Type type, Context ctx, XElement element = null)
+        private static object ConvertFromString(string text, Type type)
         {
-            Type underlying = Nullable.GetUnderlyingType(type);
-            if (underlying != null) return ConvertFromString(text, underlying, ctx, element);
             if (type == typeof(string) || type == typeof(object)) return text;
             if (type.IsEnum) return Enum.Parse(type, text.Trim(), true);
             if (type == typeof(bool)) return bool.Parse(text.Trim());
@@ -772,20 +678,7 @@ namespace System.Windows.Markup
                 return new Thickness(n[0], n[1], n[2], n[3]);
             }
             if (type == typeof(GridLength)) return GridLength.Parse(text);
-            if (type == typeof(Color)) return Color.Parse(text);
             if (typeof(Brush).IsAssignableFrom(type)) return new SolidColorBrush(Color.Parse(text));
-            if (type == typeof(FontFamily)) return new FontFamily(text);
-            if (type == typeof(Uri)) return new Uri(text.Trim(), UriKind.RelativeOrAbsolute);
-            if (typeof(ImageSource).IsAssignableFrom(type) && type.IsAssignableFrom(typeof(BitmapImage))) return new BitmapImage(new Uri(text.Trim(), UriKind.RelativeOrAbsolute));
-            if (type == typeof(PropertyPath)) return new PropertyPath(text.Trim());
-            if (type == typeof(TimeSpan)) return TimeSpan.Parse(text.Trim(), CultureInfo.InvariantCulture);
-            if (type == typeof(Type) && element != null) return ResolveTypeName(text, element);
-            ConstructorInfo fromString = type.GetConstructor(new[] { typeof(string) });
-            if (fromString != null) return fromString.Invoke(new object[] { text });
-            MethodInfo parse = type.GetMethod("Parse", BindingFlags.Public | BindingFlags.Static, null, new[] { typeof(string) }, null);
-            if (parse != null) return parse.Invoke(null, new object[] { text });
-            TypeConverter converter = TypeDescriptor.GetConverter(type);
-            if (converter != null && converter.CanConvertFrom(typeof(string))) return converter.ConvertFromInvariantString(text);
             throw new XamlParseException("Cannot convert \"" + text + "\" to " + type.Name);
         }
 
