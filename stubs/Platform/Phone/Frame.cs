@@ -1,7 +1,7 @@
 // Stand-in for the phone SDK's frame and page (Microsoft.Phone.Controls.PhoneApplicationFrame,
 // PhoneApplicationPage): the frame finds a page's class from the x:Class of the embedded .xaml its
 // URI names, keeps a back stack of live pages, passes query strings, navigation modes, the back key
-// and the orientation to pages, and raises Loaded/Unloaded as elements enter and leave the shown tree.
+// and the orientation to pages, and raises Loaded as elements enter the shown tree.
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -172,8 +172,8 @@ namespace Microsoft.Phone.Controls
         }
 
         /// <summary>
-        /// Raises Loaded on the elements that entered the shown tree (the page) and Unloaded on
-        /// those that left it. Returns how many events were raised.
+        /// Raises Loaded on the elements that entered the shown tree (the page) and forgets those that
+        /// left it (they hear Loaded again when they come back). Returns how many entered or left.
         /// </summary>
         public int UpdateLoaded()
         {
@@ -191,14 +191,11 @@ namespace Microsoft.Phone.Controls
                 foreach (FrameworkElement element in gone)
                 {
                     _loaded.Remove(element);
-                    element.IsInLiveTree = false;
-                    element.RaiseUnloadedEvent();
                     raised++;
                 }
                 foreach (FrameworkElement element in added)
                 {
                     _loaded.Add(element);
-                    element.IsInLiveTree = true;
                     element.RaiseLoadedEvent();
                     raised++;
                 }

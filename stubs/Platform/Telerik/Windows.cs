@@ -44,7 +44,6 @@ namespace Telerik.Windows.Controls
             else
             {
                 lock (_openWindows) { _openWindows.Remove(this); }
-                RaiseUnloaded();
                 if (WindowClosed != null) WindowClosed(this, EventArgs.Empty);
             }
         }

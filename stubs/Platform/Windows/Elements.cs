@@ -114,19 +114,12 @@ namespace System.Windows
         }
 
         public event RoutedEventHandler Loaded;
-        public event RoutedEventHandler Unloaded;
 
         /// <summary>Raises Loaded on this element and its children (the host does this on navigation).</summary>
         public void RaiseLoaded()
         {
             foreach (FrameworkElement child in LogicalChildren.ToList()) child.RaiseLoaded();
             if (Loaded != null) Loaded(this, new RoutedEventArgs { OriginalSource = this });
-        }
-
-        public void RaiseUnloaded()
-        {
-            if (Unloaded != null) Unloaded(this, new RoutedEventArgs { OriginalSource = this });
-            foreach (FrameworkElement child in LogicalChildren.ToList()) child.RaiseUnloaded();
         }
 
         /// <summary>The elements directly below this one in the logical tree.</summary>
