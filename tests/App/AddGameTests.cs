@@ -85,7 +85,16 @@ namespace Tests.App
             using (var server = new RomDownloaderTests.LocalServer(c =>
             {
                 if (c.Request.Url.AbsolutePath == "/pack.zip") RomDownloaderTests.Answer(c, 200, Pack);
-                else { release.Wait(20000); RomDownloaderTests.Answer(c, 200, Rom); }
+                else
+                {
+                    // The answer starts at once and its body waits, so the download is under way.
+                    c.Response.ContentLength64 = Rom.Length;
+                    c.Response.OutputStream.Write(Rom, 0, 1);
+                    c.Response.OutputStream.Flush();
+                    release.Wait(20000);
+                    c.Response.OutputStream.Write(Rom, 1, Rom.Length - 1);
+                    c.Response.Close();
+                }
             }))
             using (var app = new AppSession())
             {

@@ -53,6 +53,22 @@ namespace Tests.Libraries
             }
         }
 
+        /// <summary>Entries in subfolders keep their folders; directory entries write nothing.</summary>
+        [Theory]
+        [InlineData("nested.zip", "temp/games")]
+        [InlineData("nested.7z", "temp/pack/inner")]
+        public void FilesInSubfoldersAreExtractedIntoTheirFolders(string fixture, string folder)
+        {
+            var results = Extract(fixture, fixture);
+
+            Assert.Equal(new[] { true }, results);
+            using (var store = Store.Open())
+            {
+                Assert.Empty(store.GetFileNames("temp/*"));
+                Assert.Equal(Rom, Store.Read(folder + "/Test Game.nes"));
+            }
+        }
+
         [Fact]
         public void FindsTheFormatBySignatureWhenTheExtensionIsWrong()
         {

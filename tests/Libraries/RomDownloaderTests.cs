@@ -88,34 +88,64 @@ namespace Tests.Libraries
                 Assert.Equal("archivetemp/" + downloader.FileName, downloader.FullName);
                 Assert.Equal(body, Store.Read(downloader.FullName));
                 Assert.Contains("Status: Starting the download.", statuses);
-                Assert.Contains("Download completed", statuses);
+                Assert.Equal("Download completed", downloader.Status);
                 Assert.False(downloader.IsBusy);
             }
         }
 
         [Fact]
-        public void ANotFoundOrARefusedPortReportsTimeout()
+        public void ANotFoundARefusedPortAMalformedAddressOrALateAnswerReportsTimeout()
         {
             using (var server = new LocalServer(c => Answer(c, 404, new byte[0])))
             {
-                var notFound = Download(new RomDownloader(Dispatcher.CurrentDispatcher), server.Url("/missing.nes"));
+                var dispatcher = Dispatcher.CurrentDispatcher;
+                var downloader = new RomDownloader(dispatcher);
+                var notFound = Download(downloader, server.Url("/missing.nes"));
                 Assert.True(notFound[0].Error);
                 Assert.Equal(DownloadError.Timeout, notFound[0].Exception.DownloadError);
+                dispatcher.ProcessQueue();
+                Assert.Equal("Status: Operation timed out.", downloader.Status);
             }
 
             var refused = Download(new RomDownloader(Dispatcher.CurrentDispatcher), "http://127.0.0.1:" + FreePort() + "/game.nes");
             Assert.True(refused[0].Error);
             Assert.Equal(DownloadError.Timeout, refused[0].Exception.DownloadError);
+
+            var malformed = Download(new RomDownloader(Dispatcher.CurrentDispatcher), "http://exa mple/game.nes");
+            Assert.Equal(DownloadError.Timeout, Assert.Single(malformed).Exception.DownloadError);
+
+            // The answer comes after the 5 s that Download waits.
+            using (var server = new LocalServer(c => { Thread.Sleep(6500); Answer(c, 200, new byte[10]); }))
+            {
+                var late = Download(new RomDownloader(Dispatcher.CurrentDispatcher), server.Url("/late.nes"));
+                Assert.Equal(DownloadError.Timeout, Assert.Single(late).Exception.DownloadError);
+            }
         }
 
         [Fact]
-        public void AbortReportsAborted()
+        public void AConnectionCutWhileTheFileIsWrittenIsReported()
+        {
+            using (var server = new LocalServer(c =>
+            {
+                c.Response.ContentLength64 = 1000;
+                c.Response.OutputStream.Write(new byte[10], 0, 10);
+                c.Response.OutputStream.Flush();
+                c.Response.Abort();
+            }))
+            {
+                var cut = Download(new RomDownloader(Dispatcher.CurrentDispatcher), server.Url("/cut.nes"));
+                Assert.Equal(DownloadError.InvalidFile, Assert.Single(cut).Exception.DownloadError);
+            }
+        }
+
+        [Fact]
+        public void AbortReportsAbortedOnceAndTheNextDownloadRuns()
         {
             var requested = new ManualResetEventSlim();
             var release = new ManualResetEventSlim();
+            var downloader = new RomDownloader(Dispatcher.CurrentDispatcher);
             using (var server = new LocalServer(c => { requested.Set(); release.Wait(10000); Answer(c, 200, new byte[10]); }))
             {
-                var downloader = new RomDownloader(Dispatcher.CurrentDispatcher);
                 var results = new List<WebRequestClientEventArgs>();
                 downloader.DownloadCompleted += (s, e) => { lock (results) results.Add(e); };
                 var worker = new Thread(() => downloader.Download(server.Url("/slow.nes")));
@@ -127,12 +157,12 @@ namespace Tests.Libraries
                 worker.Join();
 
                 Assert.True(downloader.IsAborted);
-                lock (results)
-                {
-                    Assert.NotEmpty(results);
-                    Assert.All(results, r => Assert.Equal(DownloadError.Aborted, r.Exception.DownloadError));
-                }
+                lock (results) Assert.Equal(DownloadError.Aborted, Assert.Single(results).Exception.DownloadError);
             }
+
+            // The same downloader fetches again after the abort.
+            using (var again = new LocalServer(c => Answer(c, 200, new byte[10])))
+                Assert.False(Assert.Single(Download(downloader, again.Url("/again.nes"))).Error);
         }
     }
 }

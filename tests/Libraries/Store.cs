@@ -18,6 +18,11 @@ namespace Tests.Libraries
                 if (!store.DirectoryExists(folder)) return;
                 foreach (var file in store.GetFileNames(folder + "/*"))
                     store.DeleteFile(folder + "/" + file);
+                foreach (var sub in store.GetDirectoryNames(folder + "/*"))
+                {
+                    Clear(folder + "/" + sub);
+                    store.DeleteDirectory(folder + "/" + sub);
+                }
             }
         }
 

@@ -243,11 +243,14 @@ namespace Eltenia.Archive
                             // because no exception is raised.
                             if(type == ArchiveType.Unknown)
                             {
+                                stream.Close();
                                 storage.DeleteFile(filePath);
                             }
                             else if(IsCorrectArchive(stream,type))
                             {
                                 DecompressStream(storage,stream,destinationFolder,type);
+                                // The stream is closed first, since an open file cannot be deleted.
+                                stream.Close();
                                 storage.DeleteFile(filePath);
                             }
                         }
@@ -256,8 +259,8 @@ namespace Eltenia.Archive
             }
             catch (Exception e)
             {
-                // Any failure, including a blocked entry path, removes files already written so no
-                // partial result stays behind.
+                // Any failure, including a blocked entry path, removes the files already written
+                // directly in the folder; files in its subfolders stay (see CleanUpFolder).
                 _exception = e;
                 //some cleanup..
                 CleanUpFolder("archivetemp");
@@ -323,13 +326,13 @@ namespace Eltenia.Archive
             {
                 foreach (ZipEntry zipEntry in zipFile)
                 {
-                    // Directory entries are skipped; a file entry inside a subfolder still needs
-                    // that subfolder to exist before CreateFile.
+                    // Directory entries are skipped; GetEntryOutputPath creates the subfolder of a
+                    // file entry before CreateFile.
                     if (zipEntry.IsFile)
                     {
                         using (var inStream = zipFile.GetInputStream(zipEntry))
                         {
-                            using (IsolatedStorageFileStream outputStream = storage.CreateFile(GetEntryOutputPath(destinationFolder, zipEntry.Name)))
+                            using (IsolatedStorageFileStream outputStream = storage.CreateFile(GetEntryOutputPath(storage, destinationFolder, zipEntry.Name)))
                             {
                                     StreamUtils.Copy(inStream, outputStream, new byte[8096]);
                             }
@@ -351,7 +354,7 @@ namespace Eltenia.Archive
                     {
                         using (EntryStream entryStream = tarReader.OpenEntryStream())
                         {
-                            using (IsolatedStorageFileStream outStream = storage.CreateFile(GetEntryOutputPath(destinationFolder, tarReader.Entry.Key)))
+                            using (IsolatedStorageFileStream outStream = storage.CreateFile(GetEntryOutputPath(storage, destinationFolder, tarReader.Entry.Key)))
                             {
                                 BufferedCopy(entryStream, outStream);
                             }
@@ -372,7 +375,7 @@ namespace Eltenia.Archive
                     {
                         using (EntryStream entryStream = tarReader.OpenEntryStream())
                         {
-                            using (IsolatedStorageFileStream outStream = storage.CreateFile(GetEntryOutputPath(destinationFolder, tarReader.Entry.Key)))
+                            using (IsolatedStorageFileStream outStream = storage.CreateFile(GetEntryOutputPath(storage, destinationFolder, tarReader.Entry.Key)))
                             {
                                 BufferedCopy(entryStream, outStream);
                             }
@@ -384,14 +387,16 @@ namespace Eltenia.Archive
 
         private void UnSevenZip(IsolatedStorageFile storage, IsolatedStorageFileStream stream, string destinationFolder)
         {
-            // Every entry is written, with no directory check as the other formats have.
+            // Directory entries are skipped as in the other formats; their files make the folders.
             using (var archive = SevenZipArchive.Open(stream))
             {
                 foreach (var entry in archive.Entries)
                 {
+                    if (entry.IsDirectory)
+                        continue;
                     using (Stream entryStream = entry.OpenEntryStream())
                     {
-                        using (IsolatedStorageFileStream outStream = storage.CreateFile(GetEntryOutputPath(destinationFolder, entry.Key)))
+                        using (IsolatedStorageFileStream outStream = storage.CreateFile(GetEntryOutputPath(storage, destinationFolder, entry.Key)))
                         {
                             BufferedCopy(entryStream, outStream);
                         }
@@ -408,7 +413,7 @@ namespace Eltenia.Archive
                 {
                     if (!rarReader.Entry.IsDirectory)
                     {
-                        string outputPath = GetEntryOutputPath(destinationFolder, rarReader.Entry.Key);
+                        string outputPath = GetEntryOutputPath(storage, destinationFolder, rarReader.Entry.Key);
                         using (IsolatedStorageFileStream outStream = storage.CreateFile(outputPath))
                         {
                             rarReader.WriteEntryTo(outStream);
@@ -422,9 +427,9 @@ namespace Eltenia.Archive
         /// <summary>
         /// Rejects entry paths that could escape the destination: any colon (drive or device form)
         /// or any ".." segment. Leading slashes are stripped first so "/a/b" becomes "a/b" under
-        /// the folder.
+        /// the folder. The entry's folder is created, so a file inside a subfolder can be written.
         /// </summary>
-        private string GetEntryOutputPath(string destinationFolder, string entryPath)
+        private string GetEntryOutputPath(IsolatedStorageFile storage, string destinationFolder, string entryPath)
         {
             string relativePath = entryPath.TrimStart('/', '\\');
             if (relativePath.IndexOf(':') != -1)
@@ -434,7 +439,9 @@ namespace Eltenia.Archive
                 if (segment == "..")
                     throw new IOException("Archive entry path is outside the destination folder: " + entryPath);
             }
-            return Path.Combine(destinationFolder, relativePath);
+            string outputPath = Path.Combine(destinationFolder, relativePath);
+            storage.CreateDirectory(Path.GetDirectoryName(outputPath));
+            return outputPath;
         }
 
         /// <summary>

@@ -169,12 +169,14 @@ namespace Eltenia.Net
 		public event EventHandler<WebRequestClientEventArgs> DownloadCompleted;
 
 		/// <summary>
-		/// IsBusy and Status are set before handlers run, so handlers already see the final state.
+		/// IsBusy is set before handlers run. The status is posted through the dispatcher like the
+		/// others, so it follows them; only a success says completed.
 		/// </summary>
 		protected void OnDownloadCompleted(WebRequestClientEventArgs e)
 		{
 			IsBusy = false;
-			Status = "Download completed";
+			if (!e.Error)
+				_dispatcher.BeginInvoke(() => Status = "Download completed");
 
 			if (DownloadCompleted != null)
 			{
@@ -195,8 +197,9 @@ namespace Eltenia.Net
 		}
 
 		/// <summary>
-		/// IsAborted is set before cancelling, so a callback still in flight reports Aborted. If
-		/// cancelling throws, completion is still raised so listeners are not left waiting.
+		/// IsAborted is set before cancelling, so the callback of a request still in flight, which
+		/// cancelling runs, reports Aborted. If cancelling throws, completion is raised here so
+		/// listeners are not left waiting.
 		/// </summary>
 		public void Abort()
 		{
@@ -206,8 +209,6 @@ namespace Eltenia.Net
 				SafeSetStatus("Aborting");
 
 				_request.Abort();
-
-				OnDownloadCompleted(new WebRequestClientEventArgs(true, new FailedToDownloadException(DownloadError.Aborted)));
 			}
 			catch (Exception)
 			{
@@ -228,7 +229,8 @@ namespace Eltenia.Net
 
 		/// <summary>
 		/// Starts an asynchronous request, and DownloadCallback handles the response on another
-		/// thread. A WebException while creating or starting the request is reported as Timeout.
+		/// thread. Any failure while creating or starting the request, such as a malformed address,
+		/// is reported as Timeout.
 		/// </summary>
 		public void Download(string url)
 		{
@@ -237,6 +239,7 @@ namespace Eltenia.Net
 			try
 			{
 				_timedOut = false;
+				IsAborted = false;
 				// Reset before each request so that a signal left from an earlier download is not
 				// seen.
 				_waitHandle.Reset();
@@ -248,22 +251,25 @@ namespace Eltenia.Net
 
 				var ok = _waitHandle.WaitOne(RomDownloader.WebRequestTimeout);
 
-				if (ok)
+				if (!ok)
 				{
 					_timedOut = true;
 				}
 			}
-			catch (WebException)
+			catch (Exception)
 			{
 				OnDownloadCompleted(new WebRequestClientEventArgs(true, new FailedToDownloadException(DownloadError.Timeout)));
 			}
 		}
 
 		/// <summary>
-		/// Abort is checked first, then timeout, and only then is the response read.
+		/// Signals the waiting Download first; abort is checked next, then timeout, and only then is
+		/// the response read.
 		/// </summary>
 		private void DownloadCallback(IAsyncResult asyncResult)
 		{
+			_waitHandle.Set();
+
 			if (IsAborted)
 			{
 				SafeSetStatus("Aborted successfully");
@@ -293,10 +299,11 @@ namespace Eltenia.Net
 				//
 				if (response.StatusCode == HttpStatusCode.Redirect)
 				{
+					var redirect = response.Headers["Location"];
+
 					response.Close();
 					response.Dispose();
 
-					var redirect = response.Headers["Location"];
 					var uri = request.RequestUri.AbsoluteUri;
 
 					// A redirect to the same URI would loop without end, so it fails instead.
@@ -375,6 +382,13 @@ namespace Eltenia.Net
                 // Timeout.
                 SafeSetStatus("Operation timed out.");
 				OnDownloadCompleted(new WebRequestClientEventArgs(true, new FailedToDownloadException(DownloadError.Timeout)));
+			}
+			catch (Exception e)
+			{
+				// A redirect to the same address keeps its own reason; a failure while writing the
+				// file, such as a full store or a cut connection, is reported as InvalidFile.
+				SafeSetStatus("Unable to save the file.");
+				OnDownloadCompleted(new WebRequestClientEventArgs(true, e as FailedToDownloadException ?? new FailedToDownloadException(DownloadError.InvalidFile)));
 			}
 		}
 	}
