@@ -557,8 +557,8 @@ namespace vNESLight.Input.VirtualControls
         }
 
         /// <summary>
-        /// Free portrait layout. Height is 720 rather than 800, and the pad and buttons sit 50 px
-        /// lower than in the paid portrait layout.
+        /// Free portrait layout on 480x800. The pad and buttons sit 50 px lower than in the paid
+        /// portrait layout, below the game area that starts under the 80 px ad band.
         /// </summary>
         public static VirtualControllerData CreateFreePortraitData()
         {
@@ -569,7 +569,7 @@ namespace vNESLight.Input.VirtualControls
                 Version = 1,
                 FileName = "FreePortraitControls.xml",
                 Orientation = Portrait,
-                Height = 720,
+                Height = 800,
                 Width = 480,
                 BlendState = null
             };

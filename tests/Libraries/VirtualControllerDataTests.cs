@@ -23,7 +23,7 @@ namespace Tests.Libraries
         [InlineData(0, "PaidLandscapeControls", "PaidLandscapeControls.xml", "Landscape", 800, 480, 126, 0, 548, 480)]
         [InlineData(1, "PortraitControls", "PaidPortraitControls.xml", "Portrait", 480, 800, 0, 0, 480, 420)]
         [InlineData(2, "LandscapeControls", "FreeLandscapeControls.xml", "Landscape", 800, 480, 172, 81, 456, 399)]
-        [InlineData(3, "PortraitControls", "FreePortraitControls.xml", "Portrait", 480, 720, 0, 80, 480, 456)]
+        [InlineData(3, "PortraitControls", "FreePortraitControls.xml", "Portrait", 480, 800, 0, 80, 480, 456)]
         [InlineData(4, "Old", "Old.xml", "Landscape", 800, 480, 144, 0, 512, 480)]
         [InlineData(5, "Old", "Old.xml", "Portrait", 480, 800, 0, 0, 480, 456)]
         public void EachLayoutDescribesItsScreen(int layout, string name, string fileName, string orientation,
@@ -39,6 +39,7 @@ namespace Tests.Libraries
             Assert.Equal(new Rectangle(gameX, gameY, gameWidth, gameHeight), data.Gamescreen.Bounds);
             Assert.Equal(orientation == "Landscape" ? BlendState.Additive : null, data.BlendState);
             Assert.Equal(4, data.VirtualButtons.Count);
+            Assert.All(data.VirtualButtons, b => Assert.InRange(b.Position.Y, 0, data.Height - 1));
             Assert.Equal(8, data.VirtualDirectionalPad.HitBoxes.Count);
             Assert.Equal(new[] { 88, 90, 72, 162 }, data.VirtualButtons.Select(b => b.HitBox.KeyCode));
             Assert.Equal(new[] { 38, 40, 37, 39, 38, 38, 40, 40 }, data.VirtualDirectionalPad.HitBoxes.Select(h => h.KeyCode));
