@@ -23,9 +23,9 @@ namespace vneslightmangopublic1
 
         protected override void OnNavigatedTo(NavigationEventArgs e)
         {
-            // App bar is built only on a fresh navigation; on a back navigation the page keeps the
-            // one it already has.
-            if (e.NavigationMode == NavigationMode.New)
+            // App bar is built on a fresh navigation; on a back navigation the page keeps the one
+            // it already has, and a page made anew after tombstoning builds its own.
+            if (e.NavigationMode == NavigationMode.New || ApplicationBar == null)
             {
                 CreateApplicationBar();
             }

@@ -27,8 +27,11 @@ namespace vneslightmangopublic1 {
 
 
                 // The view model and application bar are set up once the page has loaded, not
-                // during navigation.
-                this.Loaded += (s1, e1) => {
+                // during navigation; the handler removes itself, so a later Loaded (coming back to
+                // the page) keeps them.
+                RoutedEventHandler onLoaded = null;
+                onLoaded = (s1, e1) => {
+                    this.Loaded -= onLoaded;
 
                     DetailsViewModel VM = App.Locator.Details;
 
@@ -39,6 +42,7 @@ namespace vneslightmangopublic1 {
                     DataContext = VM;
 
                 };
+                this.Loaded += onLoaded;
             }
             base.OnNavigatedTo(e);
 

@@ -492,33 +492,40 @@ namespace vneslightmangopublic1
 					App.HandleException = true;
 					Application.Current.UnhandledException -= this.CurrentOnUnhandledException;
 
-					// The current screen is kept as the game's large and small thumbnails before
-					// the emulator is destroyed.
-					ThumbnailMaker.Create(_emulatorView, _currentGame.FullThumbnailPath, 256, 224);
-					ThumbnailMaker.Create(_emulatorView, _currentGame.FullSmallThumbnailPath, 48, 48);
-
-					if (!_currentGame.HasThumbnail)
-						_currentGame.HasThumbnail = true;
-
-					BitmapImage norTb = ThumbnailMaker.Get(_currentGame.FullThumbnailPath, BitmapCreateOptions.BackgroundCreation);
-					BitmapImage smThumb = ThumbnailMaker.Get(_currentGame.FullSmallThumbnailPath, BitmapCreateOptions.BackgroundCreation);
-
-					_currentGame.Thumbnail = norTb;
-					_currentGame.SmallThumbnail = smThumb;
-
-					if (timer != null)
+					try
 					{
-						timer.Stop();
-					}
+						// The current screen is kept as the game's large and small thumbnails
+						// before the emulator is destroyed.
+						ThumbnailMaker.Create(_emulatorView, _currentGame.FullThumbnailPath, 256, 224);
+						ThumbnailMaker.Create(_emulatorView, _currentGame.FullSmallThumbnailPath, 48, 48);
 
-					if (_vNes != null)
+						if (!_currentGame.HasThumbnail)
+							_currentGame.HasThumbnail = true;
+
+						BitmapImage norTb = ThumbnailMaker.Get(_currentGame.FullThumbnailPath, BitmapCreateOptions.BackgroundCreation);
+						BitmapImage smThumb = ThumbnailMaker.Get(_currentGame.FullSmallThumbnailPath, BitmapCreateOptions.BackgroundCreation);
+
+						_currentGame.Thumbnail = norTb;
+						_currentGame.SmallThumbnail = smThumb;
+					}
+					finally
 					{
-						_vNes.destroy();
-						_vNes = null;
-					}
+						// The game is stopped and released even when a thumbnail could not be
+						// made, as for a game that never started.
+						if (timer != null)
+						{
+							timer.Stop();
+						}
 
-					App.Locator.Details.NavigatedFrom();
-					SharedGraphicsDeviceManager.Current.GraphicsDevice.SetSharingMode(false);
+						if (_vNes != null)
+						{
+							_vNes.destroy();
+							_vNes = null;
+						}
+
+						App.Locator.Details.NavigatedFrom();
+						SharedGraphicsDeviceManager.Current.GraphicsDevice.SetSharingMode(false);
+					}
 				}
 			}
 			catch { }
@@ -612,6 +619,9 @@ namespace vneslightmangopublic1
 					if (!hasInit)
 					{
 						this.DisplayError("Error", "Unable to load game.");
+
+						if (this.NavigationService.CanGoBack) this.NavigationService.GoBack();
+						else this.NavigationService.Navigate(this._mainPageUri);
 						return;
 					}
 						
@@ -969,7 +979,7 @@ namespace vneslightmangopublic1
 			{
 				SharedGraphicsDeviceManager.Current.GraphicsDevice.Clear(Color.Black);
 				spriteBatch.Begin(SpriteSortMode.Deferred, null, SamplerState.PointClamp, null, null);
-				spriteBatch.Draw(_emulatorView, this.currentVirtualController.Data.Gamescreen.Bounds, _pausedColor);
+				spriteBatch.Draw(_emulatorView, _useKeyboard ? _emulatorViewBounds : this.currentVirtualController.Data.Gamescreen.Bounds, _pausedColor);
 
 				_pauseMenuTexture.Render();
 				spriteBatch.Draw(_pauseMenuTexture.Texture, Microsoft.Xna.Framework.Vector2.Zero, Microsoft.Xna.Framework.Color.White);
@@ -1010,7 +1020,7 @@ namespace vneslightmangopublic1
 					_vNes.ppu.IsTextureDirty = false;
 				}
 
-				spriteBatch.Draw(_emulatorView, this.currentVirtualController.Data.Gamescreen.Bounds, Color.White);
+				spriteBatch.Draw(_emulatorView, _useKeyboard ? _emulatorViewBounds : this.currentVirtualController.Data.Gamescreen.Bounds, Color.White);
 
 				spriteBatch.End();
 

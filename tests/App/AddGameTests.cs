@@ -264,6 +264,7 @@ namespace Tests.App
             {
                 File.WriteAllBytes(drive["vNES-01.02.26_10.00[s][t].zip.txt"],
                     Zip("sav/Alpha Demo.nes[0].sav", "state zero", "thumb/Alpha Demo.nes[0].png", "picture"));
+                File.WriteAllText(drive["vNES-02.02.26_10.00[s].zip.txt"], "not an archive");
                 SignIn(app);
                 Put("sav/Alpha Demo.nes[0].sav", "newer state");
 
@@ -274,6 +275,11 @@ namespace Tests.App
                 Assert.Contains("Successfully restored your save states.", app.Screen());
                 Assert.Equal("state zero", Encoding.ASCII.GetString(AppSession.Read("sav/Alpha Demo.nes[0].sav")));
                 Assert.Equal("picture", Encoding.ASCII.GetString(AppSession.Read("thumb/Alpha Demo.nes[0].png")));
+                app.Run("answer ok");
+
+                app.Run("tap vNES-02.02.26_10.00[s].zip.txt");
+                app.Run("answer ok");
+                Assert.Contains("Unable to restore the save states from this backup.", app.Screen());
             }
         }
 
@@ -305,6 +311,14 @@ namespace Tests.App
                 app.Run("answer ok");
                 Assert.Contains("Unable to compress the save states, might be none.", app.Screen());
                 Assert.Empty(Directory.GetFiles(drive.Root));
+
+                // Thumbnails alone are still backed up.
+                app.Run("answer ok");
+                Put("thumb/Alpha Demo.nes[0].png", "picture");
+                app.Run("tap backup");
+                app.Run("answer ok");
+                using (var zip = ZipFile.OpenRead(Assert.Single(Directory.GetFiles(drive.Root))))
+                    Assert.Equal("thumb/Alpha Demo.nes[0].png", Assert.Single(zip.Entries).FullName);
             }
         }
     }

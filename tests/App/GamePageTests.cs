@@ -163,7 +163,7 @@ namespace Tests.App
                 string broken = Run(app, "tap Bravo Demo", "screen");
                 Assert.Contains("\"Error\": Unable to load game. [Ok]", broken);
                 Assert.DoesNotContain("[ad]", broken);
-                string left = Run(app, "answer Ok", "back", "tap main menu", "screen");
+                string left = Run(app, "answer Ok", "screen");
                 Assert.DoesNotContain("[exception", left);
                 Assert.Contains("page /MainPage.xaml", left);
                 Assert.False(AppSession.FileExists("sav/Bravo Demo.sram"));

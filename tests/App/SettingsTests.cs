@@ -74,6 +74,7 @@ namespace Tests.App
                 app.Run("answer auto detect");
                 Assert.Contains("Second gen. phone found.", app.Screen());
                 app.Run("answer ok");
+                Assert.Equal("true 1 22050 2", Stored("UseSound", "FrameSkipCount", "Bitrate", "PhoneGen"));
                 app.Run("tap general");
                 Assert.Equal("sound on, frame skip 1, bitrate 22050", Shown(app.Screen()));
 

@@ -189,6 +189,7 @@ namespace vneslightmangopublic1.DB
                     var tempPath = System.IO.Path.Combine("temp", fileName);
                     // AddSingleNesFile expects its input under "temp", so the file is moved there
                     // first.
+                    storage.CreateDirectoryIfNotExists("temp");
                     storage.MoveFile(filePath, tempPath);
                     var state = AddSingleNesFile(storage, fileName);
                     files.Add(new ROMState(fileName,state));

@@ -331,11 +331,9 @@ namespace vneslightmangopublic1.DB
             {
                 if (_name != value)
                 {
-                    // The events use "Name" while the property is FileName, so bindings and the
-                    // change tracker see that name.
-                    NotifyPropertyChanging("Name");
+                    NotifyPropertyChanging("FileName");
                     _name = value;
-                    NotifyPropertyChanged("Name");
+                    NotifyPropertyChanged("FileName");
                 }
             }
         }

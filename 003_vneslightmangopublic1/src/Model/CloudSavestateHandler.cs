@@ -37,7 +37,11 @@ namespace vneslightmangopublic1.Model
         /// </summary>
         public long Size { get; private set; }
 
-        public void DecompressSavestates(string path)
+        /// <summary>
+        /// False when the archive cannot be read or an entry cannot be written; the entries
+        /// written before the failure stay.
+        /// </summary>
+        public bool DecompressSavestates(string path)
         {
             try
             {
@@ -57,8 +61,12 @@ namespace vneslightmangopublic1.Model
                                         StreamUtils.Copy(stream, output, new byte[8096]);
                     }
                 }
+                return true;
             }
-            catch{}
+            catch
+            {
+                return false;
+            }
         }
 
         private string GenerateFileName(bool states, bool thumbs, bool roms)
@@ -68,11 +76,11 @@ namespace vneslightmangopublic1.Model
             var now = DateTime.Now;
             if (CultureInfo.CurrentCulture.Name == "en-US")
             {
-                builder.Append(now.ToString("MM.dd.yy_hh.mm"));
+                builder.Append(now.ToString("MM.dd.yy_HH.mm"));
             }
             else
             {
-                builder.Append(now.ToString("dd.MM.yy_hh.mm"));
+                builder.Append(now.ToString("dd.MM.yy_HH.mm"));
             }
 
             if (states)
@@ -126,25 +134,26 @@ namespace vneslightmangopublic1.Model
                     using (var file = store.OpenFile(fullFileName, FileMode.Create))
                     using (ZipOutputStream zipFile = new ZipOutputStream(file))
                     {
-                        success = BackupFolder(store, zipFile, "sav");
-
-                        if (success)
+                        // Each requested folder is packed; the backup succeeds when any of them
+                        // held files.
+                        if (states)
                         {
-                            if (thumbs)
-                            {
-                                BackupFolder(store, zipFile, "thumb");
-                            }
-
-                            if (roms)
-                            {
-                                BackupFolder(store, zipFile, "roms");
-                            }
+                            success = BackupFolder(store, zipFile, "sav");
                         }
 
-                        if (zipFile.Length >= 1024)
+                        if (thumbs)
                         {
-                            Size = zipFile.Length / 1024;
+                            success = BackupFolder(store, zipFile, "thumb") || success;
                         }
+
+                        if (roms)
+                        {
+                            success = BackupFolder(store, zipFile, "roms") || success;
+                        }
+
+                        // Finished first, so the size counts the archive's closing directory.
+                        zipFile.Finish();
+                        Size = zipFile.Length / 1024;
                     }
                 }
                 catch (Exception e)

@@ -188,8 +188,9 @@ namespace vneslightmangopublic1.Model
                 handler.AddDataBaseEntriesFromWebZipRewritten(zipPath, action);
                 return;
             }
-            // This empty-result path does not set CanDownload back to true.
+            // An empty result is a failed download, and downloads are allowed again.
             callback(false, "Unable to download file, check your data connection.", null);
+            this.CanDownload = true;
         }
 
         private void OnSessionChanged(object sender, LiveConnectSessionChangedEventArgs e)
@@ -324,7 +325,7 @@ namespace vneslightmangopublic1.Model
                 {
                     type = "savestate";
                 }
-                else if (lowerName.EndsWith(".zip") || lowerName.EndsWith(".rar") || lowerName.EndsWith("7zip"))
+                else if (lowerName.EndsWith(".zip") || lowerName.EndsWith(".rar") || lowerName.EndsWith(".7z"))
                 {
                     type = "archive";
                 }
@@ -371,12 +372,12 @@ namespace vneslightmangopublic1.Model
         private void GetFoldersCompleted(object sender, LiveOperationCompletedEventArgs e)
         {
             this._client.GetCompleted -= new EventHandler<LiveOperationCompletedEventArgs>(this.GetFoldersCompleted);
-            // Failure here returns without invoking the callback, so callers waiting on it are
-            // never notified.
+            // On failure the callback gets null instead of a list, so callers hear of it.
             Action<List<SkydriveData>> callback = (Action<List<SkydriveData>>)e.UserState;
             if (e.Error != null || e.Cancelled)
             {
                 this.CanDownload = true;
+                callback(null);
                 return;
             }
             List<SkydriveData> folders = new List<SkydriveData>();
@@ -447,6 +448,11 @@ namespace vneslightmangopublic1.Model
         private void BeginDownloadSimple(Action<bool> callback)
         {
             this.GetFolders(string.Concat(this.vNESLightFolderId, "/files"), (List<SkydriveData> files) => {
+                if (files == null)
+                {
+                    callback(false);
+                    return;
+                }
                 // Takes the first ".txt" entry in the app folder as the save state, so any other
                 // ".txt" file there may be picked instead.
                 SkydriveData skydriveDatum = files.Where<SkydriveData>((SkydriveData n) => n.Name.ToLowerInvariant().EndsWith(".txt")).FirstOrDefault<SkydriveData>();
@@ -454,6 +460,7 @@ namespace vneslightmangopublic1.Model
                 {
                     object obj = "Unable to find save state in folder";
                     RadMessageBox.Show("error",MessageBoxButtons.OK, obj);
+                    callback(false);
                     return;
                 }
                 this._client.DownloadCompleted += new EventHandler<LiveDownloadCompletedEventArgs>(this.OnDownloadSimpleFileCompleted);
@@ -473,6 +480,11 @@ namespace vneslightmangopublic1.Model
                 if (action == null)
                 {
                     action = (List<SkydriveData> folders) => {
+                        if (folders == null)
+                        {
+                            success(false);
+                            return;
+                        }
                         SkydriveData skydriveDatum = folders.Where<SkydriveData>((SkydriveData n) => n.Name == "vNESLight").FirstOrDefault<SkydriveData>();
                         if (skydriveDatum == null)
                         {
@@ -509,12 +521,17 @@ namespace vneslightmangopublic1.Model
         public void DownloadSimpleFile(Action<bool> callback)
         {
             // If the folder cannot be found or created, or no save state is present, the callback
-            // is not invoked and CanDownload stays false.
+            // gets false and downloads are allowed again.
             this.CanDownload = false;
             this.vNESLightFolderExists((bool success) => {
                 if (success)
                 {
                     this.BeginDownloadSimple(callback);
+                }
+                else
+                {
+                    this.CanDownload = true;
+                    callback(false);
                 }
             });
         }

@@ -135,9 +135,10 @@ namespace vneslightmangopublic1.ViewModel
 
 							App.Locator.Cloud.DataService.UploadFile(saveStateHandler.FileName, fileStream, (success_, error) =>
 							{
-								// The stream stays open until the upload callback runs, so it is
-								// closed here rather than in the finally block.
+								// The stream and its store stay open until the upload callback
+								// runs, so they are closed here.
 								fileStream.Close();
+								isoStore.Dispose();
 
 								if (_busyCallback != null)
 									_busyCallback(false, string.Empty);
@@ -153,13 +154,12 @@ namespace vneslightmangopublic1.ViewModel
 
 
 						}
-						finally
+						catch
 						{
-
-							// The store is disposed as soon as the upload starts, while the file
-							// stream opened from it is still in use by the upload.
+							// Only a failure to start the upload disposes the store here.
 							if (isoStore != null)
 								isoStore.Dispose();
+							throw;
 						}
 					});
     			}

@@ -195,8 +195,10 @@ namespace vneslightmangopublic1.ViewModel
                                                             // archivetemp under the item's name.
                                                             var tempFolder = System.IO.Path.Combine("archivetemp", item.Name);
                                                             var handler = new CloudSavestateHandler();
-                                                            handler.DecompressSavestates(tempFolder);
-                                                            RadMessageBox.Show("Success", MessageBoxButtons.OK, "Successfully restored your save states.");
+                                                            if (handler.DecompressSavestates(tempFolder))
+                                                                RadMessageBox.Show("Success", MessageBoxButtons.OK, "Successfully restored your save states.");
+                                                            else
+                                                                RadMessageBox.Show("error", MessageBoxButtons.OK, "Unable to restore the save states from this backup.");
                                                         }
                                                         else
                                                         {

@@ -287,6 +287,8 @@ namespace vneslightmangopublic1.ViewModel
 			if (entry == null)
 			{
 				RadMessageBox.Show("Error", MessageBoxButtons.OK, string.Format("Unable to find {0} in the local database", index));
+				// Forgotten again, so loading the same index later looks it up anew.
+				CurrentIndex = -1;
 				return;
 			}
 			Entry = entry;
@@ -382,9 +384,9 @@ namespace vneslightmangopublic1.ViewModel
 
 			if (!_wasDeleted && Entry != null)
 			{
-				// Assumes a save state was selected; if SelectedItem was never set this
-				// dereferences null.
-				Entry.CurrentSavestate = _selectedItem.Slot;
+				// With no save state selected the entry keeps its current slot.
+				if (_selectedItem != null)
+					Entry.CurrentSavestate = _selectedItem.Slot;
 				App.Locator.NESEntriesCache.Refresh(Entry, true);
 				// Saves any thumbnail or slot changes made while on the page back to the database.
 				_saveStateCache.RefreshAll();

@@ -140,14 +140,15 @@ namespace vneslightmangopublic1.ViewModel
                                  if (devGen.IsSecondGen(phoneMan)) 
                                  { 
                                      AppSettings.SetMangoDefaults(AppSettings); 
-                                     // Auto-detected presets are applied but not saved here; only
-                                     // the manual path and the other commands call SaveChanges.
+                                     // Auto-detected presets are saved like every other preset.
+                                     SaveChanges();
                                      RadMessageBox.Show("Auto detect", MessageBoxButtons.OK, "Second gen. phone found.", null, false, true, HorizontalAlignment.Stretch, VerticalAlignment.Top, null);
 
                                  }
                                  else if (devGen.IsFirstGen(phoneMan)) 
                                  { 
                                      AppSettings.SetNodoDefaults(AppSettings);
+                                     SaveChanges();
                                      RadMessageBox.Show("Auto detect", MessageBoxButtons.OK, "First gen. phone found.", null, false, true, HorizontalAlignment.Stretch, VerticalAlignment.Top, null);
 
                                  }
