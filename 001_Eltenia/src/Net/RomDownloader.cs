@@ -387,7 +387,7 @@ namespace Eltenia.Net
 			{
 				// A redirect to the same address keeps its own reason; a failure while writing the
 				// file, such as a full store or a cut connection, is reported as InvalidFile.
-				SafeSetStatus("Unable to save the file.");
+				SafeSetStatus("Download failed.");
 				OnDownloadCompleted(new WebRequestClientEventArgs(true, e as FailedToDownloadException ?? new FailedToDownloadException(DownloadError.InvalidFile)));
 			}
 		}
