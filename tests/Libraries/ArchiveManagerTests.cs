@@ -27,7 +27,7 @@ namespace Tests.Libraries
             Store.Put(storeName, Store.Fixture(fixture));
             var results = new List<bool>();
             var manager = new ArchiveManager();
-            manager.DeCompressCompleted += (s, e) => results.Add(e.Success);
+            manager.DecompressCompleted += (s, e) => results.Add(e.Success);
             manager.ExtractArchive(storeName, "temp");
             return results;
         }
@@ -85,7 +85,7 @@ namespace Tests.Libraries
             Store.Put("notes.txt", new byte[] { 1, 2, 3, 4, 5 });
             var results = new List<bool>();
             var manager = new ArchiveManager();
-            manager.DeCompressCompleted += (s, e) => results.Add(e.Success);
+            manager.DecompressCompleted += (s, e) => results.Add(e.Success);
 
             manager.ExtractArchive("notes.txt", "temp");
 

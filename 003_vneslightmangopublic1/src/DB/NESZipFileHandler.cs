@@ -202,7 +202,7 @@ namespace vneslightmangopublic1.DB
 
             var name = System.IO.Path.GetFileName(filePath);
             var archive = new ArchiveManager();
-            archive.DeCompressCompleted += DecompressCompleted;
+            archive.DecompressCompleted += DecompressCompleted;
             archive.ExtractArchive(filePath, "temp",true);
         }
 

@@ -19,7 +19,7 @@ using ICSharpCode.SharpZipLib.Core;
 namespace Eltenia.Archive
 {
     /// <summary>
-    /// Extracts an archive from isolated storage into a folder there and raises DeCompressCompleted
+    /// Extracts an archive from isolated storage into a folder there and raises DecompressCompleted
     /// once per ExtractArchive call.
     /// </summary>
     public class ArchiveManager
@@ -63,12 +63,12 @@ namespace Eltenia.Archive
             return GZipArchive.IsGZipFile(stream);
         }
 
-        public event EventHandler<DecompressCompletedEventArgs> DeCompressCompleted;
+        public event EventHandler<DecompressCompletedEventArgs> DecompressCompleted;
         protected void OnDecompressCompleted(DecompressCompletedEventArgs e)
         {
-            if (DeCompressCompleted != null)
+            if (DecompressCompleted != null)
             {
-                DeCompressCompleted(this, e);
+                DecompressCompleted(this, e);
             }
 
         }
@@ -346,15 +346,15 @@ namespace Eltenia.Archive
         {
             // LeaveStreamOpen leaves the source stream to ExtractArchive's using block, which
             // disposes it after this method returns.
-            using (var tarReader = GZipReader.Open(stream, new ReaderOptions { LeaveStreamOpen = true }))
+            using (var gzipReader = GZipReader.Open(stream, new ReaderOptions { LeaveStreamOpen = true }))
             {
-                while (tarReader.MoveToNextEntry())
+                while (gzipReader.MoveToNextEntry())
                 {
-                    if (!tarReader.Entry.IsDirectory)
+                    if (!gzipReader.Entry.IsDirectory)
                     {
-                        using (EntryStream entryStream = tarReader.OpenEntryStream())
+                        using (EntryStream entryStream = gzipReader.OpenEntryStream())
                         {
-                            using (IsolatedStorageFileStream outStream = storage.CreateFile(GetEntryOutputPath(storage, destinationFolder, tarReader.Entry.Key)))
+                            using (IsolatedStorageFileStream outStream = storage.CreateFile(GetEntryOutputPath(storage, destinationFolder, gzipReader.Entry.Key)))
                             {
                                 BufferedCopy(entryStream, outStream);
                             }
@@ -448,13 +448,13 @@ namespace Eltenia.Archive
         /// Copies until Read returns 0; a short read is written as-is, so only the bytes actually
         /// read reach the output.
         /// </summary>
-        private void BufferedCopy(Stream source, Stream destionation)
+        private void BufferedCopy(Stream source, Stream destination)
         {
             byte[] buffer = new byte[8096];
             int len;
             while ((len = source.Read(buffer, 0, buffer.Length)) > 0)
             {
-                destionation.Write(buffer, 0, len);
+                destination.Write(buffer, 0, len);
             }
 
         }
