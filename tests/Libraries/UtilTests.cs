@@ -79,13 +79,13 @@ namespace Tests.Libraries
         [Fact]
         public void DebugStopWatchFeedsTheAverage()
         {
-            double before = DebugStopWatch._averageTimeUpdating.Average();
+            double before = DebugStopWatch.AverageTimeUpdating.Average();
 
             DebugStopWatch.UpdateStart();
             Thread.Sleep(60);
             DebugStopWatch.UpdateEnd();
 
-            Assert.True(DebugStopWatch._averageTimeUpdating.Average() >= before + 60.0 / 120 - 1e-9);
+            Assert.True(DebugStopWatch.AverageTimeUpdating.Average() >= before + 60.0 / 120 - 1e-9);
         }
     }
 }

@@ -5,11 +5,11 @@ namespace Eltenia.Diagnostics
     /// </summary>
     public class AverageTester
     {
-        private const double milliperframe = 16.0;
+        private const double millisecondsPerFrame = 16.0;
         private const double desiredFrameRate = 60.0;
 
         private int _counter;
-        private readonly double[] _array;
+        private readonly double[] _samples;
         private readonly int _count;
 
         private double _average;
@@ -17,12 +17,12 @@ namespace Eltenia.Diagnostics
         public AverageTester(int count)
         {
             _count = count;
-            _array = new double[_count];
+            _samples = new double[_count];
 
             _counter = 0;
         }
 
-        public void Add(long num)
+        public void Add(long sample)
         {
             // Wraps to the start once full, overwriting the oldest sample.
             if (_counter >= _count)
@@ -30,7 +30,7 @@ namespace Eltenia.Diagnostics
                 _counter = 0;
             }
 
-            _array[_counter] = num;
+            _samples[_counter] = sample;
             _counter++;
         }
 
@@ -44,7 +44,7 @@ namespace Eltenia.Diagnostics
 
             for (int i = 0; i < _count; i++)
             {
-                _average = _average + _array[i];
+                _average = _average + _samples[i];
             }
 
             if (_average > 0.0)
@@ -63,25 +63,23 @@ namespace Eltenia.Diagnostics
         {
             var average = Average();
 
-            if (average <= milliperframe)
+            if (average <= millisecondsPerFrame)
             {
                 return (int)desiredFrameRate;
             }
 
-            var num0 = (average / milliperframe) * 100.0;
-            var num1 = num0 * desiredFrameRate / 100;
-            var num2 = num1 - desiredFrameRate;
+            var frameRate = (average / millisecondsPerFrame) * 100.0 * desiredFrameRate / 100 - desiredFrameRate;
 
-            if (num2 > desiredFrameRate) {
+            if (frameRate > desiredFrameRate) {
                 return (int) desiredFrameRate;
             }
 
-            if (num2 < 0.0)
+            if (frameRate < 0.0)
             {
                 return (int) desiredFrameRate;
             }
 
-            return (int)num2;
+            return (int)frameRate;
         }
     }
 }

@@ -21,7 +21,7 @@ namespace Eltenia.Diagnostics
 
         private static readonly Stopwatch _updateStopwatch;
 
-        public static readonly AverageTester _averageTimeUpdating;
+        public static readonly AverageTester AverageTimeUpdating;
 
         static DebugStopWatch()
         {
@@ -33,14 +33,14 @@ namespace Eltenia.Diagnostics
             _updateStopwatch = new Stopwatch();
 
             // Averages the last 120 updates, which is about two seconds at 60 updates per second.
-            _averageTimeUpdating = new AverageTester(120);
+            AverageTimeUpdating = new AverageTester(120);
         }
 
         public static void Draw(SpriteBatch spriteBatch, SpriteFont spriteFont)
         {
             // One builder is reused, so drawing every frame does not allocate a new string.
             _stringBuilder.Clear();
-            _stringBuilder.AppendFormat(UpdateAverageText, _averageTimeUpdating.Average());
+            _stringBuilder.AppendFormat(UpdateAverageText, AverageTimeUpdating.Average());
 
             spriteBatch.DrawString(spriteFont, _stringBuilder, _updateTextPosition, Color.Red);
         }
@@ -55,7 +55,7 @@ namespace Eltenia.Diagnostics
         {
             _updateStopwatch.Stop();
             // Whole milliseconds, so an update shorter than 1 ms adds 0.
-            _averageTimeUpdating.Add(_updateStopwatch.ElapsedMilliseconds);
+            AverageTimeUpdating.Add(_updateStopwatch.ElapsedMilliseconds);
         }
     }
 }
