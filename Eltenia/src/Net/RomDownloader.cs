@@ -342,7 +342,7 @@ namespace Eltenia.Net
 				FullName = Path.Combine("archivetemp", FileName);
 
 				using (var store = IsolatedStorageFile.GetUserStoreForApplication())
-					using (HttpWebResponse disposable = response)
+					using (response)
 					{
 						if (!store.DirectoryExists("archivetemp"))
 						{
@@ -366,7 +366,7 @@ namespace Eltenia.Net
 
 								int bytesRead;
 
-								while ((bytesRead = httpStream.Read(buffer, 0, 4096)) != 0)
+								while ((bytesRead = httpStream.Read(buffer, 0, buffer.Length)) != 0)
 								{
 									stream.Write(buffer, 0, bytesRead);
 								}
