@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Input;
 
 namespace vNESLight.Input.VirtualControls
 {
@@ -76,14 +77,14 @@ namespace vNESLight.Input.VirtualControls
             };
             // Action button hitboxes are larger than the 75x86 tile and start 12 px left of and 15
             // px above Position, so a slightly off-target touch still counts. The last argument is
-            // the key code sent; 88 is the X key.
+            // the key code sent.
             buttonData1.HitBox = VirtualButtonDataHitBox.FromRelativePos(
                 (int)buttonData1.Position.X,
                 (int)buttonData1.Position.Y,
-                -12, -15, 99, 97, 88);
+                -12, -15, 99, 97, (int)Keys.X);
 
             // Sits 77 px left of the first action button, so its hitbox (99 wide, starting 12 px
-            // left) overlaps the first one's by about 22 px. Key code 90 is the Z key.
+            // left) overlaps the first one's by about 22 px.
             VirtualButtonData buttonData2 = new VirtualButtonData()
             {
                 Position = new Vector2(645, 390),
@@ -94,7 +95,7 @@ namespace vNESLight.Input.VirtualControls
             buttonData2.HitBox = VirtualButtonDataHitBox.FromRelativePos(
                 (int)buttonData2.Position.X,
                 (int)buttonData2.Position.Y,
-                -12, -15, 99, 97, 90);
+                -12, -15, 99, 97, (int)Keys.Z);
 
             // Right-hand menu button, 60 px wide, ending at 800 (740 + 60), so it stays inside the
             // screen.
@@ -114,13 +115,12 @@ namespace vNESLight.Input.VirtualControls
             buttonData3.SourceRectPressed.Y += 30;
             buttonData3.SourceRectPressed.Width = 60;
             buttonData3.SourceRectPressed.Height = 29;
-            // The hitbox matches the 60x29 image, shifted 3 px right. Key code 72 is the H key.
+            // The hitbox matches the 60x29 image, shifted 3 px right.
             buttonData3.HitBox = VirtualButtonDataHitBox.FromRelativePos(
                 buttonData3.SourceRect, (int)buttonData3.Position.X, (int)buttonData3.Position.Y,
-                3, 0, 60, 29, 72);
+                3, 0, 60, 29, (int)Keys.H);
 
-            // Left-hand menu button, the mirror image of buttonData3. It uses key code 162, the
-            // left Control key.
+            // Left-hand menu button, the mirror image of buttonData3.
             VirtualButtonData buttonData4 = new VirtualButtonData()
             {
                 Position = new Vector2(0, 5),
@@ -136,7 +136,7 @@ namespace vNESLight.Input.VirtualControls
 
             buttonData4.HitBox = VirtualButtonDataHitBox.FromRelativePos(
                 buttonData4.SourceRect, (int)buttonData4.Position.X, (int)buttonData4.Position.Y,
-                3, 0, 60, 29, 162);
+                3, 0, 60, 29, (int)Keys.LeftControl);
 
             // Pad tiles are 160x171. Tile 0 is the resting image; tiles 1-8 are the images shown
             // for each direction, in the same order as the hitboxes below.
@@ -155,42 +155,41 @@ namespace vNESLight.Input.VirtualControls
             };
 
             // Each direction passes its own tile, the pad Position, an offset, a size and a key
-            // code. Up, down, left and right use the arrow key codes 38, 40, 37 and 39. Several
+            // code. Up, down, left and right use the arrow keys. Several
             // offsets are negative or extend past the 160x171 tile, so the touch areas reach
             // beyond the drawn pad.
             VirtualButtonDataHitBox up = VirtualButtonDataHitBox.FromRelativePos(
                 dpadTileSetHelper.GetRectangle(1, 0), (int)dpadData.Position.X, (int)dpadData.Position.Y,
-                54, -39, 54, 89, 38);
+                54, -39, 54, 89, (int)Keys.Up);
 
             VirtualButtonDataHitBox down = VirtualButtonDataHitBox.FromRelativePos(
                 dpadTileSetHelper.GetRectangle(2, 0), (int)dpadData.Position.X, (int)dpadData.Position.Y,
-                53, 102, 55, 89, 40);
+                53, 102, 55, 89, (int)Keys.Down);
 
             VirtualButtonDataHitBox left = VirtualButtonDataHitBox.FromRelativePos(
                 dpadTileSetHelper.GetRectangle(3, 0), (int)dpadData.Position.X, (int)dpadData.Position.Y,
-                -34, 48, 89, 55, 37);
+                -34, 48, 89, 55, (int)Keys.Left);
 
             VirtualButtonDataHitBox right = VirtualButtonDataHitBox.FromRelativePos(
                 dpadTileSetHelper.GetRectangle(4, 0), (int)dpadData.Position.X, (int)dpadData.Position.Y,
-                107, 48, 89, 56, 39);
+                107, 48, 89, 56, (int)Keys.Right);
 
-            // Diagonals take two key codes, so one touch presses both arrows: up+left here (38,
-            // 37).
+            // Diagonals take two key codes, so one touch presses both arrows: up+left here.
             VirtualButtonDataHitBox topLeft = VirtualButtonDataHitBox.FromRelativePos(
                 dpadTileSetHelper.GetRectangle(5, 0), (int)dpadData.Position.X, (int)dpadData.Position.Y,
-                -14, -19, 67, 67, 38, 37);
+                -14, -19, 67, 67, (int)Keys.Up, (int)Keys.Left);
 
             VirtualButtonDataHitBox topRight = VirtualButtonDataHitBox.FromRelativePos(
                 dpadTileSetHelper.GetRectangle(6, 0), (int)dpadData.Position.X, (int)dpadData.Position.Y,
-                109, -19, 67, 67, 38, 39);
+                109, -19, 67, 67, (int)Keys.Up, (int)Keys.Right);
 
             VirtualButtonDataHitBox bottomLeft = VirtualButtonDataHitBox.FromRelativePos(
                 dpadTileSetHelper.GetRectangle(7, 0), (int)dpadData.Position.X, (int)dpadData.Position.Y,
-                -15, 104, 68, 67, 40, 37);
+                -15, 104, 68, 67, (int)Keys.Down, (int)Keys.Left);
 
             VirtualButtonDataHitBox bottomRight = VirtualButtonDataHitBox.FromRelativePos(
                 dpadTileSetHelper.GetRectangle(8, 0), (int)dpadData.Position.X, (int)dpadData.Position.Y,
-                109, 104, 67, 67, 40, 39);
+                109, 104, 67, 67, (int)Keys.Down, (int)Keys.Right);
 
             // The order of this list matches pad tiles 1-8; keep the two in step when adding or
             // reordering directions.
@@ -267,7 +266,7 @@ namespace vNESLight.Input.VirtualControls
             buttonData1.HitBox = VirtualButtonDataHitBox.FromRelativePos(
                 (int)buttonData1.Position.X,
                 (int)buttonData1.Position.Y,
-                -12, -15, 99, 97, 88);
+                -12, -15, 99, 97, (int)Keys.X);
 
             VirtualButtonData buttonData2 = new VirtualButtonData()
             {
@@ -279,7 +278,7 @@ namespace vNESLight.Input.VirtualControls
             buttonData2.HitBox = VirtualButtonDataHitBox.FromRelativePos(
                 (int)buttonData2.Position.X,
                 (int)buttonData2.Position.Y,
-                -12, -15, 99, 97, 90);
+                -12, -15, 99, 97, (int)Keys.Z);
 
             // In portrait the two menu buttons sit side by side near the bottom centre instead of
             // in the top corners.
@@ -299,7 +298,7 @@ namespace vNESLight.Input.VirtualControls
             // Position, offset, size and key code.
             buttonData3.HitBox = VirtualButtonDataHitBox.FromRelativePos(
                 (int)buttonData3.Position.X, (int)buttonData3.Position.Y,
-                3, 0, 60, 29, 72);
+                3, 0, 60, 29, (int)Keys.H);
 
             VirtualButtonData buttonData4 = new VirtualButtonData()
             {
@@ -316,7 +315,7 @@ namespace vNESLight.Input.VirtualControls
 
             buttonData4.HitBox = VirtualButtonDataHitBox.FromRelativePos(
                 (int)buttonData4.Position.X, (int)buttonData4.Position.Y,
-                3, 0, 60, 29, 162);
+                3, 0, 60, 29, (int)Keys.LeftControl);
 
             TilesetHelper dpadTileSetHelper = new TilesetHelper(160, 171, 1);
 
@@ -334,35 +333,35 @@ namespace vNESLight.Input.VirtualControls
 
             VirtualButtonDataHitBox up = VirtualButtonDataHitBox.FromRelativePos(
                 dpadTileSetHelper.GetRectangle(1, 0), (int)dpadData.Position.X, (int)dpadData.Position.Y,
-                54, -39, 54, 89, 38);
+                54, -39, 54, 89, (int)Keys.Up);
 
             VirtualButtonDataHitBox down = VirtualButtonDataHitBox.FromRelativePos(
                 dpadTileSetHelper.GetRectangle(2, 0), (int)dpadData.Position.X, (int)dpadData.Position.Y,
-                53, 102, 55, 89, 40);
+                53, 102, 55, 89, (int)Keys.Down);
 
             VirtualButtonDataHitBox left = VirtualButtonDataHitBox.FromRelativePos(
                 dpadTileSetHelper.GetRectangle(3, 0), (int)dpadData.Position.X, (int)dpadData.Position.Y,
-                -34, 48, 89, 55, 37);
+                -34, 48, 89, 55, (int)Keys.Left);
 
             VirtualButtonDataHitBox right = VirtualButtonDataHitBox.FromRelativePos(
                 dpadTileSetHelper.GetRectangle(4, 0), (int)dpadData.Position.X, (int)dpadData.Position.Y,
-                107, 48, 89, 56, 39);
+                107, 48, 89, 56, (int)Keys.Right);
 
             VirtualButtonDataHitBox topLeft = VirtualButtonDataHitBox.FromRelativePos(
                 dpadTileSetHelper.GetRectangle(5, 0), (int)dpadData.Position.X, (int)dpadData.Position.Y,
-                -14, -19, 67, 67, 38, 37);
+                -14, -19, 67, 67, (int)Keys.Up, (int)Keys.Left);
 
             VirtualButtonDataHitBox topRight = VirtualButtonDataHitBox.FromRelativePos(
                 dpadTileSetHelper.GetRectangle(6, 0), (int)dpadData.Position.X, (int)dpadData.Position.Y,
-                109, -19, 67, 67, 38, 39);
+                109, -19, 67, 67, (int)Keys.Up, (int)Keys.Right);
 
             VirtualButtonDataHitBox bottomLeft = VirtualButtonDataHitBox.FromRelativePos(
                 dpadTileSetHelper.GetRectangle(7, 0), (int)dpadData.Position.X, (int)dpadData.Position.Y,
-                -15, 104, 68, 67, 40, 37);
+                -15, 104, 68, 67, (int)Keys.Down, (int)Keys.Left);
 
             VirtualButtonDataHitBox bottomRight = VirtualButtonDataHitBox.FromRelativePos(
                 dpadTileSetHelper.GetRectangle(8, 0), (int)dpadData.Position.X, (int)dpadData.Position.Y,
-                109, 104, 67, 67, 40, 39);
+                109, 104, 67, 67, (int)Keys.Down, (int)Keys.Right);
 
             dpadData.HitBoxes = new List<VirtualButtonDataHitBox>
             {
@@ -429,7 +428,7 @@ namespace vNESLight.Input.VirtualControls
             buttonData1.HitBox = VirtualButtonDataHitBox.FromRelativePos(
                 (int)buttonData1.Position.X,
                 (int)buttonData1.Position.Y,
-                -12, -15, 99, 97, 88);
+                -12, -15, 99, 97, (int)Keys.X);
 
             VirtualButtonData buttonData2 = new VirtualButtonData()
             {
@@ -441,7 +440,7 @@ namespace vNESLight.Input.VirtualControls
             buttonData2.HitBox = VirtualButtonDataHitBox.FromRelativePos(
                 (int)buttonData2.Position.X,
                 (int)buttonData2.Position.Y,
-                -12, -15, 99, 97, 90);
+                -12, -15, 99, 97, (int)Keys.Z);
 
             VirtualButtonData buttonData3 = new VirtualButtonData()
             {
@@ -457,7 +456,7 @@ namespace vNESLight.Input.VirtualControls
             buttonData3.SourceRectPressed.Height = 29;
             buttonData3.HitBox = VirtualButtonDataHitBox.FromRelativePos(
                 buttonData3.SourceRect, (int)buttonData3.Position.X, (int)buttonData3.Position.Y,
-                3, 0, 60, 29, 72);
+                3, 0, 60, 29, (int)Keys.H);
 
             VirtualButtonData buttonData4 = new VirtualButtonData()
             {
@@ -474,7 +473,7 @@ namespace vNESLight.Input.VirtualControls
 
             buttonData4.HitBox = VirtualButtonDataHitBox.FromRelativePos(
                 buttonData4.SourceRect, (int)buttonData4.Position.X, (int)buttonData4.Position.Y,
-                3, 0, 60, 29, 162);
+                3, 0, 60, 29, (int)Keys.LeftControl);
 
             TilesetHelper dpadTileSetHelper = new TilesetHelper(160, 171, 1);
 
@@ -490,35 +489,35 @@ namespace vNESLight.Input.VirtualControls
 
             VirtualButtonDataHitBox up = VirtualButtonDataHitBox.FromRelativePos(
                 dpadTileSetHelper.GetRectangle(1, 0), (int)dpadData.Position.X, (int)dpadData.Position.Y,
-                54, -39, 54, 89, 38);
+                54, -39, 54, 89, (int)Keys.Up);
 
             VirtualButtonDataHitBox down = VirtualButtonDataHitBox.FromRelativePos(
                 dpadTileSetHelper.GetRectangle(2, 0), (int)dpadData.Position.X, (int)dpadData.Position.Y,
-                53, 102, 55, 89, 40);
+                53, 102, 55, 89, (int)Keys.Down);
 
             VirtualButtonDataHitBox left = VirtualButtonDataHitBox.FromRelativePos(
                 dpadTileSetHelper.GetRectangle(3, 0), (int)dpadData.Position.X, (int)dpadData.Position.Y,
-                -34, 48, 89, 55, 37);
+                -34, 48, 89, 55, (int)Keys.Left);
 
             VirtualButtonDataHitBox right = VirtualButtonDataHitBox.FromRelativePos(
                 dpadTileSetHelper.GetRectangle(4, 0), (int)dpadData.Position.X, (int)dpadData.Position.Y,
-                107, 48, 89, 56, 39);
+                107, 48, 89, 56, (int)Keys.Right);
 
             VirtualButtonDataHitBox topLeft = VirtualButtonDataHitBox.FromRelativePos(
                 dpadTileSetHelper.GetRectangle(5, 0), (int)dpadData.Position.X, (int)dpadData.Position.Y,
-                -14, -19, 67, 67, 38, 37);
+                -14, -19, 67, 67, (int)Keys.Up, (int)Keys.Left);
 
             VirtualButtonDataHitBox topRight = VirtualButtonDataHitBox.FromRelativePos(
                 dpadTileSetHelper.GetRectangle(6, 0), (int)dpadData.Position.X, (int)dpadData.Position.Y,
-                109, -19, 67, 67, 38, 39);
+                109, -19, 67, 67, (int)Keys.Up, (int)Keys.Right);
 
             VirtualButtonDataHitBox bottomLeft = VirtualButtonDataHitBox.FromRelativePos(
                 dpadTileSetHelper.GetRectangle(7, 0), (int)dpadData.Position.X, (int)dpadData.Position.Y,
-                -15, 104, 68, 67, 40, 37);
+                -15, 104, 68, 67, (int)Keys.Down, (int)Keys.Left);
 
             VirtualButtonDataHitBox bottomRight = VirtualButtonDataHitBox.FromRelativePos(
                 dpadTileSetHelper.GetRectangle(8, 0), (int)dpadData.Position.X, (int)dpadData.Position.Y,
-                109, 104, 67, 67, 40, 39);
+                109, 104, 67, 67, (int)Keys.Down, (int)Keys.Right);
 
             dpadData.HitBoxes = new List<VirtualButtonDataHitBox>
             {
@@ -585,7 +584,7 @@ namespace vNESLight.Input.VirtualControls
             buttonData1.HitBox = VirtualButtonDataHitBox.FromRelativePos(
                 (int)buttonData1.Position.X,
                 (int)buttonData1.Position.Y,
-                -12, -15, 99, 97, 88);
+                -12, -15, 99, 97, (int)Keys.X);
 
             VirtualButtonData buttonData2 = new VirtualButtonData()
             {
@@ -597,7 +596,7 @@ namespace vNESLight.Input.VirtualControls
             buttonData2.HitBox = VirtualButtonDataHitBox.FromRelativePos(
                 (int)buttonData2.Position.X,
                 (int)buttonData2.Position.Y,
-                -12, -15, 99, 97, 90);
+                -12, -15, 99, 97, (int)Keys.Z);
 
             VirtualButtonData buttonData3 = new VirtualButtonData()
             {
@@ -613,7 +612,7 @@ namespace vNESLight.Input.VirtualControls
             buttonData3.SourceRectPressed.Height = 29;
             buttonData3.HitBox = VirtualButtonDataHitBox.FromRelativePos(
                 (int)buttonData3.Position.X, (int)buttonData3.Position.Y,
-                3, 0, 60, 29, 72);
+                3, 0, 60, 29, (int)Keys.H);
 
             VirtualButtonData buttonData4 = new VirtualButtonData()
             {
@@ -630,7 +629,7 @@ namespace vNESLight.Input.VirtualControls
 
             buttonData4.HitBox = VirtualButtonDataHitBox.FromRelativePos(
                 (int)buttonData4.Position.X, (int)buttonData4.Position.Y,
-                3, 0, 60, 29, 162);
+                3, 0, 60, 29, (int)Keys.LeftControl);
 
             TilesetHelper dpadTileSetHelper = new TilesetHelper(160, 171, 1);
 
@@ -648,35 +647,35 @@ namespace vNESLight.Input.VirtualControls
 
             VirtualButtonDataHitBox up = VirtualButtonDataHitBox.FromRelativePos(
                 dpadTileSetHelper.GetRectangle(1, 0), (int)dpadData.Position.X, (int)dpadData.Position.Y,
-                54, -39, 54, 89, 38);
+                54, -39, 54, 89, (int)Keys.Up);
 
             VirtualButtonDataHitBox down = VirtualButtonDataHitBox.FromRelativePos(
                 dpadTileSetHelper.GetRectangle(2, 0), (int)dpadData.Position.X, (int)dpadData.Position.Y,
-                53, 102, 55, 89, 40);
+                53, 102, 55, 89, (int)Keys.Down);
 
             VirtualButtonDataHitBox left = VirtualButtonDataHitBox.FromRelativePos(
                 dpadTileSetHelper.GetRectangle(3, 0), (int)dpadData.Position.X, (int)dpadData.Position.Y,
-                -34, 48, 89, 55, 37);
+                -34, 48, 89, 55, (int)Keys.Left);
 
             VirtualButtonDataHitBox right = VirtualButtonDataHitBox.FromRelativePos(
                 dpadTileSetHelper.GetRectangle(4, 0), (int)dpadData.Position.X, (int)dpadData.Position.Y,
-                107, 48, 89, 56, 39);
+                107, 48, 89, 56, (int)Keys.Right);
 
             VirtualButtonDataHitBox topLeft = VirtualButtonDataHitBox.FromRelativePos(
                 dpadTileSetHelper.GetRectangle(5, 0), (int)dpadData.Position.X, (int)dpadData.Position.Y,
-                -14, -19, 67, 67, 38, 37);
+                -14, -19, 67, 67, (int)Keys.Up, (int)Keys.Left);
 
             VirtualButtonDataHitBox topRight = VirtualButtonDataHitBox.FromRelativePos(
                 dpadTileSetHelper.GetRectangle(6, 0), (int)dpadData.Position.X, (int)dpadData.Position.Y,
-                109, -19, 67, 67, 38, 39);
+                109, -19, 67, 67, (int)Keys.Up, (int)Keys.Right);
 
             VirtualButtonDataHitBox bottomLeft = VirtualButtonDataHitBox.FromRelativePos(
                 dpadTileSetHelper.GetRectangle(7, 0), (int)dpadData.Position.X, (int)dpadData.Position.Y,
-                -15, 104, 68, 67, 40, 37);
+                -15, 104, 68, 67, (int)Keys.Down, (int)Keys.Left);
 
             VirtualButtonDataHitBox bottomRight = VirtualButtonDataHitBox.FromRelativePos(
                 dpadTileSetHelper.GetRectangle(8, 0), (int)dpadData.Position.X, (int)dpadData.Position.Y,
-                109, 104, 67, 67, 40, 39);
+                109, 104, 67, 67, (int)Keys.Down, (int)Keys.Right);
 
             dpadData.HitBoxes = new List<VirtualButtonDataHitBox>
             {
@@ -747,7 +746,7 @@ namespace vNESLight.Input.VirtualControls
             buttonData1.HitBox = VirtualButtonDataHitBox.FromRelativePos(
                 (int)buttonData1.Position.X,
                 (int)buttonData1.Position.Y,
-                -15, -10, 80, 80, 88);
+                -15, -10, 80, 80, (int)Keys.X);
 
             VirtualButtonData buttonData2 = new VirtualButtonData()
             {
@@ -759,7 +758,7 @@ namespace vNESLight.Input.VirtualControls
             buttonData2.HitBox = VirtualButtonDataHitBox.FromRelativePos(
                 (int)buttonData2.Position.X,
                 (int)buttonData2.Position.Y,
-                -15, -10, 80, 80, 90);
+                -15, -10, 80, 80, (int)Keys.Z);
 
             // Menu buttons here set the hitbox directly in screen coordinates and have no pressed
             // image; TwoStates is left at its default.
@@ -773,7 +772,7 @@ namespace vNESLight.Input.VirtualControls
                                 Width = 46,
                                 X = 740,
                                 Y = 5,
-                                KeyCode = 72
+                                KeyCode = (int)Keys.H
                             }
             };
             
@@ -793,7 +792,7 @@ namespace vNESLight.Input.VirtualControls
                     Width = 66,
                     X = 7,
                     Y = -5,
-                    KeyCode = 162
+                    KeyCode = (int)Keys.LeftControl
                 }
             };
 
@@ -815,35 +814,35 @@ namespace vNESLight.Input.VirtualControls
 
             VirtualButtonDataHitBox up = VirtualButtonDataHitBox.FromRelativePos(
                 dpadTileSetHelper.GetRectangle(1, 0), (int)dpadData.Position.X, (int)dpadData.Position.Y,
-                40, -10, 59, 51, 38);
+                40, -10, 59, 51, (int)Keys.Up);
 
             VirtualButtonDataHitBox down = VirtualButtonDataHitBox.FromRelativePos(
                 dpadTileSetHelper.GetRectangle(2, 0), (int)dpadData.Position.X,(int)dpadData.Position.Y,
-                40, 89, 60, 51, 40);
+                40, 89, 60, 51, (int)Keys.Down);
 
             VirtualButtonDataHitBox left = VirtualButtonDataHitBox.FromRelativePos(
                 dpadTileSetHelper.GetRectangle(3, 0), (int)dpadData.Position.X, (int)dpadData.Position.Y,
-                -10, 35, 58, 65, 37);
+                -10, 35, 58, 65, (int)Keys.Left);
 
             VirtualButtonDataHitBox right = VirtualButtonDataHitBox.FromRelativePos(
                 dpadTileSetHelper.GetRectangle(4, 0), (int)dpadData.Position.X, (int)dpadData.Position.Y,
-                92, 36, 65, 53, 39);
+                92, 36, 65, 53, (int)Keys.Right);
 
             VirtualButtonDataHitBox topLeft = VirtualButtonDataHitBox.FromRelativePos(
                 dpadTileSetHelper.GetRectangle(5, 0), (int)dpadData.Position.X, (int)dpadData.Position.Y,
-                5, 2, 35, 36, 38, 37);
+                5, 2, 35, 36, (int)Keys.Up, (int)Keys.Left);
 
             VirtualButtonDataHitBox topRight = VirtualButtonDataHitBox.FromRelativePos(
                 dpadTileSetHelper.GetRectangle(6, 0), (int)dpadData.Position.X, (int)dpadData.Position.Y,
-                99, 0, 41, 36, 38, 39);
+                99, 0, 41, 36, (int)Keys.Up, (int)Keys.Right);
 
             VirtualButtonDataHitBox bottomLeft = VirtualButtonDataHitBox.FromRelativePos(
                 dpadTileSetHelper.GetRectangle(7, 0), (int)dpadData.Position.X, (int)dpadData.Position.Y,
-                0, 94, 39, 41, 40, 37);
+                0, 94, 39, 41, (int)Keys.Down, (int)Keys.Left);
 
             VirtualButtonDataHitBox bottomRight = VirtualButtonDataHitBox.FromRelativePos(
                 dpadTileSetHelper.GetRectangle(8, 0), (int)dpadData.Position.X, (int)dpadData.Position.Y,
-                98, 94, 42, 42, 40, 39);
+                98, 94, 42, 42, (int)Keys.Down, (int)Keys.Right);
 
             dpadData.HitBoxes = new List<VirtualButtonDataHitBox>
             {
@@ -910,7 +909,7 @@ namespace vNESLight.Input.VirtualControls
             buttonData1.HitBox = VirtualButtonDataHitBox.FromRelativePos(
                 (int)buttonData1.Position.X,
                 (int)buttonData1.Position.Y,
-                -15, -10, 80, 80, 88);
+                -15, -10, 80, 80, (int)Keys.X);
 
             VirtualButtonData buttonData2 = new VirtualButtonData()
             {
@@ -922,7 +921,7 @@ namespace vNESLight.Input.VirtualControls
             buttonData2.HitBox = VirtualButtonDataHitBox.FromRelativePos(
                 (int)buttonData2.Position.X,
                 (int)buttonData2.Position.Y,
-                -15, -10, 80, 80, 90);
+                -15, -10, 80, 80, (int)Keys.Z);
 
             // Absolute hitboxes equal to Position and the 46x15 image size, so moving Position
             // also needs X and Y changed here.
@@ -936,7 +935,7 @@ namespace vNESLight.Input.VirtualControls
                     Width = 46,
                     X = 240,
                     Y = 715,
-                    KeyCode = 72
+                    KeyCode = (int)Keys.H
                 }
             };
 
@@ -953,7 +952,7 @@ namespace vNESLight.Input.VirtualControls
                     Width = 46,
                     X = 170,
                     Y = 715,
-                    KeyCode = 162
+                    KeyCode = (int)Keys.LeftControl
                 }
             };
 
@@ -975,35 +974,35 @@ namespace vNESLight.Input.VirtualControls
 
             VirtualButtonDataHitBox up = VirtualButtonDataHitBox.FromRelativePos(
                 dpadTileSetHelper.GetRectangle(1, 0), (int)dpadData.Position.X, (int)dpadData.Position.Y,
-                40, -10, 59, 51, 38);
+                40, -10, 59, 51, (int)Keys.Up);
 
             VirtualButtonDataHitBox down = VirtualButtonDataHitBox.FromRelativePos(
                 dpadTileSetHelper.GetRectangle(2, 0), (int)dpadData.Position.X, (int)dpadData.Position.Y,
-                40, 89, 60, 51, 40);
+                40, 89, 60, 51, (int)Keys.Down);
 
             VirtualButtonDataHitBox left = VirtualButtonDataHitBox.FromRelativePos(
                 dpadTileSetHelper.GetRectangle(3, 0), (int)dpadData.Position.X, (int)dpadData.Position.Y,
-                -10, 35, 58, 65, 37);
+                -10, 35, 58, 65, (int)Keys.Left);
 
             VirtualButtonDataHitBox right = VirtualButtonDataHitBox.FromRelativePos(
                 dpadTileSetHelper.GetRectangle(4, 0), (int)dpadData.Position.X, (int)dpadData.Position.Y,
-                92, 36, 65, 53, 39);
+                92, 36, 65, 53, (int)Keys.Right);
 
             VirtualButtonDataHitBox topLeft = VirtualButtonDataHitBox.FromRelativePos(
                 dpadTileSetHelper.GetRectangle(5, 0), (int)dpadData.Position.X, (int)dpadData.Position.Y,
-                5, 2, 35, 36, 38, 37);
+                5, 2, 35, 36, (int)Keys.Up, (int)Keys.Left);
 
             VirtualButtonDataHitBox topRight = VirtualButtonDataHitBox.FromRelativePos(
                 dpadTileSetHelper.GetRectangle(6, 0), (int)dpadData.Position.X, (int)dpadData.Position.Y,
-                99, 0, 41, 36, 38, 39);
+                99, 0, 41, 36, (int)Keys.Up, (int)Keys.Right);
 
             VirtualButtonDataHitBox bottomLeft = VirtualButtonDataHitBox.FromRelativePos(
                 dpadTileSetHelper.GetRectangle(7, 0), (int)dpadData.Position.X, (int)dpadData.Position.Y,
-                0, 94, 39, 41, 40, 37);
+                0, 94, 39, 41, (int)Keys.Down, (int)Keys.Left);
 
             VirtualButtonDataHitBox bottomRight = VirtualButtonDataHitBox.FromRelativePos(
                 dpadTileSetHelper.GetRectangle(8, 0), (int)dpadData.Position.X, (int)dpadData.Position.Y,
-                98, 94, 42, 42, 40, 39);
+                98, 94, 42, 42, (int)Keys.Down, (int)Keys.Right);
 
             dpadData.HitBoxes = new List<VirtualButtonDataHitBox>
             {

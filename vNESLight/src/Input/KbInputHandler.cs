@@ -28,11 +28,14 @@ namespace vNESLight.Input
     public class KbInputHandler
     {
         /// <summary>
-        /// The key codes the on-screen layouts send, in the order SetKeys takes: the arrows for Up,
-        /// Down, Left, Right; 88 (X, right action button) A; 90 (Z, left action button) B; 162 (left
-        /// Control, left menu button) Select; 72 (H, right menu button) Start.
+        /// The keys the on-screen layouts send, in the order SetKeys takes: the arrows for Up, Down,
+        /// Left, Right; X (right action button) A; Z (left action button) B; left Control (left menu
+        /// button) Select; H (right menu button) Start.
         /// </summary>
-        private static readonly int[] DefaultKeys = { 38, 40, 37, 39, 88, 90, 162, 72 };
+        private static readonly Keys[] DefaultKeys =
+        {
+            Keys.Up, Keys.Down, Keys.Left, Keys.Right, Keys.X, Keys.Z, Keys.LeftControl, Keys.H
+        };
 
         /// <summary>The pad button each position of the SetKeys order stands for.</summary>
         private static readonly PadButton[] KeyOrder =
@@ -48,7 +51,7 @@ namespace vNESLight.Input
 
         public KbInputHandler()
         {
-            SetKeyCodes(DefaultKeys);
+            SetKeys(DefaultKeys);
         }
 
         /// <summary>
