@@ -84,7 +84,7 @@ namespace vneslightmangopublic1.Controls
         public void Show(Keys currentKey, Action<Keys> callback)
         {
             _currentKey = currentKey;
-            _textBlock.Text = _currentKey.ToString(); ;
+            _textBlock.Text = _currentKey.ToString();
             _callback = callback;
             _timer.Start();
             _window.IsOpen = true;

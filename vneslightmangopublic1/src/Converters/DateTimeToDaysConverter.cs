@@ -23,20 +23,20 @@ namespace vneslightmangopublic1.Converters
             // gives "1 minute ago".
             if (diff.Days > 0)
             {
-                var en = diff.Days > 1 ? "s" : "";
-                return string.Format("{0} day{1} ago", diff.Days, en);
+                var plural = diff.Days > 1 ? "s" : "";
+                return string.Format("{0} day{1} ago", diff.Days, plural);
             }
 
             if (diff.Hours > 0)
             {
-                var en = diff.Hours > 1 ? "s" : "";
-                return string.Format("{0} hour{1} ago", diff.Hours, en);
+                var plural = diff.Hours > 1 ? "s" : "";
+                return string.Format("{0} hour{1} ago", diff.Hours, plural);
             }
 
 			if (diff.Minutes > 0)
 			{
-				var en = diff.Minutes > 1 ? "s" : "";
-				return string.Format("{0} minute{1} ago", diff.Minutes, en);
+				var plural = diff.Minutes > 1 ? "s" : "";
+				return string.Format("{0} minute{1} ago", diff.Minutes, plural);
 			}
 
 			// Also reached for dates in the future, since every component of a negative difference

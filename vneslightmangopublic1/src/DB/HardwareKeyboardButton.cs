@@ -34,7 +34,7 @@ namespace vneslightmangopublic1.DB
 				PropertyChanging(this, new PropertyChangingEventArgs(propertyName));
 			}
 		}
-		private int _PKindex;
+		private int _pkIndex;
 		/// <summary>
 		/// The database assigns this key when the row is inserted, and AutoSync copies it back into
 		/// the object after the insert.
@@ -44,14 +44,14 @@ namespace vneslightmangopublic1.DB
 		{
 			get
 			{
-				return _PKindex;
+				return _pkIndex;
 			}
 			set
 			{
-				if (value != _PKindex)
+				if (value != _pkIndex)
 				{
 					NotifyPropertyChanging("PKIndex");            
-					_PKindex = value;
+					_pkIndex = value;
 					NotifyPropertyChanged("PKIndex");
 				}
 			}

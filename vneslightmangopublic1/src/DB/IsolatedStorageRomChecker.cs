@@ -28,8 +28,8 @@ namespace vneslightmangopublic1.DB
 
                     var inDb = new List<string>();
 
-                    var persitedData = App.Locator.NESEntriesCache;
-                    foreach (var entry in persitedData.DataCollection)
+                    var persistedData = App.Locator.NESEntriesCache;
+                    foreach (var entry in persistedData.DataCollection)
 					{
                         // Zip entries have no file of their own to check and are left as they are.
                         if (entry.Type == "Zip")
@@ -44,7 +44,7 @@ namespace vneslightmangopublic1.DB
 
 					// Entries whose file has gone are dropped before new files are added.
 					if (removed.Count > 0)
-                        persitedData.RemoveRange(removed);
+                        persistedData.RemoveRange(removed);
 
 					// Check for new ROMs
                     string[] fileNames = fileSys.GetFileNames("roms/*");
@@ -71,7 +71,7 @@ namespace vneslightmangopublic1.DB
 						}
 
 						if(added.Count > 0)
-                            persitedData.AddRange(added);
+                            persistedData.AddRange(added);
 					}
 				}
         }

@@ -150,7 +150,7 @@ namespace vneslightmangopublic1.DB
                 var files = storage.GetFileNames();
                 if (!storage.DirectoryExists("roms"))
                     storage.CreateDirectory("roms");
-                var rompath = storage.GetFileNames("roms/*");
+                var romFileNames = storage.GetFileNames("roms/*");
                 var romNames = DBHelper.NesDB.NesEntries.Select(n => n.FileName).ToList();
                 foreach (var path in files)
                 {
@@ -159,7 +159,7 @@ namespace vneslightmangopublic1.DB
                     storage.DeleteFile(path);
                 }
 
-                foreach (var path in rompath)
+                foreach (var path in romFileNames)
                 {
                     // GetFileNames returns bare names, so they compare directly with the stored
                     // FileName values.
@@ -200,7 +200,6 @@ namespace vneslightmangopublic1.DB
                 return;
             }
 
-            var name = System.IO.Path.GetFileName(filePath);
             var archive = new ArchiveManager();
             archive.DecompressCompleted += DecompressCompleted;
             archive.ExtractArchive(filePath, "temp",true);
@@ -237,20 +236,20 @@ namespace vneslightmangopublic1.DB
         }
 
         /// <summary>
-        /// filePath is a bare name inside "temp"; the temp file is always moved or deleted, so
+        /// fileName is a bare name inside "temp"; the temp file is always moved or deleted, so
         /// "temp" does not keep it.
         /// </summary>
-        private ROMStateStatus AddSingleNesFile(IsolatedStorageFile storage, string filePath, bool ignoreDuplicatefiles = true)
+        private ROMStateStatus AddSingleNesFile(IsolatedStorageFile storage, string fileName, bool ignoreDuplicateFiles = true)
         {
-            var temp = System.IO.Path.Combine("temp", filePath);
+            var temp = System.IO.Path.Combine("temp", fileName);
             storage.CreateDirectoryIfNotExists("roms");
             storage.CreateDirectoryIfNotExists("temp");
-            var copyPath = System.IO.Path.Combine("roms", filePath);
+            var copyPath = System.IO.Path.Combine("roms", fileName);
             if (storage.FileExists(copyPath))
             {
                 // By default a name already in "roms" is a duplicate and the incoming file is
                 // dropped.
-                if (ignoreDuplicatefiles)
+                if (ignoreDuplicateFiles)
                 {
                     storage.DeleteFile(temp);
                     return ROMStateStatus.Duplicate;
@@ -277,7 +276,7 @@ namespace vneslightmangopublic1.DB
             {
                 storage.MoveFile(temp, copyPath);
                 // The cache entry uses the incoming name, not a suffixed copyPath.
-                App.Locator.NESEntriesCache.Add(new NesEntry { FileName = filePath, FullPath = NesEntry.GetFullPath(filePath), Type = "IsoFile", PlayCount = 0, ShortName = NesEntry.GetShortName(filePath), OriginalShortName = NesEntry.GetShortName(filePath) });
+                App.Locator.NESEntriesCache.Add(new NesEntry { FileName = fileName, FullPath = NesEntry.GetFullPath(fileName), Type = "IsoFile", PlayCount = 0, ShortName = NesEntry.GetShortName(fileName), OriginalShortName = NesEntry.GetShortName(fileName) });
                 return ROMStateStatus.OK;
             }
             storage.DeleteFile(temp);
@@ -293,9 +292,9 @@ namespace vneslightmangopublic1.DB
             try
             {
                 var added = new List<string>();
-                using (ZipFile zipWImage = new ZipFile(stream))
+                using (ZipFile zipFile = new ZipFile(stream))
                 {
-                    foreach (ZipEntry entry in zipWImage)
+                    foreach (ZipEntry entry in zipFile)
                     {
                         if (entry.IsFile)
                         {
@@ -303,17 +302,17 @@ namespace vneslightmangopublic1.DB
                             // Entries already in "roms" are skipped without being listed.
                             if (!storage.FileExists(fileName))
                             {
-                                using (var inputStream = zipWImage.GetInputStream(entry))
+                                using (var inputStream = zipFile.GetInputStream(entry))
                                 {
                                     using (var isoFile = storage.CreateFile(fileName))
                                     {
                                         StreamUtils.Copy(inputStream, isoFile, new byte[8096]);
                                         //Check the header to verify the file is a valid ROM
-                                        var data = new INESHeaderChecker();
+                                        var checker = new INESHeaderChecker();
                                         // The copy leaves the stream at its end, so it is rewound
                                         // before the header check.
                                         isoFile.Position = 0;
-                                        var valid = data.IsValid(isoFile);
+                                        var valid = checker.IsValid(isoFile);
                                         if (valid)
                                         {
                                             DBHelper.NesDB.NesEntries.InsertOnSubmit(new NesEntry { FileName = entry.Name, Type = "IsoFile" });

@@ -85,8 +85,7 @@ namespace vneslightmangopublic1.DB
             var dot = fileName.LastIndexOf('.');
             if (dot != -1)
             {
-                // Same as Substring(0, dot).
-                return fileName.Substring(0, fileName.Length - (fileName.Length - dot));
+                return fileName.Substring(0, dot);
             }
             else
             {
@@ -326,13 +325,13 @@ namespace vneslightmangopublic1.DB
         [Column()]
         public string FileName
         {
-            get { return _name; }
+            get { return _fileName; }
             set
             {
-                if (_name != value)
+                if (_fileName != value)
                 {
                     NotifyPropertyChanging("FileName");
-                    _name = value;
+                    _fileName = value;
                     NotifyPropertyChanged("FileName");
                 }
             }
@@ -419,7 +418,7 @@ namespace vneslightmangopublic1.DB
         DateTime? _lastPlayed;
         int _currentSavestate;
         int _playCount;
-        string _name;
+        string _fileName;
         string _type;
         long _zipIndex;
         bool _isPinned;

@@ -7,7 +7,7 @@ namespace vneslightmangopublic1.Converters
 	/// <summary>
 	/// Reports true only for Visible; Collapsed gives false.
 	/// </summary>
-	public class VisibilityToBoleanConverter : IValueConverter
+	public class VisibilityToBooleanConverter : IValueConverter
 	{
 		#region IValueConverter Members
 
