@@ -177,13 +177,13 @@ namespace vneslightmangopublic1.Model
             foreach (var fileInFolder in files)
             {
                 string fileInStore = Path.Combine(folder, fileInFolder);
-                using (IsolatedStorageFileStream fileInZip = storage.OpenFile(fileInStore, FileMode.Open))
+                using (IsolatedStorageFileStream fileStream = storage.OpenFile(fileInStore, FileMode.Open))
                 {
                     var entry = new ZipEntry(fileInStore);
                     entry.DateTime = DateTime.Now;
-                    entry.Size = fileInZip.Length;
+                    entry.Size = fileStream.Length;
                     zipFile.PutNextEntry(entry);
-                    StreamUtils.Copy(fileInZip, zipFile, new byte[8096]);
+                    StreamUtils.Copy(fileStream, zipFile, new byte[8096]);
                     zipFile.CloseEntry();
                 }
             }

@@ -12,8 +12,8 @@ namespace vneslightmangopublic1.Model
         /// </summary>
         public static void Navigate(string uri)
         {
-            var content = ((App)Application.Current).RootFrame;
-            content.Navigate(new Uri(uri, UriKind.Relative));
+            var rootFrame = ((App)Application.Current).RootFrame;
+            rootFrame.Navigate(new Uri(uri, UriKind.Relative));
         }
 
         public static void GoToDetailsPage(int index)

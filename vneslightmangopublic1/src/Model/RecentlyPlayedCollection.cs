@@ -34,11 +34,11 @@ namespace vneslightmangopublic1.Model
             var splitString = data.Split(',');
             var nums = from n in splitString
                        select int.Parse(n);
-            var nums2 = nums.ToArray();
+            var indexes = nums.ToArray();
 
-            var DataBaseService = App.Locator.NESItem.NESItemDataService;
-            foreach (var n in nums2) {
-                NesEntry entry = DataBaseService.GetEntry(n);
+            var dataService = App.Locator.NESItem.NESItemDataService;
+            foreach (var n in indexes) {
+                NesEntry entry = dataService.GetEntry(n);
                 if (entry != null) {
                     Data.Add(entry);
                 }

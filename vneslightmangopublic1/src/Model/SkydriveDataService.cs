@@ -69,7 +69,7 @@ namespace vneslightmangopublic1.Model
                     return;
                 }
                 this._canDownload = value;
-                this.RaisePropertyChanged("CanDownload");
+                this.RaisePropertyChanged(CanDownloadPropertyName);
             }
         }
 
@@ -128,7 +128,7 @@ namespace vneslightmangopublic1.Model
             // UserState type would leave tuple null here.
             DB.Tuple<SkydriveData, Action<bool, string, List<DB.ROMState>>> tuple = e.UserState as DB.Tuple<SkydriveData, Action<bool, string, List<DB.ROMState>>>;
             Action<bool, string, List<DB.ROMState>> callback = tuple.Item2;
-            SkydriveData skydriveDatum = tuple.Item1;
+            SkydriveData file = tuple.Item1;
             // On failure no file is written, and CanDownload is reset here because DownloadFile
             // cleared it.
             if (e.Error != null || e.Cancelled)
@@ -137,38 +137,37 @@ namespace vneslightmangopublic1.Model
                 this.CanDownload = true;
                 return;
             }
-            string filePath = Path.Combine("archivetemp", skydriveDatum.Name);
+            string filePath = Path.Combine("archivetemp", file.Name);
             bool isEmpty = false;
-            using (IsolatedStorageFile userStoreForApplication = IsolatedStorageFile.GetUserStoreForApplication())
+            using (IsolatedStorageFile store = IsolatedStorageFile.GetUserStoreForApplication())
             {
-                userStoreForApplication.CreateDirectoryIfNotExists("archivetemp");
+                store.CreateDirectoryIfNotExists("archivetemp");
                 // Any earlier copy with the same name is deleted first, so the archive extracted
                 // next is always the one just downloaded.
-                if (userStoreForApplication.FileExists(filePath))
+                if (store.FileExists(filePath))
                 {
-                    userStoreForApplication.DeleteFile(filePath);
+                    store.DeleteFile(filePath);
                 }
                 using (MemoryStream result = (MemoryStream)e.Result)
                 {
                     // An empty body is treated as a failed download rather than an empty archive,
                     // and nothing is written.
-                    isEmpty = result.Length == (long)0;
+                    isEmpty = result.Length == 0;
                     if (!isEmpty)
                     {
-                        using (IsolatedStorageFileStream isolatedStorageFileStream = userStoreForApplication.OpenFile(filePath, FileMode.Create))
+                        using (IsolatedStorageFileStream fileStream = store.OpenFile(filePath, FileMode.Create))
                         {
                             // Copies in 8096-byte chunks; a 20,000-byte result is written as 8096
                             // + 8096 + 3808.
                             byte[] buffer = new byte[8096];
                             while (true)
                             {
-                                int bytesRead = result.Read(buffer, 0, 8096);
-                                int count = bytesRead;
+                                int bytesRead = result.Read(buffer, 0, buffer.Length);
                                 if (bytesRead <= 0)
                                 {
                                     break;
                                 }
-                                isolatedStorageFileStream.Write(buffer, 0, count);
+                                fileStream.Write(buffer, 0, bytesRead);
                             }
                         }
                     }
@@ -176,16 +175,14 @@ namespace vneslightmangopublic1.Model
             }
             if (!isEmpty)
             {
-                NESZipFileHandler zipFileHandler = new NESZipFileHandler();
-                NESZipFileHandler handler = zipFileHandler;
-                string zipPath = filePath;
+                NESZipFileHandler handler = new NESZipFileHandler();
                 // CanDownload stays false until the archive handler reports back, so no new
                 // download can start while entries are being added.
                 Action<bool, string, List<DB.ROMState>> action = (bool success, string errorMsg, List<DB.ROMState> filesAdded) => {
                     callback(success, errorMsg, filesAdded);
                     this.CanDownload = true;
                 };
-                handler.AddDataBaseEntriesFromWebZipRewritten(zipPath, action);
+                handler.AddDataBaseEntriesFromWebZipRewritten(filePath, action);
                 return;
             }
             // An empty result is a failed download, and downloads are allowed again.
@@ -228,9 +225,9 @@ namespace vneslightmangopublic1.Model
                 return;
             }
             this.CurrentData.Clear();
-            foreach (SkydriveData skydriveDatum in this._dataCache[path])
+            foreach (SkydriveData entry in this._dataCache[path])
             {
-                this.CurrentData.Add(skydriveDatum);
+                this.CurrentData.Add(entry);
             }
             // A refresh stays in the same folder, so LastFolder is left pointing at the previous
             // one.
@@ -293,9 +290,9 @@ namespace vneslightmangopublic1.Model
                 }
             }
             this.CurrentData.Clear();
-            foreach (IDictionary<string, object> item in (List<object>)((IDictionary<string, object>)e.Result)["data"])
+            foreach (IDictionary<string, object> item in (List<object>)e.Result["data"])
             {
-                SkydriveData skydriveDatum = new SkydriveData()
+                SkydriveData entry = new SkydriveData()
                 {
                     Name = (string)item["name"],
                     Id = (string)item["id"]
@@ -316,7 +313,7 @@ namespace vneslightmangopublic1.Model
                 {
                     type = "file";
                 }
-                string lowerName = skydriveDatum.Name.ToLowerInvariant();
+                string lowerName = entry.Name.ToLowerInvariant();
                 if (lowerName.EndsWith(".nes"))
                 {
                     type = "nes";
@@ -329,14 +326,14 @@ namespace vneslightmangopublic1.Model
                 {
                     type = "archive";
                 }
-                skydriveDatum.Type = type;
-                if (skydriveDatum.IsFolder)
+                entry.Type = type;
+                if (entry.IsFolder)
                 {
                     // Appending "/files" turns a folder id into the path that lists its contents,
                     // so it can be passed to ListFolder directly.
-                    skydriveDatum.Id = skydriveDatum.Id.Insert(skydriveDatum.Id.Length, "/files");
+                    entry.Id = entry.Id + "/files";
                 }
-                folderData.Add(skydriveDatum);
+                folderData.Add(entry);
             }
             if (this.CurrentFolder != RootFolder)
             {
@@ -381,14 +378,14 @@ namespace vneslightmangopublic1.Model
                 return;
             }
             List<SkydriveData> folders = new List<SkydriveData>();
-            foreach (IDictionary<string, object> item in (List<object>)((IDictionary<string, object>)e.Result)["data"])
+            foreach (IDictionary<string, object> item in (List<object>)e.Result["data"])
             {
-                SkydriveData skydriveDatum = new SkydriveData()
+                SkydriveData folder = new SkydriveData()
                 {
                     Name = (string)item["name"],
                     Id = (string)item["id"]
                 };
-                folders.Add(skydriveDatum);
+                folders.Add(folder);
             }
             callback(folders);
             this.CanDownload = true;
@@ -416,7 +413,7 @@ namespace vneslightmangopublic1.Model
                 callback(string.Empty);
                 return;
             }
-            callback((string)((IDictionary<string, object>)e.Result)["id"]);
+            callback((string)e.Result["id"]);
         }
 
         public void UploadFile(string fileName, IsolatedStorageFileStream stream, Action<bool, string> callback)
@@ -447,7 +444,7 @@ namespace vneslightmangopublic1.Model
 
         private void BeginDownloadSimple(Action<bool> callback)
         {
-            this.GetFolders(string.Concat(this.vNESLightFolderId, "/files"), (List<SkydriveData> files) => {
+            this.GetFolders(this.vNESLightFolderId + "/files", (List<SkydriveData> files) => {
                 if (files == null)
                 {
                     callback(false);
@@ -455,16 +452,15 @@ namespace vneslightmangopublic1.Model
                 }
                 // Takes the first ".txt" entry in the app folder as the save state, so any other
                 // ".txt" file there may be picked instead.
-                SkydriveData skydriveDatum = files.Where<SkydriveData>((SkydriveData n) => n.Name.ToLowerInvariant().EndsWith(".txt")).FirstOrDefault<SkydriveData>();
-                if (skydriveDatum == null)
+                SkydriveData saveState = files.Where(n => n.Name.ToLowerInvariant().EndsWith(".txt")).FirstOrDefault();
+                if (saveState == null)
                 {
-                    object obj = "Unable to find save state in folder";
-                    RadMessageBox.Show("error",MessageBoxButtons.OK, obj);
+                    RadMessageBox.Show("error",MessageBoxButtons.OK, "Unable to find save state in folder");
                     callback(false);
                     return;
                 }
                 this._client.DownloadCompleted += new EventHandler<LiveDownloadCompletedEventArgs>(this.OnDownloadSimpleFileCompleted);
-                this._client.DownloadAsync(string.Concat(skydriveDatum.Id, "/content"), new DB.Tuple<SkydriveData, Action<bool>>(skydriveDatum, callback));
+                this._client.DownloadAsync(saveState.Id + "/content", new DB.Tuple<SkydriveData, Action<bool>>(saveState, callback));
             });
         }
 
@@ -476,7 +472,6 @@ namespace vneslightmangopublic1.Model
             Action<List<SkydriveData>> action = null;
             if (string.IsNullOrEmpty(this.vNESLightFolderId))
             {
-                string rootFolder = RootFolder;
                 if (action == null)
                 {
                     action = (List<SkydriveData> folders) => {
@@ -485,14 +480,13 @@ namespace vneslightmangopublic1.Model
                             success(false);
                             return;
                         }
-                        SkydriveData skydriveDatum = folders.Where<SkydriveData>((SkydriveData n) => n.Name == "vNESLight").FirstOrDefault<SkydriveData>();
-                        if (skydriveDatum == null)
+                        SkydriveData folder = folders.Where(n => n.Name == "vNESLight").FirstOrDefault();
+                        if (folder == null)
                         {
                             Action<string> onFolderCreated = (string id) => {
                                 if (string.IsNullOrEmpty(id))
                                 {
-                                    object obj = "Unable to find/create folder :(";
-                                    RadMessageBox.Show("error",MessageBoxButtons.OK, obj);
+                                    RadMessageBox.Show("error",MessageBoxButtons.OK, "Unable to find/create folder :(");
                                     success(false);
                                     return;
                                 }
@@ -502,11 +496,11 @@ namespace vneslightmangopublic1.Model
                             this.CreateFolder(onFolderCreated);
                             return;
                         }
-                        this.vNESLightFolderId = skydriveDatum.Id;
+                        this.vNESLightFolderId = folder.Id;
                         success(true);
                     };
                 }
-                this.GetFolders(rootFolder, action);
+                this.GetFolders(RootFolder, action);
                 return;
             }
             success(true);
@@ -515,7 +509,7 @@ namespace vneslightmangopublic1.Model
         public void DownloadSavestate(SkydriveData data, Action<bool> callback)
         {
             this._client.DownloadCompleted += new EventHandler<LiveDownloadCompletedEventArgs>(this.OnDownloadSimpleFileCompleted);
-            this._client.DownloadAsync(string.Concat(data.Id, "/content"), new DB.Tuple<SkydriveData, Action<bool>>(data, callback));
+            this._client.DownloadAsync(data.Id + "/content", new DB.Tuple<SkydriveData, Action<bool>>(data, callback));
         }
 
         public void DownloadSimpleFile(Action<bool> callback)
@@ -540,7 +534,7 @@ namespace vneslightmangopublic1.Model
         {
             this._client.DownloadCompleted -= new EventHandler<LiveDownloadCompletedEventArgs>(this.OnDownloadSimpleFileCompleted);
             DB.Tuple<SkydriveData, Action<bool>> tuple = e.UserState as DB.Tuple<SkydriveData, Action<bool>>;
-            SkydriveData skydriveDatum = tuple.Item1;
+            SkydriveData file = tuple.Item1;
             Action<bool> callback = tuple.Item2;
             if (e.Error != null || e.Cancelled)
             {
@@ -550,31 +544,30 @@ namespace vneslightmangopublic1.Model
             }
             // Unlike DownloadCompleted, this does not delete an existing file first, but
             // FileMode.Create truncates it whenever the download is not empty.
-            string filePath = Path.Combine("archivetemp", skydriveDatum.Name);
+            string filePath = Path.Combine("archivetemp", file.Name);
             bool isEmpty = false;
-            using (IsolatedStorageFile userStoreForApplication = IsolatedStorageFile.GetUserStoreForApplication())
+            using (IsolatedStorageFile store = IsolatedStorageFile.GetUserStoreForApplication())
             {
-                if (!userStoreForApplication.DirectoryExists("archivetemp"))
+                if (!store.DirectoryExists("archivetemp"))
                 {
-                    userStoreForApplication.CreateDirectory("archivetemp");
+                    store.CreateDirectory("archivetemp");
                 }
                 using (MemoryStream result = (MemoryStream)e.Result)
                 {
-                    isEmpty = result.Length == (long)0;
+                    isEmpty = result.Length == 0;
                     if (!isEmpty)
                     {
-                        using (IsolatedStorageFileStream isolatedStorageFileStream = userStoreForApplication.OpenFile(filePath, FileMode.Create))
+                        using (IsolatedStorageFileStream fileStream = store.OpenFile(filePath, FileMode.Create))
                         {
                             byte[] buffer = new byte[8096];
                             while (true)
                             {
-                                int bytesRead = result.Read(buffer, 0, 8096);
-                                int count = bytesRead;
+                                int bytesRead = result.Read(buffer, 0, buffer.Length);
                                 if (bytesRead <= 0)
                                 {
                                     break;
                                 }
-                                isolatedStorageFileStream.Write(buffer, 0, count);
+                                fileStream.Write(buffer, 0, bytesRead);
                             }
                         }
                     }
@@ -591,7 +584,7 @@ namespace vneslightmangopublic1.Model
             // downloads from overlapping.
             this.CanDownload = false;
             this._client.DownloadCompleted += new EventHandler<LiveDownloadCompletedEventArgs>(this.DownloadCompleted);
-            this._client.DownloadAsync(string.Concat(item.Item1.Id, "/content"), item);
+            this._client.DownloadAsync(item.Item1.Id + "/content", item);
         }
     }
 }

@@ -41,16 +41,16 @@ namespace vneslightmangopublic1.Model
 
 
             storedImage.CreateOptions = options;
-            using (IsolatedStorageFile isolated = IsolatedStorageFile.GetUserStoreForApplication())
+            using (IsolatedStorageFile isolatedStorage = IsolatedStorageFile.GetUserStoreForApplication())
             {
-                if (isolated.FileExists(path))
+                if (isolatedStorage.FileExists(path))
                 {
-                    using (var isolfs = isolated.OpenFile(path, FileMode.Open))
+                    using (var fileStream = isolatedStorage.OpenFile(path, FileMode.Open))
                     {
-                        if (isolfs.Length > 0)
+                        if (fileStream.Length > 0)
                         {
                             // SetSource reads the stream before the using block disposes it.
-                            storedImage.SetSource(isolfs);
+                            storedImage.SetSource(fileStream);
                         }
                     }
                 }

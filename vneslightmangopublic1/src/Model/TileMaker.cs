@@ -43,9 +43,9 @@ namespace vneslightmangopublic1.Model
         {
             var tilePinUri = new Uri(String.Format(PinnedUri, entry.Index), UriKind.Relative);
 
-            var animDropData = new Telerik.Windows.Controls.RadExtendedTileData();
+            var extendedTileData = new Telerik.Windows.Controls.RadExtendedTileData();
 
-            Telerik.Windows.Controls.LiveTileHelper.CreateOrUpdateTile(animDropData, tilePinUri);
+            Telerik.Windows.Controls.LiveTileHelper.CreateOrUpdateTile(extendedTileData, tilePinUri);
 
             return true;
         }
@@ -60,8 +60,7 @@ namespace vneslightmangopublic1.Model
             
             StandardTileData tileData = new StandardTileData();
                         
-            bool has_thumb = entry.HasThumbnail;
-            if (has_thumb)
+            if (entry.HasThumbnail)
             {
                 CreateFrontTile(entry);
                 // Secondary tiles may only load isostore images from Shared/ShellContent, which is
@@ -189,7 +188,7 @@ namespace vneslightmangopublic1.Model
             // URIs are read once so each entry is checked against the same snapshot.
             var tiles = ShellTile.ActiveTiles.Select(n => n.NavigationUri).ToList();
 
-            var payload = new List<DB.NesEntry>();
+            var unpinned = new List<DB.NesEntry>();
 
             foreach (DB.NesEntry entry in entries)
             {
@@ -199,12 +198,12 @@ namespace vneslightmangopublic1.Model
                 if (entry.IsPinned && !tiles.Contains(tilePinUri))
                 {
                     entry.IsPinned = false;
-                    payload.Add(entry);
+                    unpinned.Add(entry);
                 }
             }
             // Refresh runs only if something changed, and it passes every entry, not just the
             // changed ones.
-            if (payload.Count > 0)
+            if (unpinned.Count > 0)
             {
                 App.Locator.NESEntriesCache.RefreshRange(entries);
             }
