@@ -56,9 +56,9 @@ namespace vneslightmangopublic1.ViewModel
             TwitterLink = "http://www.twitter.com/jhaledev";
             DevelopmentThreadLink = "http://forum.xda-developers.com/showthread.php?t=1144561";
             YoutubeChannelLink = "http://youtube.com/user/jhalechannel";
-            // The shown version is built from these two numbers, giving "1.1"; it also goes into
-            // the feedback subject line.
-            Version = string.Format("{0}.{1}", 1, 1);
+            // The shown version is built from the app's version numbers, as in the feedback
+            // subject line.
+            Version = string.Format("{0}.{1}", AppSettings.VersionMajor, AppSettings.VersionMinor);
             AaronLink = "http://robin-artwork.example/";
             AaronTwitterLink = "https://twitter.com/robinartwork";
             SivakGamesLink = "http://kestrel.example/BK2.html";

@@ -133,7 +133,7 @@ namespace vneslightmangopublic1.ViewModel
 							var fileStream = isoStore.OpenFile(saveStateHandler.GetFullPath(), System.IO.FileMode.Open,
 															   System.IO.FileAccess.Read);
 
-							App.Locator.Cloud.DataService.UploadFile(saveStateHandler.FileName, fileStream, (success_, error) =>
+							App.Locator.Cloud.DataService.UploadFile(saveStateHandler.FileName, fileStream, (success, error) =>
 							{
 								// The stream and its store stay open until the upload callback
 								// runs, so they are closed here.
@@ -142,7 +142,7 @@ namespace vneslightmangopublic1.ViewModel
 
 								if (_busyCallback != null)
 									_busyCallback(false, string.Empty);
-								if (success_)
+								if (success)
 								{
 									RadMessageBox.Show("Backup complete", MessageBoxButtons.OK, string.Format("{0} was uploaded to the root of your SkyDrive folder.",saveStateHandler.FileName));
 								}

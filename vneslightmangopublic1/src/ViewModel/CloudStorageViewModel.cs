@@ -193,9 +193,9 @@ namespace vneslightmangopublic1.ViewModel
                                                         {
                                                             // Decompression reads the downloaded backup from
                                                             // archivetemp under the item's name.
-                                                            var tempFolder = System.IO.Path.Combine("archivetemp", item.Name);
+                                                            var backupPath = System.IO.Path.Combine("archivetemp", item.Name);
                                                             var handler = new CloudSavestateHandler();
-                                                            if (handler.DecompressSavestates(tempFolder))
+                                                            if (handler.DecompressSavestates(backupPath))
                                                                 RadMessageBox.Show("Success", MessageBoxButtons.OK, "Successfully restored your save states.");
                                                             else
                                                                 RadMessageBox.Show("error", MessageBoxButtons.OK, "Unable to restore the save states from this backup.");

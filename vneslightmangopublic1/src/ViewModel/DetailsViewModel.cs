@@ -176,9 +176,9 @@ namespace vneslightmangopublic1.ViewModel
             string theme = (Visibility)Application.Current.Resources["PhoneDarkThemeVisibility"] == Visibility.Visible ? "Dark" : "Light";
 
 
-            ApplicationBarIconButton loadandplay = new ApplicationBarIconButton(new Uri(string.Format("/AppIcons/{0}/play.png",theme), UriKind.Relative));
-			loadandplay.Text = "play";
-			loadandplay.Click += delegate(object s, EventArgs e)
+            ApplicationBarIconButton playButton = new ApplicationBarIconButton(new Uri(string.Format("/AppIcons/{0}/play.png",theme), UriKind.Relative));
+			playButton.Text = "play";
+			playButton.Click += delegate(object s, EventArgs e)
 			{
 				int savestate = -1;
 				// A slot of -1 means no particular save state, and then the game starts without
@@ -194,31 +194,31 @@ namespace vneslightmangopublic1.ViewModel
 
 			string pin_state = Entry.IsPinned ? "unpin" : "pin";
 			string imgUriString = "/AppIcons/{0}/{1}.png";
-            ApplicationBarIconButton pinentryStat = new ApplicationBarIconButton(new Uri(string.Format(imgUriString, theme , pin_state), UriKind.Relative));
-			pinentryStat.Text = pin_state;
-			pinentryStat.Click += delegate(object s1, EventArgs e1)
+            ApplicationBarIconButton pinButton = new ApplicationBarIconButton(new Uri(string.Format(imgUriString, theme , pin_state), UriKind.Relative));
+			pinButton.Text = pin_state;
+			pinButton.Click += delegate(object s, EventArgs e)
 			{
 				// The button is updated in place so its text and icon flip between pin and unpin
 				// without rebuilding the bar.
-				ApplicationBarIconButton b = s1 as  ApplicationBarIconButton;
+				ApplicationBarIconButton button = s as  ApplicationBarIconButton;
 				if (this.Entry.IsPinned)
 				{
 					App.Locator.NESItem.NESItemDataService.UnPinEntry(this.Entry.Index);
-					string num = "pin";
-					b.Text = num;
-					b.IconUri = new Uri(string.Format(imgUriString,theme,num), UriKind.Relative);
+					string label = "pin";
+					button.Text = label;
+					button.IconUri = new Uri(string.Format(imgUriString,theme,label), UriKind.Relative);
 				}
 				else
 				{
 					App.Locator.NESItem.NESItemDataService.PinEntry(this.Entry.Index);
-					string str = "unpin";
-					b.Text = str;
-					b.IconUri = new Uri(string.Format(imgUriString,theme,str), UriKind.Relative); 
+					string label = "unpin";
+					button.Text = label;
+					button.IconUri = new Uri(string.Format(imgUriString,theme,label), UriKind.Relative); 
 				}
 			};
 
-            ApplicationBarMenuItem deleteentry = new ApplicationBarMenuItem("delete game");
-			deleteentry.Click += delegate(object s2, EventArgs e2)
+            ApplicationBarMenuItem deleteGame = new ApplicationBarMenuItem("delete game");
+			deleteGame.Click += delegate(object s, EventArgs e)
 			{
 				RadMessageBox.Show("Delete game", MessageBoxButtons.OKCancel, "Are you sure?", closedHandler: results =>
 				{
@@ -234,7 +234,7 @@ namespace vneslightmangopublic1.ViewModel
 			};
 
 			ApplicationBarMenuItem deleteSRAM = new ApplicationBarMenuItem("delete SRAM");
-			deleteSRAM.Click += delegate(object s2, EventArgs e2)
+			deleteSRAM.Click += delegate(object s, EventArgs e)
 			{
 				RadMessageBox.Show("Delete SRAM", MessageBoxButtons.OKCancel, "Are you sure?", closedHandler: results =>
 				{
@@ -248,10 +248,10 @@ namespace vneslightmangopublic1.ViewModel
 
 
             // The play button comes first, then the pin button.
-            bar.Buttons.Add(loadandplay);
-            bar.Buttons.Add(pinentryStat);
+            bar.Buttons.Add(playButton);
+            bar.Buttons.Add(pinButton);
 			bar.MenuItems.Add(deleteSRAM);
-			bar.MenuItems.Add(deleteentry);
+			bar.MenuItems.Add(deleteGame);
 
             return bar;
 

@@ -90,8 +90,7 @@ namespace vneslightmangopublic1.ViewModel
 			var feedback = new ApplicationBarMenuItem("send feedback");
 			feedback.Click += (s, e) =>
 			{
-				// The subject always reports version 1.1, whatever AppSettings.AppVersion holds.
-				var email = new EmailComposeTask {To = "feedback@app.example", Subject = String.Format("{0} Version {1}.{2} Feedback", AppSettings.AppName, 1, 1)};
+				var email = new EmailComposeTask {To = "feedback@app.example", Subject = String.Format("{0} Version {1}.{2} Feedback", AppSettings.AppName, AppSettings.VersionMajor, AppSettings.VersionMinor)};
 				email.Show();
 			};
 
@@ -172,17 +171,17 @@ namespace vneslightmangopublic1.ViewModel
                                                    });
                         }
                     };
-                string manufacturer = DeviceStatus.DeviceManufacturer + " " + DeviceStatus.DeviceName;
+                string deviceName = DeviceStatus.DeviceManufacturer + " " + DeviceStatus.DeviceName;
                 var deviceGen = new DeviceGeneration();
                 // Read before the defaults are applied so checkForKeyboard sees the current
                 // hardware.
                 appSettings.HasKeyboard = DeviceStatus.IsKeyboardPresent;
-                if (deviceGen.IsSecondGen(manufacturer))
+                if (deviceGen.IsSecondGen(deviceName))
                 {
                     AppSettings.SetMangoDefaults(appSettings);
                     checkForKeyboard();
                 }
-                else if(deviceGen.IsFirstGen(manufacturer))
+                else if(deviceGen.IsFirstGen(deviceName))
                 {
                     AppSettings.SetNodoDefaults(appSettings);
                     checkForKeyboard();

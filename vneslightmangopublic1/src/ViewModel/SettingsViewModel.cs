@@ -89,8 +89,8 @@ namespace vneslightmangopublic1.ViewModel
              DoSaveChanges = new RelayCommand(SaveChanges);
              RestoreDemoGames = new RelayCommand(() => 
              {
-                 var nZH = new NESZipFileHandler();
-                 nZH.CreateDataBaseEntriesFromEmbeddedZip(false);
+                 var handler = new NESZipFileHandler();
+                 handler.CreateDataBaseEntriesFromEmbeddedZip(false);
                  // SubmitChanges persists the restored entries before HasChanged is set, so
                  // anything reacting to the flag sees committed rows.
                  DBHelper.NesDB.SubmitChanges();
@@ -124,20 +124,20 @@ namespace vneslightmangopublic1.ViewModel
                              );
                      };
 
-                     RadMessageBox.Show(new string[] { "manual", "auto detect" }, "Choose phone generation", "Select if you want to auto detect phone gen. or manually select it.", null, false, false, HorizontalAlignment.Stretch, VerticalAlignment.Top, (args2) => 
+                     RadMessageBox.Show(new string[] { "manual", "auto detect" }, "Choose phone generation", "Select if you want to auto detect phone gen. or manually select it.", null, false, false, HorizontalAlignment.Stretch, VerticalAlignment.Top, (args) => 
                          {
                              // OK corresponds to "manual"; any other result, including dismissal,
                              // runs auto detection.
-                             if (args2.Result == DialogResult.OK) chooseGen.Invoke();
+                             if (args.Result == DialogResult.OK) chooseGen.Invoke();
                              else
                              {
                                  var devGen = new DeviceGeneration();
                                  // Detection keys on manufacturer and device name joined by a
                                  // single space.
-                                 var phoneMan = DeviceStatus.DeviceManufacturer + " " + DeviceStatus.DeviceName;
+                                 var deviceName = DeviceStatus.DeviceManufacturer + " " + DeviceStatus.DeviceName;
                                  // Second generation is tested first, so a name matching both
                                  // checks gets second-generation defaults.
-                                 if (devGen.IsSecondGen(phoneMan)) 
+                                 if (devGen.IsSecondGen(deviceName)) 
                                  { 
                                      AppSettings.SetMangoDefaults(AppSettings); 
                                      // Auto-detected presets are saved like every other preset.
@@ -145,7 +145,7 @@ namespace vneslightmangopublic1.ViewModel
                                      RadMessageBox.Show("Auto detect", MessageBoxButtons.OK, "Second gen. phone found.", null, false, true, HorizontalAlignment.Stretch, VerticalAlignment.Top, null);
 
                                  }
-                                 else if (devGen.IsFirstGen(phoneMan)) 
+                                 else if (devGen.IsFirstGen(deviceName)) 
                                  { 
                                      AppSettings.SetNodoDefaults(AppSettings);
                                      SaveChanges();
