@@ -225,8 +225,8 @@ namespace vneslightmangopublic1
 							}
 						}
 
-						var saveStateL = _details.SelectedItem;
-						cachedSaveStateSlot = saveStateL.Slot;
+						var slot = _details.SelectedItem;
+						cachedSaveStateSlot = slot.Slot;
 
 						// The screen pixels are copied before the pause menu hides and emulation
 						// resumes, so the thumbnail shows the moment that was saved.
@@ -239,22 +239,20 @@ namespace vneslightmangopublic1
 						{
 							// save the bastard
 							SaveStateHandler saveStateHandler = new SaveStateHandler();
-							saveStateHandler.Save(saveStateL.Path, saveState);
+							saveStateHandler.Save(slot.Path, saveState);
 
 							// make a thumbnail
 							using (
-								var temp = new Texture2D(SharedGraphicsDeviceManager.Current.GraphicsDevice, 256, 224, false,
+								var thumbnailTexture = new Texture2D(SharedGraphicsDeviceManager.Current.GraphicsDevice, 256, 224, false,
 													SurfaceFormat.Bgr565))
 							{
-								temp.SetData(data);
-								ThumbnailMaker.Create(temp, saveStateL.ThumbnailPath, 256, 224);
+								thumbnailTexture.SetData(data);
+								ThumbnailMaker.Create(thumbnailTexture, slot.ThumbnailPath, ThumbnailMaker.ThumbWidth, ThumbnailMaker.ThumbHeight);
 
 								Dispatcher.BeginInvoke(new Action(() =>
 								{
-									BitmapImage i = ThumbnailMaker.Get(saveStateL.ThumbnailPath, BitmapCreateOptions.BackgroundCreation);
-
-									saveStateL.Thumbnail = i;
-									saveStateL.LastSaved = DateTime.Now;
+									slot.Thumbnail = ThumbnailMaker.Get(slot.ThumbnailPath, BitmapCreateOptions.BackgroundCreation);
+									slot.LastSaved = DateTime.Now;
 									_isSaving = false;
 								}));
 							}
@@ -419,9 +417,9 @@ namespace vneslightmangopublic1
 		{
 			try
 			{
-				Dictionary<string, string> exception = new Dictionary<string, string>();
-				exception.Add("exception", e.ExceptionObject.Message);
-				App.appSession.tagEvent("App crash", exception);
+				Dictionary<string, string> attributes = new Dictionary<string, string>();
+				attributes.Add("exception", e.ExceptionObject.Message);
+				App.appSession.tagEvent("App crash", attributes);
 			}
 			catch { }
 
@@ -496,17 +494,17 @@ namespace vneslightmangopublic1
 					{
 						// The current screen is kept as the game's large and small thumbnails
 						// before the emulator is destroyed.
-						ThumbnailMaker.Create(_emulatorView, _currentGame.FullThumbnailPath, 256, 224);
+						ThumbnailMaker.Create(_emulatorView, _currentGame.FullThumbnailPath, ThumbnailMaker.ThumbWidth, ThumbnailMaker.ThumbHeight);
 						ThumbnailMaker.Create(_emulatorView, _currentGame.FullSmallThumbnailPath, 48, 48);
 
 						if (!_currentGame.HasThumbnail)
 							_currentGame.HasThumbnail = true;
 
-						BitmapImage norTb = ThumbnailMaker.Get(_currentGame.FullThumbnailPath, BitmapCreateOptions.BackgroundCreation);
-						BitmapImage smThumb = ThumbnailMaker.Get(_currentGame.FullSmallThumbnailPath, BitmapCreateOptions.BackgroundCreation);
+						BitmapImage thumbnail = ThumbnailMaker.Get(_currentGame.FullThumbnailPath, BitmapCreateOptions.BackgroundCreation);
+						BitmapImage smallThumbnail = ThumbnailMaker.Get(_currentGame.FullSmallThumbnailPath, BitmapCreateOptions.BackgroundCreation);
 
-						_currentGame.Thumbnail = norTb;
-						_currentGame.SmallThumbnail = smThumb;
+						_currentGame.Thumbnail = thumbnail;
+						_currentGame.SmallThumbnail = smallThumbnail;
 					}
 					finally
 					{
@@ -581,7 +579,7 @@ namespace vneslightmangopublic1
 
 				if (this.NavigationContext.QueryString.ContainsKey("index"))
 				{
-					string _index = this.NavigationContext.QueryString["index"];
+					string indexText = this.NavigationContext.QueryString["index"];
 					int slot = -1;
 					if (NavigationContext.QueryString.ContainsKey("savestate"))
 					{
@@ -591,7 +589,7 @@ namespace vneslightmangopublic1
 					// later.
 					this.NavigationContext.QueryString.Clear();
 
-					int index = int.Parse(_index);
+					int index = int.Parse(indexText);
 
 					var dataService = App.Locator.NESItem.NESItemDataService;
 					this._currentGame = dataService.Data.Where(n => n.Index == index).FirstOrDefault();
@@ -615,8 +613,7 @@ namespace vneslightmangopublic1
 					this._details = App.Locator.Details;
 					this._details.LoadEntry(index, false);
 					
-					bool hasInit = Initialize();
-					if (!hasInit)
+					if (!Initialize())
 					{
 						this.DisplayError("Error", "Unable to load game.");
 
@@ -733,7 +730,6 @@ namespace vneslightmangopublic1
 
 		private void InitVirtualControls()
 		{
-			var vControllerSerializer = new VirtualControllerSerializer();
 
 			// init landscape controller
 			if (this.SupportedOrientations == SupportedPageOrientation.Landscape ||
@@ -822,22 +818,22 @@ namespace vneslightmangopublic1
 
 			if (orientation == PageOrientation.Landscape)
 			{
-				var ad2 = AdComponent.Current.CreateAd(AppSettings.PubcenterAdUnitId, new Rectangle(160, 0, 480, 80));
-				ad2.ErrorOccurred += ad_ErrorOccurred;
+				var ad = AdComponent.Current.CreateAd(AppSettings.PubcenterAdUnitId, new Rectangle(160, 0, 480, 80));
+				ad.ErrorOccurred += ad_ErrorOccurred;
 			}
 
 			else if (orientation == PageOrientation.Portrait)
 			{
-				var ad1 = AdComponent.Current.CreateAd(AppSettings.PubcenterAdUnitId, new Rectangle(0, 0, 480, 80));
-				ad1.ErrorOccurred += ad_ErrorOccurred;
+				var ad = AdComponent.Current.CreateAd(AppSettings.PubcenterAdUnitId, new Rectangle(0, 0, 480, 80));
+				ad.ErrorOccurred += ad_ErrorOccurred;
 			}
 		}
 
 		void ad_ErrorOccurred(object sender, Microsoft.Advertising.AdErrorEventArgs e)
 		{
-			Dictionary<string, string> exception = new Dictionary<string, string>();
-			exception.Add("exception", e.Error.Message);
-			App.appSession.tagEvent("Ad crash", exception);
+			Dictionary<string, string> attributes = new Dictionary<string, string>();
+			attributes.Add("exception", e.Error.Message);
+			App.appSession.tagEvent("Ad crash", attributes);
 
 			this.Dispatcher.BeginInvoke(() =>
 			{
@@ -910,7 +906,7 @@ namespace vneslightmangopublic1
 				return;
 			}
 
-			if (_pauseMenu._isVisible)
+			if (_pauseMenu.IsVisible)
 			{
 				_pauseMenuTexture.Render();
 
@@ -1032,11 +1028,11 @@ namespace vneslightmangopublic1
 				if (_isSaving)
 				{
 					spriteBatch.Begin(SpriteSortMode.Deferred, null, SamplerState.PointClamp, null, null);
-					var game = this.currentVirtualController.Data.Gamescreen;
+					var gameScreen = this.currentVirtualController.Data.Gamescreen;
 					// The saving badge sits on the top right corner of the game screen. It starts
 					// 167 pixels left of the screen's right edge.
-					var x = game.Bounds.X + game.Bounds.Width - 167;
-					var y = game.Bounds.Y;
+					var x = gameScreen.Bounds.X + gameScreen.Bounds.Width - 167;
+					var y = gameScreen.Bounds.Y;
 					var position = new Microsoft.Xna.Framework.Vector2(x, y);
 					spriteBatch.Draw(this.savingTexture, position, Color.White);
 					spriteBatch.End();
