@@ -149,14 +149,14 @@ namespace vneslightmangopublic1 {
 
             string[] fileTypes = { string.Empty, "sav", "temp", "archivetemp" };
             foreach (var fileType in fileTypes) {
-                string schema = fileType + "/*";
+                string searchPattern = fileType + "/*";
                 if (string.IsNullOrEmpty(fileType)) {
-                    schema = "*";
+                    searchPattern = "*";
                 } else {
                     storage.CreateDirectoryIfNotExists(fileType);
                 }
 
-                string[] files = storage.GetFileNames(schema);
+                string[] files = storage.GetFileNames(searchPattern);
 
                 for (int i = 0; i < files.Length; i++) {
                     var path = System.IO.Path.Combine(fileType, files[i]);
@@ -281,9 +281,9 @@ namespace vneslightmangopublic1 {
                 e.Handled = true;
             }
 
-            Dictionary<string, string> dictionary = new Dictionary<string, string>();
-            dictionary.Add("exception", e.ExceptionObject.Message);
-            appSession.tagEvent("App crash", dictionary);
+            Dictionary<string, string> attributes = new Dictionary<string, string>();
+            attributes.Add("exception", e.ExceptionObject.Message);
+            appSession.tagEvent("App crash", attributes);
 
         }
         static public bool FirstRun { get; set; }

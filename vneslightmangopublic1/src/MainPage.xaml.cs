@@ -36,12 +36,12 @@ namespace vneslightmangopublic1
 
         private void OnOrientationChanged(object sender, OrientationChangedEventArgs e)
         {
-            var output = e.Orientation.ToShort();
-            if (output == PageOrientation.Landscape)
+            var orientation = e.Orientation.ToShort();
+            if (orientation == PageOrientation.Landscape)
             {
                 this.LandscapeMode.Begin();
             }
-            else if (output == PageOrientation.Portrait)
+            else if (orientation == PageOrientation.Portrait)
             {
                 this.PortraitMode.Begin();
             }
